@@ -4,6 +4,7 @@ namespace Dortatro.Scope.Business {
 
     using Dortatro.Scope.Common.Library;
     using Dortatro.Scope.Common.Library.Exceptions;
+    using Trace = Dortatro.Scope.Common.Library.Trace;
 
     /// <summary>
     /// Keeps each trace's coupling valid for its probe, and notifies listeners when the coupling is

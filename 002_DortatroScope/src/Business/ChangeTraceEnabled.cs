@@ -3,6 +3,8 @@ namespace Dortatro.Scope.Business {
     using System.Diagnostics;
 
     using Dortatro.Scope.Common.Library;
+    using Trace = Dortatro.Scope.Common.Library.Trace;
+    using TraceFilter = Dortatro.Scope.Common.Library.TraceFilter;
 
     /// <summary>
     /// Turns traces on and off, and keeps them consistent with ohms channel sharing, ignition

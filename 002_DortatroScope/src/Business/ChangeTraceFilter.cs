@@ -83,7 +83,7 @@ namespace Dortatro.Scope.Business
 		{
 			// Only plain scope mode keeps filter and peak detect apart: if the trace that changed
 			// has neither filter nor peak detect Off, the filter is forced Off.
-			if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_Scope && TraceFilter.FilterStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].Filter.Value && TracePeakDetect.PeakDetectStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].PeakDetect.Value)
+			if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_LabScope && TraceFilter.FilterStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].Filter.Value && TracePeakDetect.PeakDetectStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].PeakDetect.Value)
 			{
 				ChangeFilterStatus(eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange], eventArgs.TraceIdThatCausedChange, TraceFilter.FilterStatus.Off);
 				if (this.OnTraceFilterChangeEvent != null)

@@ -86,7 +86,7 @@ namespace Dortatro.Scope.Business
 		/// </summary>
 		public void OnTraceFilterChangeEvent(object changeFilter, ScopeSettingsChangeEventArgs eventArgs)
 		{
-			if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_Scope && TraceFilter.FilterStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].Filter.Value && TracePeakDetect.PeakDetectStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].PeakDetect.Value)
+			if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_LabScope && TraceFilter.FilterStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].Filter.Value && TracePeakDetect.PeakDetectStatus.Off != eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange].PeakDetect.Value)
 			{
 				ChangePeakDetectStatus(eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange], eventArgs.TraceIdThatCausedChange, TracePeakDetect.PeakDetectStatus.Off);
 				if (this.OnTracePeakDetectChangeEvent != null)

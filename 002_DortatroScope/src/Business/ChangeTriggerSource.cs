@@ -121,7 +121,7 @@ namespace Dortatro.Scope.Business
             }
             
             
-            else if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_Scope)
+            else if (eventArgs.NewScopeSettings.ScopeType == ScopeType.ScopeType_LabScope)
             {
                 // At 2 seconds or more the trigger is forced to None on every sweep change, and
                 // listeners are notified even when None was already selected.

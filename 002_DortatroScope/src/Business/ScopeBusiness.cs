@@ -21,6 +21,7 @@ using Dortatro.Scope.Data.Interfaces;
 using Dortatro.Scope.Hardware.Interface;
 
 using Trace = Dortatro.Scope.Common.Library.Trace;
+using TraceFilter = Dortatro.Scope.Common.Library.TraceFilter;
 
 namespace Dortatro.Scope.Business
 {	
@@ -3091,7 +3092,7 @@ namespace Dortatro.Scope.Business
 					    SetTracePosition(traceId, postion);
 					}
 					// Don't want to adjust the trigger for ignition sweeps
-					if((!float.IsInfinity(min) && !float.IsInfinity(max)) && (ScopeSettings.ScopeType == ScopeType.ScopeType_Labscope))
+					if((!float.IsInfinity(min) && !float.IsInfinity(max)) && (ScopeSettings.ScopeType == ScopeType.ScopeType_LabScope))
 					{
 						// Need to save the current trigger and set the source to desired trace
 						// (Basically do a set trigger source temporarily).

@@ -152,6 +152,10 @@ namespace Dortatro.Scope.Data
                 verusReadFile.ScopeHardwareType = m_scopeDataPlaybackSource.ScopeHardwareType;
                 verusReadFile.ReadConfigurationData(filename);
                 Common.Library.ConfigurationSettings verusConfigurationSettings = verusReadFile.ConfigurationSettings;
+                if (verusConfigurationSettings == null || verusConfigurationSettings.ScopeSettings == null)
+                {
+                    return null;
+                }
 
                 GetVehicleInfo(verusReadFile.Header, ref m_year, ref m_make, ref m_model, ref m_description);
 
@@ -189,6 +193,10 @@ namespace Dortatro.Scope.Data
                 VerusReadFile verusReadFile = new VerusReadFile();
                 verusReadFile.ReadSingleFrameData(filename);
                 Common.Library.ConfigurationSettings verusConfigurationSettings = verusReadFile.ConfigurationSettings;
+                if (verusConfigurationSettings == null || verusConfigurationSettings.ScopeSettings == null)
+                {
+                    return null;
+                }
 
                 GetVehicleInfo(verusReadFile.Header, ref m_year, ref m_make, ref m_model, ref m_description);
 
@@ -570,9 +578,9 @@ namespace Dortatro.Scope.Data
                                     ref string description)
         {
             // Each value is taken from two characters after an equals sign, which skips the sign
-            // and an opening quote, up to the next quote. The values are appended to the strings
-            // passed in, so each field builds up across repeated reads instead of being replaced.
-            // A header of null throws here.
+            // and an opening quote, up to the next quote. The fields are cleared first, so each
+            // read replaces the values of the previous file. A header of null throws here.
+            year = make = model = null;
             int startIndex = header.IndexOf("=", 0);
             if (startIndex >= 0)
             {

@@ -7,7 +7,7 @@ namespace Dortatro.Scope.Presentation
     using System.Windows.Forms.VisualStyles;
     using Dortatro.Scope.Business.Interfaces;
     using Dortatro.Scope.Common.Library;
-    using Dortatro.Scope.Common.Library.Ignition;
+    using static Dortatro.Scope.Common.Library.Ignition;
 
     /// <summary>
     /// Selecting the firing order, used when the Cylinder Macro is selected

@@ -2210,7 +2210,7 @@ namespace Dortatro.Scope.Presentation
                     {
                         string breadcrumbString = BreadcrumbTrailManager.GetTrailString(Properties.Resources.FormTitle_LabScope, '►');
                         string make, model, year;
-                        scopeBusiness.GetVehicleInfo(out make, out model, out year);
+                        scopeBusiness.GetVehicleInfo(out year, out make, out model);
                         
                         string vehicleInfoString = Properties.Resources.NoActiveVehicle;
                         // Null parts become empty. If all three are empty, the "no active vehicle"

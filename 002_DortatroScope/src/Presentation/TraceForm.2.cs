@@ -567,6 +567,77 @@ namespace Dortatro.Scope.Presentation
         }
 
         /// <summary>
+        /// Calibrates the probe of the trace at list position index.
+        /// </summary>
+        private void CalibrateTraceProbe(int index)
+        {
+            if (settingsCommands != null && scopeSettings != null && scopeSettings.Traces != null && scopeSettings.Traces.Count > index)
+            {
+                settingsCommands.PerformTraceCalibration(scopeSettings.Traces[index].Id);
+            }
+        }
+
+        /// <summary>
+        /// Creates the peak detect and filter check boxes inside each trace's peak/filter group.
+        /// Runs once; later calls (SetupForm again after the probe dialog) keep the existing boxes.
+        /// </summary>
+        private void AddDynamicControls()
+        {
+            if (trace1PeakDetect != null)
+            {
+                return;
+            }
+            GroupBox[] groups = { trace1PeakFilterGroup, trace2PeakFilterGroup, trace3PeakFilterGroup, trace4PeakFilterGroup };
+            CheckBox[] boxes = new CheckBox[8];
+            for (int i = 0; i < 8; i++)
+            {
+                int trace = i / 2 + 1;
+                bool peak = (i % 2) == 0;
+                boxes[i] = new CheckBox();
+                boxes[i].Name = "trace" + trace + (peak ? "PeakDetect" : "Filter");
+                boxes[i].Tag = trace.ToString();
+                boxes[i].Text = peak ? Resources.TraceForm_PeakDetectText : Resources.TraceForm_FilterText;
+                boxes[i].Location = new Point(6, peak ? 14 : 34);
+                boxes[i].Size = new Size(100, 18);
+                boxes[i].Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+                boxes[i].Click += new EventHandler(this.CheckBoxClickHandler);
+                groups[trace - 1].Controls.Add(boxes[i]);
+            }
+            trace1PeakDetect = boxes[0];
+            trace1Filter = boxes[1];
+            trace2PeakDetect = boxes[2];
+            trace2Filter = boxes[3];
+            trace3PeakDetect = boxes[4];
+            trace3Filter = boxes[5];
+            trace4PeakDetect = boxes[6];
+            trace4Filter = boxes[7];
+        }
+
+        /// <summary>
+        /// Shows a trace's peak detect and filter state: checked when on, indeterminate when on
+        /// but not active at this sweep (Disabled; a click switches it Off), hidden when unsupported.
+        /// </summary>
+        private void ConfigurePeakDetectAndFilter(Trace trace, object peakDetect, object filter)
+        {
+            CheckBox peakBox = peakDetect as CheckBox;
+            CheckBox filterBox = filter as CheckBox;
+            if (peakBox != null)
+            {
+                peakBox.Visible = trace.IsSupportedPeakDetect;
+                peakBox.CheckState = trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.Off ? CheckState.Unchecked :
+                    (trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.Disabled ? CheckState.Indeterminate : CheckState.Checked);
+                peakBox.Enabled = trace.IsModifiablePeakDetect;
+            }
+            if (filterBox != null)
+            {
+                filterBox.Visible = trace.IsSupportedFilter;
+                filterBox.CheckState = trace.Filter.Value == TraceFilter.FilterStatus.On ? CheckState.Checked :
+                    (trace.Filter.Value == TraceFilter.FilterStatus.Disabled ? CheckState.Indeterminate : CheckState.Unchecked);
+                filterBox.Enabled = trace.IsModifiableFilter;
+            }
+        }
+
+        /// <summary>
         /// Handles any zero-line change.
         /// </summary>
         /// <param name="value">The new value for the zero-line.</param>

@@ -532,6 +532,59 @@ namespace Dortatro.Scope.Presentation
         }
       }
     }
+
+    private void SetFormColors()
+    {
+      if (colorSettings != null)
+      {
+        BackColor = colorSettings.FormBackColor;
+        ForeColor = colorSettings.FormForeColor;
+        SetControlColors(this);
+      }
+    }
+
+    /// <summary>
+    /// Gives the tab pages the tab colors and every button (back, exit, probe, scale, threshold...)
+    /// the button colors, walking the whole control tree.
+    /// </summary>
+    private void SetControlColors(Control parent)
+    {
+      foreach (Control control in parent.Controls)
+      {
+        if (control is TabPage)
+        {
+          control.BackColor = colorSettings.FormTabBackColor;
+          control.ForeColor = colorSettings.FormTabForeColor;
+        }
+        else if (control is Button)
+        {
+          control.BackColor = colorSettings.FormButtonBackColor;
+          control.ForeColor = colorSettings.FormButtonForeColor;
+          ((Button)control).UseVisualStyleBackColor = colorSettings.FormNotSelectedButtonUseVisualStyleBackColor;
+        }
+        SetControlColors(control);
+      }
+    }
+
+    /// <summary>
+    /// Clean up any resources being used; Disposed reads true afterwards.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing && (components != null))
+      {
+        components.Dispose();
+        Load -= OnFormLoad;
+        FormClosing -= OnFormClosing;
+        Resize -= OnFormResize;
+        Layout -= OnFormLayout;
+        MouseDown -= OnFormMouseDown;
+        MouseUp -= OnFormMouseUp;
+        MouseMove -= OnFormMouseMove;
+      }
+      base.Dispose(disposing);
+      disposed = true;
+    }
     #endregion Private Methods
 
     #region Public Properties

@@ -66,5 +66,7 @@ namespace Dortatro.Scope.Business.Interfaces
         event ShowAbout OnShowAbout;
         event CleanupWaveForm OnCleanupWaveForm;
         event ManualThresholdData OnManualThresholdData;
+        event ScopeSettingsChangeEvent OnScopeSettingsChangeEvent;
+        event LoadSettingsEvent OnLoadSettingsEvent;
     }
 }

@@ -32,7 +32,11 @@ namespace Dortatro.Scope.Common.Library
             [XmlEnum(Name = "C")]
             Coil=0,
             [XmlEnum(Name = "P")]
-            Plug
+            Plug,
+            /// <summary>
+            /// Name used for triggering on every firing (the coil), so it is the same value as Coil.
+            /// </summary>
+            Fire = Coil
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Dortatro.Scope.Common.Library
             Add(new TraceScale(20, TraceScale.Units.A, probeGain, probeOffset));
             Add(new TraceScale(40, TraceScale.Units.A, probeGain, probeOffset));
             Add(new TraceScale(60, TraceScale.Units.A, probeGain, probeOffset));
-            SelectedScale = this[20];
+            SelectedScale = this[20.0];
         }
     }
 }

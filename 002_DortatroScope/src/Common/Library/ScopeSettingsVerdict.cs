@@ -152,11 +152,11 @@ namespace Dortatro.Scope.Common.Library
 				{
 					case TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS:
 						EnableAllTraceProbeScales(traceProbe.Scales);
-						DisableTraceProbeScale(traceProbe.Scales[400]);
+						DisableTraceProbeScale(traceProbe.Scales[400.0]);
 						break;
 					case TraceProbe.TraceProbeType.PROBE_VACUUM_100:
 						EnableAllTraceProbeScales(traceProbe.Scales);
-						DisableTraceProbeScale(traceProbe.Scales[30]);
+						DisableTraceProbeScale(traceProbe.Scales[30.0]);
 						break;
 					default:
 						EnableAllTraceProbeScales(traceProbe.Scales);

@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Dortatro.Scope.Common.Library
 {
@@ -144,6 +145,166 @@ namespace Dortatro.Scope.Common.Library
          {
             this.DefaultSweep = this[this.Count - 1];
          }
+      }
+   }
+
+   /// <summary>
+   /// One time base. Timed sweeps are keyed by Seconds; ignition sweeps by Type, with Seconds 5 ms
+   /// or 10 ms. Name is computed from those, so it stays the lookup key after a reload.
+   /// </summary>
+   [Serializable]
+   public class Sweep
+   {
+      /// <summary>
+      /// Time, or one of the ignition display modes.
+      /// </summary>
+      public enum SweepType
+      {
+         Time,
+         Ignition_Parade_5ms, Ignition_Parade_10ms, Ignition_Cylinder_5ms, Ignition_Cylinder_10ms,
+         Ignition_Raster_5ms, Ignition_Raster_10ms, Ignition_Superimposed_5ms, Ignition_Superimposed_10ms
+      }
+
+      private bool m_isModifiableSweep = true;
+
+      /// <summary>
+      /// For XmlSerializer.
+      /// </summary>
+      public Sweep()
+      {
+      }
+
+      public Sweep(double seconds)
+      {
+         Seconds = seconds;
+      }
+
+      public Sweep(SweepType type)
+      {
+         Type = type;
+         Seconds = type.ToString().EndsWith("_5ms") ? 0.005 : 0.010;
+      }
+
+      public double Seconds { get; set; }
+      public SweepType Type { get; set; }
+      public uint NumberOfCylinders { get; set; }
+      public int MaxNumberOfEnabledTraces { get; set; }
+      public int MaxNumberOfFilters { get; set; }
+      public int MaxNumberOfPeakDetects { get; set; }
+      public int MaxNumberOfPeakDetectsAndFilters { get; set; }
+      public bool IsPeakDetectAndFilterExclusive { get; set; }
+      /// <summary>Offered on the current hardware.</summary>
+      public bool IsSupportedSweep { get; set; }
+
+      /// <summary>False in playback.</summary>
+      [XmlIgnore]
+      public bool IsModifiableSweep
+      {
+         get { return m_isModifiableSweep; }
+         internal set { m_isModifiableSweep = value; }
+      }
+
+      /// <summary>
+      /// E.g. "50 µs", "10 ms", "1 min"; ignition sweeps put the mode first, e.g. "Parade 5 ms".
+      /// </summary>
+      public string Name
+      {
+         get
+         {
+            string units;
+            string name = TraceScale.Number(Seconds / UnitSeconds(out units)) + " " + units;
+            if (IsIgnitionParadeSweep()) return Properties.Resources.SweepParade + " " + name;
+            if (IsIgnitionCylinderSweep()) return Properties.Resources.SweepCylinder + " " + name;
+            if (IsIgnitionRasterSweep()) return Properties.Resources.SweepRaster + " " + name;
+            if (IsIgnitionSuperimposedSweep()) return Properties.Resources.SweepSuperimposed + " " + name;
+            return name;
+         }
+      }
+
+      /// <summary>The time unit of labels, cursor values and trigger delay.</summary>
+      public string Units
+      {
+         get
+         {
+            string units;
+            UnitSeconds(out units);
+            return units;
+         }
+      }
+
+      public bool IsIgnitionSweep()
+      {
+         return Type != SweepType.Time;
+      }
+
+      public bool IsIgnitionParadeSweep()
+      {
+         return Type == SweepType.Ignition_Parade_5ms || Type == SweepType.Ignition_Parade_10ms;
+      }
+
+      public bool IsIgnitionCylinderSweep()
+      {
+         return Type == SweepType.Ignition_Cylinder_5ms || Type == SweepType.Ignition_Cylinder_10ms;
+      }
+
+      public bool IsIgnitionRasterSweep()
+      {
+         return Type == SweepType.Ignition_Raster_5ms || Type == SweepType.Ignition_Raster_10ms;
+      }
+
+      public bool IsIgnitionSuperimposedSweep()
+      {
+         return Type == SweepType.Ignition_Superimposed_5ms || Type == SweepType.Ignition_Superimposed_10ms;
+      }
+
+      /// <summary>
+      /// A time in Units; the compression of the zoom stretches it (compression 2 shows 0.01 s as
+      /// 0.02 s).
+      /// </summary>
+      public string FormatCursorPosition(double seconds, double compression)
+      {
+         string units;
+         return (seconds * compression / UnitSeconds(out units)).ToString("F2");
+      }
+
+      /// <summary>The trigger delay, formatted like a cursor position.</summary>
+      public string FormatTriggerDelay(double seconds, double compression)
+      {
+         return FormatCursorPosition(seconds, compression);
+      }
+
+      /// <summary>
+      /// numberOfDivisions + 1 labels, from 0 to the (compressed) sweep time, in Units.
+      /// </summary>
+      public string[] CreateSweepLabels(int numberOfDivisions, double compression)
+      {
+         string units;
+         double unitSeconds = UnitSeconds(out units);
+         string[] labels = new string[numberOfDivisions + 1];
+         for (int i = 0; i < labels.Length; i++)
+         {
+            labels[i] = TraceScale.Number(i * Seconds * compression / numberOfDivisions / unitSeconds);
+         }
+         return labels;
+      }
+
+      public override string ToString()
+      {
+         return Name;
+      }
+
+      /// <summary>
+      /// The largest time unit not longer than the sweep; returns its length in seconds.
+      /// </summary>
+      private double UnitSeconds(out string units)
+      {
+         double seconds = Math.Abs(Seconds) * 1.000001;
+         if (seconds >= 3600) { units = Properties.Resources.SweepHours; return 3600; }
+         if (seconds >= 60) { units = Properties.Resources.SweepMinutes; return 60; }
+         if (seconds >= 1) { units = Properties.Resources.SweepSeconds; return 1; }
+         if (seconds >= 0.001) { units = Properties.Resources.SweepMilliseconds; return 0.001; }
+         units = Properties.Resources.SweepMicroseconds;
+         return 0.000001;
       }
    }
 }

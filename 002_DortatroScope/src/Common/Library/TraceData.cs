@@ -149,6 +149,22 @@ namespace Dortatro.Scope.Common.Library
 		private FilterStatus m_status;
 
 		/// <summary>
+		/// Another spelling of Off used by some callers.
+		/// </summary>
+		public static class FilterType
+		{
+			public const FilterStatus Filter_Off = FilterStatus.Off;
+		}
+
+		/// <summary>
+		/// The filter is the 50 Hz bandwidth filter; another spelling of On.
+		/// </summary>
+		public static class TraceFilterType
+		{
+			public const FilterStatus Filter_Bandwidth50Hz = FilterStatus.On;
+		}
+
+		/// <summary>
 		/// Default constructor
 		/// </summary>
 		public TraceFilter()
@@ -264,6 +280,11 @@ namespace Dortatro.Scope.Common.Library
 		/// Equality, hashing and ordering use only the number, never the text from ToString.
 		/// </summary>
 		private int m_id;
+
+		/// <summary>
+		/// Trace numbers, for case labels on Value.
+		/// </summary>
+		public const int ID_1 = 1, ID_2 = 2, ID_3 = 3, ID_4 = 4;
 
 		/// <summary>
 		/// Default constructor
@@ -808,8 +829,21 @@ namespace Dortatro.Scope.Common.Library
 			/// currently off
 			/// </summary>
 			[System.Xml.Serialization.XmlEnum(Name = "Off")]
-			Off
+			Off,
+			/// <summary>
+			/// min/max capture, another name for On; never written to a file
+			/// </summary>
+			[System.Xml.Serialization.XmlIgnore]
+			MinMax = On
 		};
+
+		/// <summary>
+		/// Another spelling of Off used by some callers.
+		/// </summary>
+		public static class PeakDetectType
+		{
+			public const PeakDetectStatus PeakDetect_Off = PeakDetectStatus.Off;
+		}
 
 		/// <summary>
 		/// Saved XML stores this as "On", "D" or "Off" through the XmlEnum names, so renaming those

@@ -113,6 +113,14 @@ namespace Dortatro.Scope.Common.Library
             Down
         }
 
+        /// <summary>
+        /// Another spelling of the positive slope used by some callers.
+        /// </summary>
+        public static class TriggerSlopeType
+        {
+            public const SlopeType Slope_Positive = SlopeType.Up;
+        }
+
         private SlopeType slope;
 
         #endregion

@@ -112,6 +112,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
         public enum DmmMode : ushort
         {
             Volts = 0x0000,
+            OhmsNone = Volts,
             Ohms = 0x0001,
             Diode = 0x0002
         }
@@ -177,6 +178,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
             /// adds.
             /// </summary>
             Volts = 0x0000,
+            OhmsNone = Volts,
             Ohms50 = 0x0004,
             Ohms1k = 0x0008,
             Ohms10k = 0x0010,
@@ -191,6 +193,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
         public enum DspOhmsScaleM5 : ushort
         {
             Volts = 0x0000,
+            OhmsNone = Volts,
             Ohms40 = 0x0004,
             Ohms400 = 0x0008,
             Ohms4k = 0x0010,

@@ -145,6 +145,28 @@ namespace Dortatro.Scope.Hardware.Dortatro
 			return;
 		}
 
+        /// <summary>
+        /// Looks up the scope device of the current hardware type and its OUT (0x02), IN (0x86) and
+        /// DSP interrupt (0x81) endpoints. Returns false when the device or an endpoint is missing.
+        /// </summary>
+        internal static bool AssignEndPoints()
+        {
+            ushort productId = m_scopeHardwareType == ScopeHardwareType.ScopeHardwareType_LSPI ? m_lpsiProductId
+                : m_scopeHardwareType == ScopeHardwareType.ScopeHardwareType_M4 ? m_m4ProductId : m_m5ProductId;
+            m_ezScopeDev = m_usbDevices[m_vendorId, productId] as CyUSBDevice;
+            if (m_ezScopeDev == null)
+            {
+                m_inEndpoint = null;
+                m_outEndpoint = null;
+                m_dspInterruptEndpoint = null;
+                return false;
+            }
+            m_outEndpoint = m_ezScopeDev.EndPointOf(m_outEndpointNumber);
+            m_inEndpoint = m_ezScopeDev.EndPointOf(m_inEndpointNumber);
+            m_dspInterruptEndpoint = m_ezScopeDev.EndPointOf(m_dspInterruptEndpointNumber) as CyBulkEndPoint;
+            return m_outEndpoint != null && m_inEndpoint != null && m_dspInterruptEndpoint != null;
+        }
+
 		/// <summary>
 		/// Clear the end points in preparation for device unplug. 
         /// NOTE: disposes the device, so m_ezScopeDev is no longer valid.

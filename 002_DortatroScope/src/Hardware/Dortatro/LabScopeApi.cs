@@ -100,6 +100,8 @@ namespace Dortatro.Scope.Hardware.Dortatro
         {
             Flag_Peak = 0x0100, // Adc peak capture flag
             Flag_Filter = 0x0400, // Adc filter capture flag
+            PeakDetect = Flag_Peak,
+            Filter = Flag_Filter,
 
             Yellow = 0x0000,
             Green = 0x0020,
@@ -938,6 +940,8 @@ namespace Dortatro.Scope.Hardware.Dortatro
             DriverChannelProbeTypeDspShuntAmps,
             DriverChannelProbeTypeTestLeadDcAve,
             DriverChannelProbeTypeTestLeadRms,
+            DriverChannelDMM_OHMS = DriverMultimeterProbeTypeOhms,
+            DriverChannelDMM_DIODE = DriverMultimeterProbeTypeDiodeContinuity,
         }
         #endregion
 

@@ -1,8 +1,8 @@
 namespace Dortatro.Scope.Hardware.Dortatro
 {
     using System;
-    using Dortatro.Scope.Common.Library;
-    using Dortatro.Scope.Data.Interfaces;
+    using global::Dortatro.Scope.Common.Library;
+    using global::Dortatro.Scope.Data.Interfaces;
 
     /// <summary>
     /// LSPIWaveformBuffer is to hide all the details of LSPI bulk memory reads and the various firmware modes.

@@ -1,7 +1,7 @@
 namespace Dortatro.Scope.Hardware.Dortatro
 {
     using System;
-    using Dortatro.Scope.Common.Library;
+    using global::Dortatro.Scope.Common.Library;
 
     /// <summary>
     /// The class to handle the threshold sends

@@ -2,8 +2,8 @@ namespace Dortatro.Scope.Hardware.Dortatro
 {
     using System;
     using System.Collections.Generic;
-    using Dortatro.Scope.Data.Interfaces;
-    using Dortatro.Scope.Common.Library;
+    using global::Dortatro.Scope.Data.Interfaces;
+    using global::Dortatro.Scope.Common.Library;
 
     /// <summary>
     /// Class pertaining to an Ohms Calibration instance

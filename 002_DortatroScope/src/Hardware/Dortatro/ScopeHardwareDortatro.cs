@@ -2506,7 +2506,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
              double sweepTimeInMS = this.m_scopeSettingsValidation.EnumeratedSweepTime * 1000;
              uint sweepTimeCalculatedTimeout = (uint)sweepTimeInMS;
 
-             uint autoTimeMinusUIElapsedTime = this.m_scopeSettingsValidation.Trig_auto_delay / 10; // trig delay = 10, times this by 10 to get actualy millis
+             uint autoTimeMinusUIElapsedTime = this.m_scopeSettingsValidation.Trig_auto_delay / 10u; // trig delay = 10, times this by 10 to get actualy millis
              uint uiExecutionPrecision = 100;
              uint extraWaitTime = autoTimeMinusUIElapsedTime + uiExecutionPrecision;
 
@@ -3716,7 +3716,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
                            }
                         }
                      }
-                     else if (m_scopeSettingsValidation.ScopeType == ScopeType.ScopeType_Oscilloscope ||
+                     else if (m_scopeSettingsValidation.ScopeType == ScopeType.ScopeType_LabScope ||
                          m_scopeSettingsValidation.ScopeType == ScopeType.ScopeType_GraphingMeter ||
                          m_scopeSettingsValidation.ScopeType == ScopeType.ScopeType_DigitalMeter)
                      {
@@ -3873,7 +3873,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
         ScopeSettings tempScopeSettings = new ScopeSettings(this.m_scopeSettings);
         Trace tempTraceData = tempScopeSettings.Traces[traceId];
         tempTraceData.Probe = tempScopeSettings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
-        tempTraceData.Scale = tempTraceData.Probe.Scales[50];
+        tempTraceData.Scale = tempTraceData.Probe.Scales[50.0];
         tempTraceData.Coupling.Value = TraceCoupling.TraceCouplingType.Coupling_DC;
         tempTraceData.PeakDetect.Value = TracePeakDetect.PeakDetectStatus.On;
         tempTraceData.ThresholdValue1.Value = 0.0f;
@@ -3951,7 +3951,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
          ScopeSettings tempScopeSettings = new ScopeSettings(this.m_scopeSettings);
          Trace tempTraceData = tempScopeSettings.Traces[traceId];
          tempTraceData.Probe = tempScopeSettings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
-         tempTraceData.Scale = tempTraceData.Probe.Scales[50];
+         tempTraceData.Scale = tempTraceData.Probe.Scales[50.0];
          tempTraceData.Coupling.Value = TraceCoupling.TraceCouplingType.Coupling_DC;
          tempTraceData.PeakDetect.Value = TracePeakDetect.PeakDetectStatus.On;
          tempTraceData.ThresholdValue1.Value = 0.0f;
@@ -4064,7 +4064,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
             m_scopeSettings.Traces[traceId].Enabled.Value = true;
 
             //Configure sweep and trigger settings specific to the scope type so that the data will be correct
-            if (m_scopeSettings.ScopeType == ScopeType.ScopeType_Oscilloscope)
+            if (m_scopeSettings.ScopeType == ScopeType.ScopeType_LabScope)
             {
                m_scopeSettings.Sweep = this.m_scopeSettings.Sweeps[0.5];
             }

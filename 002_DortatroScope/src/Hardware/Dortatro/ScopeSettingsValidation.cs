@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Reflection;
 
 using Dortatro.Scope.Common.Library;
+using Trace = Dortatro.Scope.Common.Library.Trace;
+using TraceFilter = Dortatro.Scope.Common.Library.TraceFilter;
 
 /// <summary>
 /// The ScopeSettingsValidation class validates the ScopeSettings input to the constructor and

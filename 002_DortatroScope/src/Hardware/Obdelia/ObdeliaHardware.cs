@@ -830,7 +830,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                     // m_obdeliaSettings as it was.
                     if (m_commands.StopRecording() != 0)
                     {
-                        throw new Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
+                        throw new global::Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
                     }
                 }
 

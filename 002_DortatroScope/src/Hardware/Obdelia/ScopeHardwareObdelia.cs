@@ -10,8 +10,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
     /// objects, so their events are raised from this instance.
     /// </summary>
     public class ScopeHardwareObdelia :
-                Dortatro.Scope.Hardware.Interface.IScopeHardware,
-                Dortatro.Scope.Data.Interfaces.IScopeDataPlayback,
+                global::Dortatro.Scope.Hardware.Interface.IScopeHardware,
+                global::Dortatro.Scope.Data.Interfaces.IScopeDataPlayback,
                 ICallbacks,
                 DortaTro.Interfaces.PeripheralManager.IPeripheralReprogramming5,
                 DortaTro.Interfaces.PeripheralManager.IPeripheralCommunication2
@@ -69,99 +69,99 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// and the WaveformBufferList setter reads it without a null check. Those calls therefore
         /// need a settings-change event to have arrived first.
         /// </summary>
-        private Dortatro.Scope.Common.Library.ScopeSettings m_scopeSettings = null;
+        private global::Dortatro.Scope.Common.Library.ScopeSettings m_scopeSettings = null;
 
         #region Callbacks
 
         /// <summary>
         /// IScopeHardware.OnUpdateWaveformValues
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.UpdateWaveformValues OnUpdateWaveformValues;
+        public event global::Dortatro.Scope.Hardware.Interface.UpdateWaveformValues OnUpdateWaveformValues;
 
         /// <summary>
         /// IScopeHardware.OnUpdateDigitalValues
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.UpdateDigitalValues OnUpdateDigitalValues;
+        public event global::Dortatro.Scope.Hardware.Interface.UpdateDigitalValues OnUpdateDigitalValues;
 
         /// <summary>
         /// IScopeHardware.OnUpdateRpmValues
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.UpdateRpmValues OnUpdateRpmValues;
+        public event global::Dortatro.Scope.Hardware.Interface.UpdateRpmValues OnUpdateRpmValues;
 
         /// <summary>
         /// IScopeHardware.OnUpdateIgnitionDigitalValues
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.UpdateIgnitionDigitalValues OnUpdateIgnitionDigitalValues;
+        public event global::Dortatro.Scope.Hardware.Interface.UpdateIgnitionDigitalValues OnUpdateIgnitionDigitalValues;
 
         /// <summary>
         /// IScopeHardware.OnOpenHardware
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.OpenHardware OnOpenHardware;
+        public event global::Dortatro.Scope.Hardware.Interface.OpenHardware OnOpenHardware;
 
         /// <summary>
         /// IScopeHardware.OnCloseHardware
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.CloseHardware OnCloseHardware;
+        public event global::Dortatro.Scope.Hardware.Interface.CloseHardware OnCloseHardware;
 
         /// <summary>
         /// IScopeHardware.OnStartRecording
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.StartRecording OnStartRecording;
+        public event global::Dortatro.Scope.Hardware.Interface.StartRecording OnStartRecording;
 
         /// <summary>
         /// IScopeHardware.OnStopRecording
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.StopRecording OnStopRecording;
+        public event global::Dortatro.Scope.Hardware.Interface.StopRecording OnStopRecording;
 
         /// <summary>
         /// IScopeHardware.OnStartManualSnapshot
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.StartManualSnapshot OnStartManualSnapshot;
+        public event global::Dortatro.Scope.Hardware.Interface.StartManualSnapshot OnStartManualSnapshot;
 
         /// <summary>
         /// IScopeHardware.OnEndManualSnapshot;
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.EndManualSnapshot OnEndManualSnapshot;
+        public event global::Dortatro.Scope.Hardware.Interface.EndManualSnapshot OnEndManualSnapshot;
 
         /// <summary>
         /// IScopeHardware.OnAbortManualSnapshot;
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.AbortManualSnapshot OnAbortManualSnapshot;
+        public event global::Dortatro.Scope.Hardware.Interface.AbortManualSnapshot OnAbortManualSnapshot;
 
         /// <summary>
         /// IScopeHardware.OnStartManualThreshold;
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.StartManualThreshold OnStartManualThreshold;
+        public event global::Dortatro.Scope.Hardware.Interface.StartManualThreshold OnStartManualThreshold;
 
         /// <summary>
         /// IScopeHardware.OnStopManualThreshold;
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.StopManualThreshold OnStopManualThreshold;
+        public event global::Dortatro.Scope.Hardware.Interface.StopManualThreshold OnStopManualThreshold;
 
         /// <summary>
         /// IScopeHardware.OnManualThresholdData;
         /// </summary>
-        public event Dortatro.Scope.Common.Library.ManualThresholdData OnManualThresholdData;
+        public event global::Dortatro.Scope.Common.Library.ManualThresholdData OnManualThresholdData;
 
         /// <summary>
         /// IScopeHardware.OnProbeCalibrationUpdate;
         /// </summary>
-        public event Dortatro.Scope.Hardware.Interface.ProbeCalibrationUpdate OnProbeCalibrationUpdate;
+        public event global::Dortatro.Scope.Hardware.Interface.ProbeCalibrationUpdate OnProbeCalibrationUpdate;
 
         /// <summary>
         /// IScopeDataPlayback.OnStartPlaying;
         /// </summary>
-        public event Dortatro.Scope.Data.Interfaces.StartPlaying OnStartPlaying;
+        public event global::Dortatro.Scope.Data.Interfaces.StartPlaying OnStartPlaying;
 
         /// <summary>
         /// IScopeDataPlayback.OnStopPlaying;
         /// </summary>
-        public event Dortatro.Scope.Data.Interfaces.StopPlaying OnStopPlaying;
+        public event global::Dortatro.Scope.Data.Interfaces.StopPlaying OnStopPlaying;
 
         /// <summary>
         /// IScopeDataPlayback.OnUpdateBufferValues;
         /// </summary>
-        public event Dortatro.Scope.Data.Interfaces.UpdateBufferValues OnUpdateBufferValues;
+        public event global::Dortatro.Scope.Data.Interfaces.UpdateBufferValues OnUpdateBufferValues;
 
         /// <summary>
         /// IPeripheralReprogramming.OnPeripheralReprogrammingStatus
@@ -185,7 +185,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// Passed on to the settings factory. The ScopeHardwareType property does not read this
         /// value; it always returns the M2 type.
         /// </summary>
-        private Dortatro.Scope.Common.Library.ScopeHardwareType m_scopeHardwareType;
+        private global::Dortatro.Scope.Common.Library.ScopeHardwareType m_scopeHardwareType;
         /// <summary>
         /// Sent as the device name in every communication-state event.
         /// </summary>
@@ -201,7 +201,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// Constructor
         /// </summary>
-        public ScopeHardwareObdelia(Dortatro.Scope.Common.Library.ScopeHardwareType scopeHardwareType, string scopeDeviceName)
+        public ScopeHardwareObdelia(global::Dortatro.Scope.Common.Library.ScopeHardwareType scopeHardwareType, string scopeDeviceName)
         {
             // Wire every helper to this instance and to the one shared hardware object before
             // anything can raise a callback.
@@ -230,7 +230,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// ScopeBusiness.OnScopeSettingsChangeEventHandler
         /// </summary>
-        public void ScopeBusiness_OnScopeSettingsChangeEvent(object scopeGraphBusiness, Dortatro.Scope.Common.Library.ScopeSettingsChangeEventArgs eventArgs)
+        public void ScopeBusiness_OnScopeSettingsChangeEvent(object scopeGraphBusiness, global::Dortatro.Scope.Common.Library.ScopeSettingsChangeEventArgs eventArgs)
         {
             // An empty new-settings event is ignored, and the current settings stay as they are.
             if (null == eventArgs.NewScopeSettings)
@@ -325,7 +325,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
 
                     if (m_hardware.IsRecording)
                     {
-                        CallbackUpdateWaveforms(new Dortatro.Scope.Common.Library.WaveformUpdateEventArgs());
+                        CallbackUpdateWaveforms(new global::Dortatro.Scope.Common.Library.WaveformUpdateEventArgs());
                     }
 
                 }
@@ -391,11 +391,11 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.BufferPosition.
         /// </summary>
-        public Dortatro.Scope.Common.Library.BufferPosition BufferPosition
+        public global::Dortatro.Scope.Common.Library.BufferPosition BufferPosition
         {
             get
             {
-                Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new Dortatro.Scope.Common.Library.BufferPosition(0);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new global::Dortatro.Scope.Common.Library.BufferPosition(0);
 
                 // A playback buffer takes priority over the live hardware for both get and set.
                 if (null != m_bufferedDataList)
@@ -425,11 +425,11 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.FrameSize.
         /// </summary>
-        public Dortatro.Scope.Common.Library.BufferPosition FrameSize
+        public global::Dortatro.Scope.Common.Library.BufferPosition FrameSize
         {
             get
             {
-                Dortatro.Scope.Common.Library.BufferPosition frameSize = new Dortatro.Scope.Common.Library.BufferPosition(0);
+                global::Dortatro.Scope.Common.Library.BufferPosition frameSize = new global::Dortatro.Scope.Common.Library.BufferPosition(0);
 
                 if (null != m_hardware)
                 {
@@ -450,11 +450,11 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.BufferSize
         /// </summary>
-        public Dortatro.Scope.Common.Library.BufferPosition BufferSize
+        public global::Dortatro.Scope.Common.Library.BufferPosition BufferSize
         {
             get
             {
-                Dortatro.Scope.Common.Library.BufferPosition bufferSize = new Dortatro.Scope.Common.Library.BufferPosition(0);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferSize = new global::Dortatro.Scope.Common.Library.BufferPosition(0);
 
                 // In playback the size is the buffer's size; live, it is the count of points
                 // stored on the hardware.
@@ -475,18 +475,18 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.ScopeHardwareType
         /// </summary>
-        public Dortatro.Scope.Common.Library.ScopeHardwareType ScopeHardwareType
+        public global::Dortatro.Scope.Common.Library.ScopeHardwareType ScopeHardwareType
         {
             get
             {
-                return Dortatro.Scope.Common.Library.ScopeHardwareType.ScopeHardwareType_OBDELIA_M2;
+                return global::Dortatro.Scope.Common.Library.ScopeHardwareType.ScopeHardwareType_OBDELIA_M2;
             }
         }
 
         /// <summary>
         /// IScopeHardware.WaveformBuffer
         /// </summary>
-        public Dortatro.Scope.Common.Library.WaveformBufferList WaveformBufferList
+        public global::Dortatro.Scope.Common.Library.WaveformBufferList WaveformBufferList
         {
             set
             {
@@ -594,16 +594,16 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.Open.
         /// </summary>
-        public Dortatro.Scope.Hardware.Interface.OpenStatus Open(Dortatro.Scope.Common.Library.ScopeInstanceType instanceType)
+        public global::Dortatro.Scope.Hardware.Interface.OpenStatus Open(global::Dortatro.Scope.Common.Library.ScopeInstanceType instanceType)
         {
             // Open state is counted once for two users, the lab scope and the component tester.
             // The device is physically opened only when neither of them holds it.
-            Dortatro.Scope.Hardware.Interface.OpenStatus openStatus = Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
+            global::Dortatro.Scope.Hardware.Interface.OpenStatus openStatus = global::Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
 
             // While recording or playing, Open never touches the device; it reports InUse.
             if (IsRecording() || IsPlaying())
             {
-                return Dortatro.Scope.Hardware.Interface.OpenStatus.InUse;
+                return global::Dortatro.Scope.Hardware.Interface.OpenStatus.InUse;
             }
 
             // With communication down, both open flags are cleared so the device is opened again,
@@ -620,9 +620,9 @@ namespace Dortatro.Scope.Hardware.Obdelia
             {
                 // The heartbeat is started on every path that reaches the device, whether it
                 // opened or failed. The heartbeat is what can bring communication back.
-                openStatus = m_hardware.Open() ? Dortatro.Scope.Hardware.Interface.OpenStatus.Open : Dortatro.Scope.Hardware.Interface.OpenStatus.ScopeError;
+                openStatus = m_hardware.Open() ? global::Dortatro.Scope.Hardware.Interface.OpenStatus.Open : global::Dortatro.Scope.Hardware.Interface.OpenStatus.ScopeError;
 
-                if (openStatus == Dortatro.Scope.Hardware.Interface.OpenStatus.Open)
+                if (openStatus == global::Dortatro.Scope.Hardware.Interface.OpenStatus.Open)
                 {
                     m_threads.StartHeartbeat();
                 }
@@ -633,7 +633,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                     if (!m_communicationOK)
                     {
                         m_threads.StartHeartbeat();
-                        return Dortatro.Scope.Hardware.Interface.OpenStatus.OpenNoComm;
+                        return global::Dortatro.Scope.Hardware.Interface.OpenStatus.OpenNoComm;
                     }
                     else
                     {
@@ -642,7 +642,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                         // as open.
                         m_attemptedScopeOpen = true;
                         m_threads.StartHeartbeat();
-                        return Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
+                        return global::Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
                     }
                 }
             }
@@ -650,7 +650,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             {
                 // Already held by the other instance, so this one is counted in without reopening
                 // the device.
-                openStatus = Dortatro.Scope.Hardware.Interface.OpenStatus.Open;
+                openStatus = global::Dortatro.Scope.Hardware.Interface.OpenStatus.Open;
                 m_threads.StartHeartbeat();
             }
             
@@ -658,23 +658,23 @@ namespace Dortatro.Scope.Hardware.Obdelia
             // NoHardware after the device may already have been opened and the heartbeat started.
             switch (instanceType)
             {
-                case Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_Labscope:
+                case global::Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_Labscope:
                     m_isScopeOpen = true;
                     m_attemptedScopeOpen = false;
                     break;
-                case Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_ComponentTestScope:
+                case global::Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_ComponentTestScope:
                     m_isComponentTestOpen = true;
                     // A component-tester open records an attempt so its Close can hand ownership
                     // to the lab scope.
                     m_attemptedScopeOpen = true;
                     break;
                 default:
-                    return Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
+                    return global::Dortatro.Scope.Hardware.Interface.OpenStatus.NoHardware;
             }
 		  
             if (null != OnOpenHardware)
             {
-                Dortatro.Scope.Common.Library.ScopeInstanceEventArgs eventArgs = new Dortatro.Scope.Common.Library.ScopeInstanceEventArgs(instanceType);
+                global::Dortatro.Scope.Common.Library.ScopeInstanceEventArgs eventArgs = new global::Dortatro.Scope.Common.Library.ScopeInstanceEventArgs(instanceType);
                 OnOpenHardware(this, eventArgs);
             }
 
@@ -684,7 +684,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.Close.
         /// </summary>
-        public void Close(Dortatro.Scope.Common.Library.ScopeInstanceType instanceType, bool powerOff)
+        public void Close(global::Dortatro.Scope.Common.Library.ScopeInstanceType instanceType, bool powerOff)
         {
             // While recording, Close does nothing at all: no flag changes, no event.
             if (IsRecording())
@@ -699,10 +699,10 @@ namespace Dortatro.Scope.Hardware.Obdelia
 
             switch (instanceType)
             {
-                case Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_Labscope:
+                case global::Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_Labscope:
                     m_isScopeOpen = false;
                     break;
-                case Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_ComponentTestScope:
+                case global::Dortatro.Scope.Common.Library.ScopeInstanceType.ScopeInstanceType_ComponentTestScope:
                     m_isComponentTestOpen = false;
                     // Closing the component tester after an attempted lab scope open makes the lab
                     // scope count as open. The device is then kept open.
@@ -735,7 +735,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             // open.
             if (null != OnCloseHardware)
             {
-                OnCloseHardware(this, new Dortatro.Scope.Common.Library.ScopeInstanceEventArgs(instanceType));
+                OnCloseHardware(this, new global::Dortatro.Scope.Common.Library.ScopeInstanceEventArgs(instanceType));
             }
         }
 
@@ -794,7 +794,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 {
                     m_isScopeOpen = false;
                     m_isComponentTestOpen = false;
-                    throw new  Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
+                    throw new  global::Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
                 }
 
                 if (!IsRecording())
@@ -958,16 +958,16 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// DoAutomaticThreshold
         /// </summary>
-        public void DoAutomaticThreshold(Dortatro.Scope.Common.Library.TraceId traceId, 
-                                        out Dortatro.Scope.Common.Library.ThresholdValue value1, 
-                                        out Dortatro.Scope.Common.Library.ThresholdValue value2, 
-                                        out Dortatro.Scope.Common.Library.ThresholdSlope slope)
+        public void DoAutomaticThreshold(global::Dortatro.Scope.Common.Library.TraceId traceId, 
+                                        out global::Dortatro.Scope.Common.Library.ThresholdValue value1, 
+                                        out global::Dortatro.Scope.Common.Library.ThresholdValue value2, 
+                                        out global::Dortatro.Scope.Common.Library.ThresholdSlope slope)
         {
             // Start from the trace's current thresholds. A non-injector probe always gets a
             // midpoint below. An injector probe whose swing is 0.5 or less keeps these values.
-            value1 = new Dortatro.Scope.Common.Library.ThresholdValue();
-            value2 = new Dortatro.Scope.Common.Library.ThresholdValue() ;
-            slope = new Dortatro.Scope.Common.Library.ThresholdSlope();
+            value1 = new global::Dortatro.Scope.Common.Library.ThresholdValue();
+            value2 = new global::Dortatro.Scope.Common.Library.ThresholdValue() ;
+            slope = new global::Dortatro.Scope.Common.Library.ThresholdSlope();
 
             value1.Value = m_scopeSettings.Traces[traceId].ThresholdValue1.Value;
             value2.Value = m_scopeSettings.Traces[traceId].ThresholdValue2.Value;
@@ -985,19 +985,19 @@ namespace Dortatro.Scope.Hardware.Obdelia
             int channelIndex = traceId.Value == 1 ? 0 : 1; 
             // A copy of the settings is changed, so m_scopeSettings stays untouched and can be
             // restored afterwards.
-            Dortatro.Scope.Common.Library.ScopeSettings settings = new Dortatro.Scope.Common.Library.ScopeSettings(m_scopeSettings);
+            global::Dortatro.Scope.Common.Library.ScopeSettings settings = new global::Dortatro.Scope.Common.Library.ScopeSettings(m_scopeSettings);
 
-            Dortatro.Scope.Common.Library.Trace trace = settings.Traces[traceId];
+            global::Dortatro.Scope.Common.Library.Trace trace = settings.Traces[traceId];
             // Measure with the plain volts probe at scale 50, DC, peak detect on and no filter, so
             // the raw min and max can be compared across probe types.
-            trace.Probe = settings.Probes[Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
-            trace.Scale = trace.Probe.Scales[50];
-            trace.Coupling.Value = Dortatro.Scope.Common.Library.TraceCoupling.TraceCouplingType.Coupling_DC;
-            trace.PeakDetect.Value = Dortatro.Scope.Common.Library.TracePeakDetect.PeakDetectStatus.On;
+            trace.Probe = settings.Probes[global::Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
+            trace.Scale = trace.Probe.Scales[50.0];
+            trace.Coupling.Value = global::Dortatro.Scope.Common.Library.TraceCoupling.TraceCouplingType.Coupling_DC;
+            trace.PeakDetect.Value = global::Dortatro.Scope.Common.Library.TracePeakDetect.PeakDetectStatus.On;
             trace.ThresholdValue1.Value = 0;
             trace.ThresholdValue2.Value = 0;
-            trace.ThresholdSlope.Slope = Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
-            trace.Filter.Value = Dortatro.Scope.Common.Library.TraceFilter.FilterStatus.Disabled;
+            trace.ThresholdSlope.Slope = global::Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
+            trace.Filter.Value = global::Dortatro.Scope.Common.Library.TraceFilter.FilterStatus.Disabled;
 
             // Clear min/max so the reading covers only this measurement window.
             ResetDigitalMinMaxValues();
@@ -1013,17 +1013,17 @@ namespace Dortatro.Scope.Hardware.Obdelia
 
             bool updateDigital = true;
             bool updateWaveform = false; 
-            Dortatro.Scope.Common.Library.WaveformList waveformList;
+            global::Dortatro.Scope.Common.Library.WaveformList waveformList;
             // Only the digital min/max is needed here, not waveform data.
             m_hardware.GetWaveforms(updateDigital, updateWaveform, out waveformList);
 
-            Dortatro.Scope.Common.Library.DigitalValueList digitalValues;
+            global::Dortatro.Scope.Common.Library.DigitalValueList digitalValues;
             m_hardware.GetDigitalValues(out digitalValues);
 
 
             m_hardware.StopRecording();
 
-            if (m_scopeSettings.Traces[traceId].Probe.Type == Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_INJECTOR_PULSE_WIDTH)
+            if (m_scopeSettings.Traces[traceId].Probe.Type == global::Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_INJECTOR_PULSE_WIDTH)
             {
                 // An injector swing of more than 0.5 counts as a valid signal. A minimum below -8
                 // gets thresholds 5/-8 with a rising slope; otherwise it gets 5/25 with a falling
@@ -1034,13 +1034,13 @@ namespace Dortatro.Scope.Hardware.Obdelia
                     {
                         value1.Value = 5;
                         value2.Value = -8;
-                        slope.Slope = Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Up;
+                        slope.Slope = global::Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Up;
                     }
                     else
                     {
                         value1.Value = 5;
                         value2.Value = 25;
-                        slope.Slope = Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
+                        slope.Slope = global::Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
 
                     }
                 }
@@ -1051,7 +1051,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 // + 12/2 = 7.
                 value1.Value = digitalValues[channelIndex].Min + ((digitalValues[channelIndex].Max - digitalValues[channelIndex].Min) / 2);
                 value2.Value = 0;
-                slope.Slope = Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
+                slope.Slope = global::Dortatro.Scope.Common.Library.ThresholdSlope.ThresholdSlopeType.Down;
             }
 
             // Put the user's settings back on the hardware before any restart.
@@ -1068,7 +1068,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.StartManualthreshold
         /// </summary>
-        public void StartManualThreshold(Dortatro.Scope.Common.Library.TraceId traceId)
+        public void StartManualThreshold(global::Dortatro.Scope.Common.Library.TraceId traceId)
         {
 
             // Any earlier manual-threshold thread is stopped, so only one samples at a time.
@@ -1097,16 +1097,16 @@ namespace Dortatro.Scope.Hardware.Obdelia
 
             // Same temporary setup as the automatic threshold, on a copy of the settings. The
             // hardware keeps recording until StopManualThreshold.
-            Dortatro.Scope.Common.Library.ScopeSettings settings = new Dortatro.Scope.Common.Library.ScopeSettings(m_scopeSettings);
+            global::Dortatro.Scope.Common.Library.ScopeSettings settings = new global::Dortatro.Scope.Common.Library.ScopeSettings(m_scopeSettings);
 
-            Dortatro.Scope.Common.Library.Trace trace = settings.Traces[traceId];
-            trace.Probe = settings.Probes[Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
-            trace.Scale = trace.Probe.Scales[50];
-            trace.Coupling.Value = Dortatro.Scope.Common.Library.TraceCoupling.TraceCouplingType.Coupling_DC;
-            trace.PeakDetect.Value = Dortatro.Scope.Common.Library.TracePeakDetect.PeakDetectStatus.On;
+            global::Dortatro.Scope.Common.Library.Trace trace = settings.Traces[traceId];
+            trace.Probe = settings.Probes[global::Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS];
+            trace.Scale = trace.Probe.Scales[50.0];
+            trace.Coupling.Value = global::Dortatro.Scope.Common.Library.TraceCoupling.TraceCouplingType.Coupling_DC;
+            trace.PeakDetect.Value = global::Dortatro.Scope.Common.Library.TracePeakDetect.PeakDetectStatus.On;
             trace.ThresholdValue1.Value = 0;
             trace.ThresholdValue2.Value = 0;
-            trace.Filter.Value = Dortatro.Scope.Common.Library.TraceFilter.FilterStatus.Disabled;
+            trace.Filter.Value = global::Dortatro.Scope.Common.Library.TraceFilter.FilterStatus.Disabled;
 
             ResetDigitalMinMaxValues();
 
@@ -1180,7 +1180,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.ProbeCalibration
         /// </summary>
-        public void ProbeCalibration(Dortatro.Scope.Common.Library.TraceId traceId)
+        public void ProbeCalibration(global::Dortatro.Scope.Common.Library.TraceId traceId)
         {
             // Calibration runs only while recording. The stop and restart make sure the threads
             // are not using the hardware.
@@ -1195,15 +1195,15 @@ namespace Dortatro.Scope.Hardware.Obdelia
         }
 
         #region AUTOSCALER
-        public Dortatro.Scope.Common.Library.TraceScale FindBestScale(Dortatro.Scope.Common.Library.TraceId traceId, out float min, out float max)
+        public global::Dortatro.Scope.Common.Library.TraceScale FindBestScale(global::Dortatro.Scope.Common.Library.TraceId traceId, out float min, out float max)
         {
-            Dortatro.Scope.Common.Library.TraceScale bestScale = null;
+            global::Dortatro.Scope.Common.Library.TraceScale bestScale = null;
             min = 0;
             max = 0;
 
             if (null != m_hardware)
             {
-                Dortatro.Scope.Hardware.Obdelia.ObdeliaScale obdeliaScale = null;
+                global::Dortatro.Scope.Hardware.Obdelia.ObdeliaScale obdeliaScale = null;
                 // Unlike the threshold paths, this sets the flag only when recording and clears it
                 // after the restart.
                 if (m_hardware.IsRecording)
@@ -1229,7 +1229,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 if (null != obdeliaScale)
                 {
                     float scaleValue = obdeliaScale.Value;
-                    Dortatro.Scope.Common.Library.TraceScaleList scales = m_scopeSettings.Traces[traceId].Probe.Scales;
+                    global::Dortatro.Scope.Common.Library.TraceScaleList scales = m_scopeSettings.Traces[traceId].Probe.Scales;
                     // Picks the first scale whose full-scale value reaches the measured value. The
                     // last entry is never checked, so a value above every other scale gives null.
                     for (int i = 0; i < scales.Count - 1; ++i)
@@ -1272,7 +1272,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             // Playback needs the device online because the hardware does the playing.
             if (!m_communicationOK)
             {
-                throw new Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
+                throw new global::Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
             }
 
             if (null != m_hardware)
@@ -1319,21 +1319,21 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// IScopeHardware.CreateScopeSettings
         /// </summary>
-        public Dortatro.Scope.Common.Library.ScopeSettings CreateScopeSettings(Dortatro.Scope.Common.Library.ScopeType scopeType,
-                                                                            Dortatro.Scope.Common.Library.PressureUnits pressureUnits,
-                                                                            Dortatro.Scope.Common.Library.VacuumUnits vacuumUnits,
-                                                                            Dortatro.Scope.Common.Library.TemperatureUnits temperatureUnits)
+        public global::Dortatro.Scope.Common.Library.ScopeSettings CreateScopeSettings(global::Dortatro.Scope.Common.Library.ScopeType scopeType,
+                                                                            global::Dortatro.Scope.Common.Library.PressureUnits pressureUnits,
+                                                                            global::Dortatro.Scope.Common.Library.VacuumUnits vacuumUnits,
+                                                                            global::Dortatro.Scope.Common.Library.TemperatureUnits temperatureUnits)
         {
-            Dortatro.Scope.Common.Library.ScopeSettingsVerdict scopeSettingsFactory = new Dortatro.Scope.Common.Library.ScopeSettingsVerdict();
+            global::Dortatro.Scope.Common.Library.ScopeSettingsVerdict scopeSettingsFactory = new global::Dortatro.Scope.Common.Library.ScopeSettingsVerdict();
             return scopeSettingsFactory.CreateScopeSettings(m_scopeHardwareType, scopeType, pressureUnits, vacuumUnits, temperatureUnits);
         }
 
         /// <summary>
         /// IScopeHardware.GetWaveform
         /// </summary>
-        public Dortatro.Scope.Common.Library.WaveformList GetWaveforms(Dortatro.Scope.Data.Interfaces.GetWaveformReadType readType)
+        public global::Dortatro.Scope.Common.Library.WaveformList GetWaveforms(global::Dortatro.Scope.Data.Interfaces.GetWaveformReadType readType)
         {
-            Dortatro.Scope.Common.Library.WaveformList waveformList = null;
+            global::Dortatro.Scope.Common.Library.WaveformList waveformList = null;
             // Without a playback buffer, the read comes from the hardware. The status event
             // reports the stored count as both size and position, along with the hardware display
             // position.
@@ -1343,15 +1343,15 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 if (null != m_hardware)
                 {
                     bool updateDigital = false;
-                    bool bulkRead = (readType == Dortatro.Scope.Data.Interfaces.GetWaveformReadType.GetWaveformReadType_Bulk);
+                    bool bulkRead = (readType == global::Dortatro.Scope.Data.Interfaces.GetWaveformReadType.GetWaveformReadType_Bulk);
                     m_hardware.GetWaveforms(updateDigital, bulkRead, out waveformList);
                 }
                 // m_hardware is dereferenced here even when the check above skipped the read.
-                Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new Dortatro.Scope.Common.Library.BufferPosition(m_hardware.NumberOfDataPointsStored);
-                Dortatro.Scope.Common.Library.BufferPosition bufferSize = new Dortatro.Scope.Common.Library.BufferPosition(m_hardware.NumberOfDataPointsStored);
-                Dortatro.Scope.Common.Library.BufferPosition bufferDisplayPosition = new Dortatro.Scope.Common.Library.BufferPosition(m_hardware.BufferPosition);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new global::Dortatro.Scope.Common.Library.BufferPosition(m_hardware.NumberOfDataPointsStored);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferSize = new global::Dortatro.Scope.Common.Library.BufferPosition(m_hardware.NumberOfDataPointsStored);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferDisplayPosition = new global::Dortatro.Scope.Common.Library.BufferPosition(m_hardware.BufferPosition);
                 
-                Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs updateBufferValueEventArgs = new Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs(bufferSize, bufferPosition, bufferDisplayPosition);
+                global::Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs updateBufferValueEventArgs = new global::Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs(bufferSize, bufferPosition, bufferDisplayPosition);
 
                 if (null != updateBufferValueEventArgs && null != bufferPosition && null != bufferSize && null != bufferDisplayPosition)
                 {
@@ -1366,11 +1366,11 @@ namespace Dortatro.Scope.Hardware.Obdelia
 
                 // In record playback, position and size are both the buffer size, and the display
                 // position is the buffer's own position.
-                Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferSize);
-                Dortatro.Scope.Common.Library.BufferPosition bufferSize = new Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferSize);
-                Dortatro.Scope.Common.Library.BufferPosition bufferDisplayPosition = new Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferPosition);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferPosition = new global::Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferSize);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferSize = new global::Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferSize);
+                global::Dortatro.Scope.Common.Library.BufferPosition bufferDisplayPosition = new global::Dortatro.Scope.Common.Library.BufferPosition(m_bufferedDataList.BufferPosition);
                 
-                Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs updateBufferValueEventArgs = new Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs(bufferSize, bufferPosition, bufferDisplayPosition);
+                global::Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs updateBufferValueEventArgs = new global::Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs(bufferSize, bufferPosition, bufferDisplayPosition);
 
                 if (null != updateBufferValueEventArgs && null != bufferPosition && null != bufferSize && null != bufferDisplayPosition)
                 {
@@ -1390,7 +1390,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// ICallback.CallbackUpdateWaveforms
         /// </summary>
-        public void CallbackUpdateWaveforms(Dortatro.Scope.Common.Library.WaveformUpdateEventArgs eventArgs)
+        public void CallbackUpdateWaveforms(global::Dortatro.Scope.Common.Library.WaveformUpdateEventArgs eventArgs)
         {
             if (null != OnUpdateWaveformValues)
             {
@@ -1402,7 +1402,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// ICallback.CallbackUpdateDigitalValues
         /// </summary>
-        public void CallbackUpdateDigitalValues(Dortatro.Scope.Common.Library.DigitalUpdateEventArgs eventArgs)
+        public void CallbackUpdateDigitalValues(global::Dortatro.Scope.Common.Library.DigitalUpdateEventArgs eventArgs)
         {
             if (null != OnUpdateDigitalValues)
             {
@@ -1413,7 +1413,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// ICallback.CallbackUpdateStatus
         /// </summary>
-        public void CallbackUpdateStatus(Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs eventArgs)
+        public void CallbackUpdateStatus(global::Dortatro.Scope.Common.Library.UpdateBufferValuesEventArgs eventArgs)
         {
             if (null != OnUpdateBufferValues)
             {
@@ -1446,7 +1446,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// ICallback.CallbackManualThresholdData
         /// </summary>
-        public void CallbackManualThresholdData(Dortatro.Scope.Common.Library.ManualThresholdEventArgs eventArgs)
+        public void CallbackManualThresholdData(global::Dortatro.Scope.Common.Library.ManualThresholdEventArgs eventArgs)
         {
             if (null != OnManualThresholdData)
             {
@@ -1543,7 +1543,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// CallbackProbeUpdate;
         /// </summary>
-        public void CallbackProbeCalibrationUpdate(Dortatro.Scope.Common.Library.ProbeCalibrationUpdateEventArgs eventArgs)
+        public void CallbackProbeCalibrationUpdate(global::Dortatro.Scope.Common.Library.ProbeCalibrationUpdateEventArgs eventArgs)
         {
 
             if (null != OnProbeCalibrationUpdate)
@@ -1583,7 +1583,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         {
             if (!m_communicationOK)
             {
-                throw new Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
+                throw new global::Dortatro.Scope.Common.Library.Exceptions.CommunicationException("No communication with DAQ");
             }
         }
     }

@@ -1448,7 +1448,7 @@ namespace Dortatro.Scope.Presentation.Graph
         protected Image GetSlopeImage(Graphics g, int traceIndex)
         {
             Image imageSlope = null;
-            if (scopeSettings.Triggers.SelectedTrigger.Source.Type == TriggerSource.SourceType.Channel)
+            if (scopeSettings.Triggers.SelectedTrigger.Source.Type == TriggerSource.SourceType.Trace)
             { 
             int selecedTraceIndex = scopeSettings.Traces.IndexOf(scopeSettings.Triggers.SelectedTrigger.AssociatedTrace);
             if (traceIndex == selecedTraceIndex && scopeSettings.Triggers.SelectedTrigger.Source.Type != TriggerSource.SourceType.None
@@ -2068,7 +2068,7 @@ namespace Dortatro.Scope.Presentation.Graph
                     else if (PointInRectangle(pt, hotButtonTriggerCylinderSlope))
                     {
                         // scope type and cylinder triggering form will show for scope and ignition
-                        if (scopeSettings.ScopeType == ScopeType.ScopeType_Scope
+                        if (scopeSettings.ScopeType == ScopeType.ScopeType_LabScope
                             || scopeSettings.ScopeType == ScopeType.ScopeType_IgnitionScope)
                         {
                             scopePresentationCommands.ShowTriggerForm(false);
@@ -2613,7 +2613,7 @@ namespace Dortatro.Scope.Presentation.Graph
                 
                 // The trigger cylinder cell shows content only for scope and ignition scope types.
                 // The click handler uses the same rule.
-                if (scopeSettings.ScopeType == ScopeType.ScopeType_Scope
+                if (scopeSettings.ScopeType == ScopeType.ScopeType_LabScope
                     || scopeSettings.ScopeType == ScopeType.ScopeType_IgnitionScope)
                 {
                     if (scopeSettings.SelectedTriggers.Source.Type == TriggerSource.SourceType.Cylinder)
@@ -2775,7 +2775,7 @@ namespace Dortatro.Scope.Presentation.Graph
         protected Image GetSlopeLargeImage(Graphics g, int traceIndex)
         {
             Image imageSlope = null;
-            if (scopeSettings.Triggers.SelectedTrigger.Source.Type == TriggerSource.SourceType.Channel)
+            if (scopeSettings.Triggers.SelectedTrigger.Source.Type == TriggerSource.SourceType.Trace)
             {
                 int selecedTraceIndex = scopeSettings.Traces.IndexOf(scopeSettings.Triggers.SelectedTrigger.AssociatedTrace);
                 if (traceIndex == selecedTraceIndex && scopeSettings.Triggers.SelectedTrigger.Source.Type != TriggerSource.SourceType.None

@@ -2320,7 +2320,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Scope Data (*.vsbh5)|*.vsbh5|All Files (*.*)|*.*.
+        ///   Looks up a localized string similar to Scope Data (*.vsm)|*.vsm|All Files (*.*)|*.*.
         /// </summary>
         internal static string ScopeControl_SaveAllFramesFilter {
             get {
@@ -2329,7 +2329,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Scope Single Frame Data (*.vscsh5)|*.vscsh5|All Files (*.*)|*.*.
+        ///   Looks up a localized string similar to Scope Single Frame Data (*.vss)|*.vss|All Files (*.*)|*.*.
         /// </summary>
         internal static string ScopeControl_SaveSingleFrameFilter {
             get {
@@ -2338,7 +2338,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Scope Verdict Preference Configuration (*.scvof)|*.scvof|All Files (*.*)|*.*.
+        ///   Looks up a localized string similar to Scope Verdict Preference Configuration (*.v2c)|*.v2c|All Files (*.*)|*.*.
         /// </summary>
         internal static string ScopeControl_SaveVerdictConfigFilter {
             get {
@@ -2347,7 +2347,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Scope Preference Configuration (*.scsof)|*.scsof|All Files (*.*)|*.*.
+        ///   Looks up a localized string similar to Scope Preference Configuration (*.vsc)|*.vsc|All Files (*.*)|*.*.
         /// </summary>
         internal static string ScopeControl_SaveVerusConfigFilter {
             get {

@@ -36,14 +36,19 @@ namespace Host
     {
         private bool m_enabled = true;
 
-        public HostCommand(int contextKey, string text, CommandType type)
+        public HostCommand(int contextKey, string text, CommandType type, bool kept, string id)
         {
             ContextKey = contextKey;
             Text = text;
             Type = type;
+            Kept = kept;
+            Id = id;
         }
 
         public int ContextKey { get; private set; }
+        /// <summary>Added with the flag set (main-menu and back commands): ClearCommands keeps it.</summary>
+        public bool Kept { get; private set; }
+        public string Id { get; private set; }
         public string Text { get; private set; }
         public CommandType Type { get; private set; }
         public event EventHandler Executed;
@@ -136,14 +141,15 @@ namespace Host
         #region ICommandManager2
         public ICommand2 AddCommand(int contextKey, string text, string imageKey, CommandType type, CommandPriority priority, bool flag, string commandId)
         {
-            HostCommand command = new HostCommand(contextKey, text, type);
+            Commands.RemoveAll(c => c.ContextKey == contextKey && c.Id == commandId);
+            HostCommand command = new HostCommand(contextKey, text, type, flag, commandId);
             command.Changed += (s, e) => Changed?.Invoke(this, EventArgs.Empty);
             Commands.Add(command);
             return command;
         }
 
         public void RemoveCommand(int contextKey, ICommand2 command) => Commands.Remove(command as HostCommand);
-        public void ClearCommands(int contextKey) => Commands.RemoveAll(c => c.ContextKey == contextKey);
+        public void ClearCommands(int contextKey) => Commands.RemoveAll(c => c.ContextKey == contextKey && !c.Kept);
         public void CommitChange(int contextKey) => Changed?.Invoke(this, EventArgs.Empty);
         #endregion
 

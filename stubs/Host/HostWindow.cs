@@ -96,7 +96,8 @@ namespace Host
             {
                 using (OpenFileDialog dialog = new OpenFileDialog())
                 {
-                    string filter = "*" + string.Join(";*", viewer.SupportedFileExtensions);
+                    string extensions = string.Join(";*", viewer.SupportedFileExtensions);
+                    string filter = "*" + extensions.ToLowerInvariant() + ";*" + extensions.ToUpperInvariant();
                     dialog.Filter = "Scope files (" + filter + ")|" + filter;
                     if (dialog.ShowDialog(this) != DialogResult.OK)
                     {

@@ -37,12 +37,18 @@ namespace Host
             };
         }
 
+        /// <summary>The meter settings the component-test viewer loads without --component: a lab scope.</summary>
+        public static Dictionary<string, string> DefaultComponentSettings()
+        {
+            return new Dictionary<string, string> { { "CONTROLTYPE", "1" }, { "VIEW", "2" } };
+        }
+
         [STAThread]
         public static void Main(string[] args)
         {
             string device = "LSPI";
             string file = null;
-            Dictionary<string, string> componentSettings = new Dictionary<string, string> { { "CONTROLTYPE", "1" }, { "VIEW", "2" } };
+            Dictionary<string, string> componentSettings = DefaultComponentSettings();
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--device" && i + 1 < args.Length)

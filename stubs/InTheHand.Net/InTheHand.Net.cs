@@ -1,6 +1,8 @@
 // Stand-in for the InTheHand.Net Bluetooth library (not part of this project): the types and
-// members that Hardware/Obdelia/DAQ.cs calls. No radio is here: Connect fails.
+// members that Hardware/Obdelia/DAQ.cs calls. No radio is here: Connect joins a loopback TCP
+// socket pair whose far end is a stand-in AcquisitionModule answering on its own thread.
 using System;
+using System.Net;
 using System.Net.Sockets;
 
 namespace InTheHand.Net
@@ -31,9 +33,21 @@ namespace InTheHand.Net.Sockets
     {
         private TcpClient m_client;
 
+        /// <summary>Connects to a new acquisition module over 127.0.0.1.</summary>
         public void Connect(InTheHand.Net.BluetoothAddress address, Guid service)
         {
-            throw new SocketException((int)SocketError.HostUnreachable);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                m_client = new TcpClient { NoDelay = true };
+                m_client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                AcquisitionModule.Start(listener.AcceptSocket());
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         public NetworkStream GetStream()

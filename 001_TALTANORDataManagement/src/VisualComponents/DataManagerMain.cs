@@ -126,7 +126,9 @@ namespace TALTANOR.DataManagement.VisualComponents
             {
                 foreach (string extension in viewer.SupportedFileExtensions)
                 {
-                    patterns.Add("*" + extension);
+                    // Both cases: the dialog matches case-sensitively where the file system does.
+                    patterns.Add("*" + extension.ToLowerInvariant());
+                    patterns.Add("*" + extension.ToUpperInvariant());
                 }
             }
             if (patterns.Count == 0)

@@ -530,7 +530,7 @@ namespace Dortatro.Scope.Business
 					fileDiagName = Assembly.GetExecutingAssembly().Location;
 					// Versions are listed for every DLL in the folder holding this assembly,
 					// followed by the hardware and firmware versions when hardware is present.
-					DirectoryInfo fileDiags = new DirectoryInfo(fileDiagName.Substring(0, fileDiagName.LastIndexOf('\\')));
+					DirectoryInfo fileDiags = new DirectoryInfo(Path.GetDirectoryName(fileDiagName));
 					FileInfo[] diagFiles = fileDiags.GetFiles("*.dll");
 
 					foreach (FileInfo fileItem in diagFiles)

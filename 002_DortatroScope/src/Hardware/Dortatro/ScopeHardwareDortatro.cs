@@ -2447,7 +2447,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
                // gets a fixed scale word. Which word depends on whether the lowest ohms range is
                // selected, and the DSP ohms scale word follows it. Without such a probe, the DSP
                // ohms scale is set to OhmsNone.
-               if ((this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4] == TraceProbe.TraceProbeType.PROBE_OHMS) || (this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4] == TraceProbe.TraceProbeType.PROBE_DIODE))
+               if ((this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4 - 1] == TraceProbe.TraceProbeType.PROBE_OHMS) || (this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4 - 1] == TraceProbe.TraceProbeType.PROBE_DIODE))
                {
                   cpldData.Add(cpldInterface.Set(Cpld.ScopeChannel.Yellow, this.m_scopeSettingsValidation.ScaleYellow, this.m_scopeSettingsValidation.CouplingYellow));
                   cpldData.Add(cpldInterface.Set(Cpld.ScopeChannel.Green, this.m_scopeSettingsValidation.ScaleGreen, this.m_scopeSettingsValidation.CouplingGreen));
@@ -2562,7 +2562,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
          if ((m_scopeHardwareType == ScopeHardwareType.ScopeHardwareType_M4 ||
              m_scopeHardwareType == ScopeHardwareType.ScopeHardwareType_M5) &&
              (this.m_scopeSettingsValidation.ScopeType == ScopeType.ScopeType_DigitalMeter)
-             && ((this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4] == TraceProbe.TraceProbeType.PROBE_OHMS) || (this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4] == TraceProbe.TraceProbeType.PROBE_DIODE)))
+             && ((this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4 - 1] == TraceProbe.TraceProbeType.PROBE_OHMS) || (this.m_scopeSettingsValidation.ProbeTypes[(int)LabScopeApi.Channel.C4 - 1] == TraceProbe.TraceProbeType.PROBE_DIODE)))
          {
             Thread.Sleep(100);                    // Allow analog front end to stabilize before capture.
          }

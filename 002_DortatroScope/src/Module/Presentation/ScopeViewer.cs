@@ -121,13 +121,14 @@ namespace Dortatro.Scope.Module.Presentation
         {
             // Default non-client painting runs first, and the custom caption is drawn over it.
             base.WndProc(ref m);
-            // The flag is true only for OS version 6.1. On every other version the custom caption
-            // is painted.
+            // The flag is true only for OS version 6.1. On every other Windows version the custom
+            // caption is painted.
             bool vistaOrLater = ((Environment.OSVersion.Platform == PlatformID.Win32NT) && 
                 (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1));
 
             // 0x85 is WM_NCPAINT, the message that asks for the frame and title bar to be painted.
-            if (0x85 == m.Msg && !vistaOrLater)
+            // GetWindowDC exists only on Windows.
+            if (0x85 == m.Msg && !vistaOrLater && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 IntPtr hDC = GetWindowDC(m.HWnd);
                 if ((int)hDC != 0)

@@ -2165,7 +2165,9 @@ namespace Dortatro.Scope.Presentation.Graph
 
         private void CalculateRpmRectangle()
         {
-            Graphics graphics = CreateGraphics();
+            // Measured on the screen: creating this control's handle here, before its parent has
+            // one, leaves the plot unpainted under mono once a hidden graph is shown.
+            Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
             int width, height;
             string displayText = rpmLabel + RpmDefaultValueStr;
             SizeF sizeF = graphics.MeasureString(displayText, fontRpmString);

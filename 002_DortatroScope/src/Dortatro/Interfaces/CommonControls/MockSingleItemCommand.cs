@@ -45,6 +45,9 @@ namespace DortaTro.Interfaces.CommonControls
             // the panel lays out once at ResumeLayout rather than once per button.
             m_panel.SuspendLayout();
             m_panel.Controls.Clear();
+            // Rows beyond the panel's height are reached by scrolling.
+            m_panel.AutoScroll = true;
+            m_panel.AutoScrollPosition = Point.Empty;
 
             m_items = items;
 

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Dortatro.Scope.Common.Library;
+using Dortatro.Scope.Data.Interfaces;
+using Dortatro.Scope.Hardware;
+using Dortatro.Scope.Hardware.Interface;
+using Host;
+using InTheHand.Net.Sockets;
+using Xunit;
+
+namespace Dortatro.Scope.Tests
+{
+    /// <summary>
+    /// ScopeHardware switched to OBDELIA_M2, with the host reporting the module over Bluetooth: the
+    /// project's DAQ and command layers talk to the stand-in acquisition module over loopback.
+    /// </summary>
+    public class ObdeliaScopeTests : IDisposable
+    {
+        static readonly TraceId T1 = new TraceId(1), T2 = new TraceId(2);
+        readonly HostServices obdelia = new HostServices(Program.DeviceFor("OBDELIA")), none = new HostServices(null);
+        readonly ScopeHardware hardware = new ScopeHardware();
+        readonly List<WaveformList> frames = new List<WaveformList>();
+        readonly AutoResetEvent received = new AutoResetEvent(false);
+
+        public ObdeliaScopeTests()
+        {
+            TestHost.Start();
+            hardware.SwitchHardwareLayer(ScopeHardwareType.ScopeHardwareType_OBDELIA_M2, "OBDELIA");
+            hardware.OnUpdateWaveformValues += (s, e) =>
+            {
+                lock (frames)
+                {
+                    frames.Add(e.Waveforms);
+                }
+                received.Set();
+            };
+        }
+
+        public void Dispose()
+        {
+            if (hardware.IsRecording())
+            {
+                hardware.StopRecording();
+            }
+            hardware.Close(ScopeInstanceType.ScopeInstanceType_Labscope, true);
+            TestHost.Broker.Providers.Remove(obdelia);
+            TestHost.Broker.Providers.Remove(none);
+        }
+
+        /// <summary>Opens with the OBDELIA device reported, sends a 10 ms lab scope setup (trace 1 on 2 V, trace 2 on 20 V) changed by adjust, records.</summary>
+        void Record(Action<ScopeSettings> adjust = null)
+        {
+            TestHost.Broker.Providers.Insert(0, obdelia);
+            Assert.Equal(OpenStatus.Open, hardware.Open(ScopeInstanceType.ScopeInstanceType_Labscope));
+            ScopeSettings settings = hardware.CreateScopeSettings(ScopeType.ScopeType_LabScope, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
+            settings.Sweep = settings.Sweeps[0.01];
+            settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[2.0];
+            settings.Traces[T2].Scale = settings.Traces[T2].Probe.Scales[20.0];
+            settings.Traces[T1].Enabled.Value = settings.Traces[T2].Enabled.Value = true;
+            adjust?.Invoke(settings);
+            hardware.ScopeBusiness_OnScopeSettingsChangeEvent(this, new ScopeSettingsChangeEventArgs(false, settings, new ScopeSettings(settings)));
+            hardware.StartRecording();
+            Thread.Sleep(100);
+        }
+
+        Waveform Next(TraceId traceId)
+        {
+            hardware.RequestUpdateWaveformValues();
+            Assert.True(received.WaitOne(5000), "no waveform update");
+            lock (frames)
+            {
+                return frames.Last().First(w => w.TraceId.Value == traceId.Value);
+            }
+        }
+
+        [Fact]
+        public void RecordingDeliversTheModulesSignalInTheProjectsRangesUntilStopped()
+        {
+            Record();
+            Assert.Equal("1.00", hardware.FirmwareVersion);
+
+            Waveform trace1 = Next(T1), trace2 = Next(T2);
+            Assert.Equal(hardware.FrameSize.Value, (uint)trace2.Points.Length);
+            // Channel 1's 5 V sine is clipped at the 2 V range the project picked for its 2 V scale;
+            // channel 2's 3 V sine passes whole through the 20 V range.
+            Assert.Equal(2F, trace1.Points.Max());
+            Assert.Equal(-2F, trace1.Points.Min());
+            Assert.InRange(trace2.Points.Max(), AcquisitionModule.Amplitude[1] * 0.95F, AcquisitionModule.Amplitude[1]);
+            Assert.InRange(trace2.Points.Min(), -AcquisitionModule.Amplitude[1], -AcquisitionModule.Amplitude[1] * 0.95F);
+            Assert.True(hardware.IsRecording());
+
+            hardware.StopRecording();
+            Assert.False(hardware.IsRecording());
+            received.Reset();
+            hardware.RequestUpdateWaveformValues();
+            Assert.False(received.WaitOne(500), "the waveform thread still answers after stop");
+
+            hardware.Close(ScopeInstanceType.ScopeInstanceType_Labscope, false);
+            Assert.False(hardware.IsOpen());
+        }
+
+        [Fact]
+        public void AfterStopTheStoredFramesAreReadFromTheBufferPosition()
+        {
+            Record();
+            Thread.Sleep(300);
+            hardware.StopRecording();
+            uint stored = hardware.BufferSize.Value, frame = hardware.FrameSize.Value;
+            Assert.True(stored > 2 * frame, "only " + stored + " points stored");
+
+            hardware.BufferPosition = new BufferPosition(frame);
+            float[] at = hardware.GetWaveforms(GetWaveformReadType.GetWaveformReadType_Default).First(w => w.TraceId.Value == 2).Points;
+            hardware.BufferPosition = new BufferPosition(frame + 1);
+            float[] next = hardware.GetWaveforms(GetWaveformReadType.GetWaveformReadType_Default).First(w => w.TraceId.Value == 2).Points;
+            Assert.Equal(frame, (uint)at.Length);
+            Assert.Equal(at.Skip(1), next.Take(at.Length - 1));
+            Assert.Equal(stored, hardware.BufferSize.Value);
+        }
+
+        [Fact]
+        public void AnInvertedTraceTriggersOnTheOtherSlopeAtTheLevelAndDelay()
+        {
+            Record(settings =>
+            {
+                settings.SelectedTriggers = settings.Triggers[T2];
+                settings.SelectedTriggers.Level.Value = 1.5;
+                settings.SelectedTriggers.Delay.Value = 0.002;
+                settings.SelectedTriggers.Slope.Value = TriggerSlope.SlopeType.Down;
+                settings.Traces[T2].Inverted.Value = true;
+            });
+
+            float[] points = Next(T2).Points;
+            int at = (int)Math.Round(0.002 / 0.01 * hardware.FrameSize.Value);
+            Assert.True(frames.Last().DisplayTriggerFound);
+            Assert.True(points[at - 1] < 1.5F && points[at] >= 1.5F, points[at - 1] + " -> " + points[at]);
+        }
+
+        [Fact]
+        public void WithoutABluetoothDeviceOrPortFileThereIsNoHardware()
+        {
+            TestHost.Broker.Providers.Insert(0, none);
+            Assert.Equal(OpenStatus.NoHardware, hardware.Open(ScopeInstanceType.ScopeInstanceType_Labscope));
+            Assert.False(hardware.IsOpen());
+        }
+    }
+}

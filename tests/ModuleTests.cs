@@ -195,6 +195,8 @@ namespace Dortatro.Scope.Tests
         {
             HostServices host = TestHost.Start();
             ScopeFileViewerForm form = View(Recorded());
+            // The page is cut out of a screen capture, so the viewer must lie on the screen.
+            form.Location = Point.Empty;
             string folder = host.PrintFolder;
             host.PrintFolder = m_dir;
             try

@@ -57,7 +57,7 @@ namespace Host
         public bool Enabled
         {
             get { return m_enabled; }
-            set { m_enabled = value; Changed?.Invoke(this, EventArgs.Empty); }
+            set { if (m_enabled != value) { m_enabled = value; Changed?.Invoke(this, EventArgs.Empty); } }
         }
 
         public void Execute()

@@ -244,7 +244,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cursors.
+        ///   Looks up a localized string similar to Cursor {0}.
         /// </summary>
         internal static string CursorForm_CursorGroupText {
             get {
@@ -3396,7 +3396,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Traces.
+        ///   Looks up a localized string similar to Trace {0}.
         /// </summary>
         internal static string TraceForm_TabText {
             get {
@@ -3648,7 +3648,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cylinder....
+        ///   Looks up a localized string similar to Cylinder.
         /// </summary>
         internal static string TriggerFormLS_CylinderButtonText {
             get {
@@ -3801,7 +3801,7 @@ namespace Dortatro.Scope.Presentation.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Trace....
+        ///   Looks up a localized string similar to Trace {0}.
         /// </summary>
         internal static string TriggerFormLS_TraceButtonText {
             get {

@@ -711,7 +711,7 @@ namespace Dortatro.Scope.Common.Library.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0}.
+        ///   Looks up a localized string similar to Trace.
         /// </summary>
         internal static string TraceToString {
             get {

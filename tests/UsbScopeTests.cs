@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,7 +15,8 @@ namespace Dortatro.Scope.Tests
 {
     /// <summary>
     /// The USB scope layer (ScopeHardwareDortatro over LabScopeApi, EzScopeApi and CyUsbLayer) on the
-    /// CyUSB stand-in device, whose channel 1 carries a 4 V, 20 ms sine.
+    /// CyUSB stand-in device, whose channel 1 carries a 4 V, 19.9 ms sine (ignition sweeps: the
+    /// negative kV spikes of a 6-cylinder engine at 800 RPM).
     /// </summary>
     public class UsbScopeTests : IDisposable
     {
@@ -41,11 +43,11 @@ namespace Dortatro.Scope.Tests
             hardware.Close(ScopeInstanceType.ScopeInstanceType_Labscope, true);
         }
 
-        /// <summary>Switches to the type, gives it the Lab scope settings the layer creates (trace 1, 20 V, 10 ms, 2 V falling, 10 % delay) and opens it.</summary>
-        void Open(ScopeHardwareType type, Action<ScopeSettings> change = null)
+        /// <summary>Switches to the type, gives it the settings the layer creates (Lab scope: trace 1, 20 V, 10 ms, 2 V falling, 10 % delay) and opens it.</summary>
+        void Open(ScopeHardwareType type, Action<ScopeSettings> change = null, ScopeType scope = ScopeType.ScopeType_LabScope)
         {
             hardware.SwitchHardwareLayer(type, type.ToString());
-            settings = hardware.CreateScopeSettings(ScopeType.ScopeType_LabScope, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
+            settings = hardware.CreateScopeSettings(scope, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
             change?.Invoke(settings);
             hardware.ScopeBusiness_OnScopeSettingsChangeEvent(this, new ScopeSettingsChangeEventArgs(false, settings, settings));
             Assert.Equal(OpenStatus.Open, hardware.Open(ScopeInstanceType.ScopeInstanceType_Labscope));
@@ -114,6 +116,37 @@ namespace Dortatro.Scope.Tests
             Assert.Null(NextTrace1(1000));
 
             Assert.True(Task.Run(() => hardware.StopRecording()).Wait(5000));
+        }
+
+        [Fact]
+        public void IgnitionParadeDeliversOneFiringPerCylinderWithKvAndRpm()
+        {
+            var kv = new BlockingCollection<IgnitionDigitalValueList>();
+            var rpm = new BlockingCollection<RpmValueList>();
+            hardware.OnUpdateIgnitionDigitalValues += (s, e) => kv.Add(e.IgnitionDigitalValueList);
+            hardware.OnUpdateRpmValues += (s, e) => rpm.Add(e.RpmValueList);
+            Open(ScopeHardwareType.ScopeHardwareType_LSPI, s => s.Sweep = new Sweep(Sweep.SweepType.Ignition_Parade_5ms), ScopeType.ScopeType_IgnitionScope);
+            hardware.StartRecording();
+            float[] points = NextTrace1();
+
+            // 6 cylinders x 500 points, each window with its firing spike (about -9 to -12 kV, 1 V per kV) at 10 %.
+            Assert.Equal(3000, points.Length);
+            for (int c = 0; c < 6; c++) Assert.InRange(Array.IndexOf(points, points.Skip(500 * c).Take(500).Min()) - 500 * c, 50, 51);
+            hardware.RequestUpdateDigitalValues();
+            hardware.RequestUpdateRpmValues();
+            Assert.True(kv.TryTake(out IgnitionDigitalValueList values, 5000));
+            Assert.True(rpm.TryTake(out RpmValueList rpms, 5000));
+
+            // Traces 1 and 2 for each cylinder; trace 1 has the negative kV, min nearer zero than max, burn times in ms.
+            Assert.Equal(12, values.Count);
+            IgnitionDigitalValue first = values[0];
+            Assert.Equal(1, first.TraceId.Value);
+            Assert.InRange(first.FiringValue, -10f, -8f);
+            Assert.True(first.FiringMax <= first.FiringValue && first.FiringValue <= first.FiringMin);
+            Assert.InRange(first.SparkValue, -1.6f, -1.4f);
+            Assert.InRange(first.BurnTimeValue, 1.19f, 1.21f);
+            // The DSP counts the number 1 plug pickup; conventional ignition with a plug trigger takes it as is.
+            Assert.Equal(800, rpms[0].Value);
         }
     }
 }

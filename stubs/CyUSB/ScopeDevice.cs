@@ -1,8 +1,10 @@
 // Stand-in for the scope hardware behind the CyUSB driver (not part of this project): a USB
 // bridge with a DSP. It keeps DSP memory and an EEPROM, boots when the firmware image's entry
 // record is written, and runs an ADC whose four channels each see a sine (amplitude and period
-// kept here), converted through the selected range and the EEPROM calibration. Captures are
-// signalled on the interrupt endpoint, and their samples are put in DSP memory on request.
+// kept here), converted through the selected range and the EEPROM calibration. In an ignition
+// sweep, channels 1 (negative) and 2 (positive) see instead the secondary kV of an engine at a
+// fixed RPM, cut into one 500-sample window per firing. Captures are signalled on the interrupt
+// endpoint, and their samples are put in DSP memory on request.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,23 +21,24 @@ namespace CyUSB
         private const int CalBase = 3568, ChanCal = CalBase + 254, Zero = 2048, Span = 3848, Depth = 0x20000, Res = 500, Buffer = 0x1000;
         private const long Never = long.MaxValue / 4;
         private const ushort Status = 0x101, WidHi = 0x104, SweepRes = 0x106, BuffPtr = 0x107, DoneFlag = 0x109, Arg1 = 0x10A, ArgX1 = 0x10E,
-            Rpm = 0x113, OldestHi = 0x114, Silo = 0x118, ClockHi = 0x11E, Sweep = 0x120, TrigMode = 0x121, TrigChannel = 0x122,
-            TrigLevel = 0x123, TrigSlope = 0x124, TrigAutoDelay = 0x126, ChanMin = 0x130;
+            Rpm = 0x113, OldestHi = 0x114, Silo = 0x118, ChanConfig = 0x11A, ClockHi = 0x11E, Sweep = 0x120, TrigMode = 0x121, TrigChannel = 0x122,
+            TrigLevel = 0x123, TrigSlope = 0x124, TrigAutoDelay = 0x126, IgnType = 0x12C, NumCyl = 0x12D, Stroke = 0x12E, ChanMin = 0x130;
+        private const int EngineRpm = 800;
         private static readonly double[] SweepSeconds = { 10e-6, 20e-6, 50e-6, 100e-6, 200e-6, 500e-6, 1e-3, 2e-3, 5e-3, 10e-3, 20e-3, 50e-3,
             0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 30, 60, 120, 180, 240, 300 };
         private static readonly byte[] RangeCodes = { 0x88, 0xC8, 0x50, 0xB0, 0xF0, 0x51, 0xB1, 0xF1, 0xB9 };
         private static readonly double[] RangeVolts = { 1, 2, 5, 10, 20, 50, 100, 200, 400 };
 
         private readonly double[] m_amplitude = { 4, 2.5, 8, 3 };
-        private readonly double[] m_period = { 0.02, 0.0049, 0.0023, 0.0077 };
+        private readonly double[] m_period = { 0.0199, 0.0049, 0.0023, 0.0077 };
         private readonly ushort[] m_mem = new ushort[0x10000];
         private readonly byte[] m_eeprom = new byte[4096];
         private readonly int[] m_range = { -1, -1, -1, -1 };
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
         private byte[] m_reply;
-        private bool m_power, m_booted, m_irq, m_adc, m_armed;
-        private double m_dt = 1e-3, m_adcStart, m_boot;
-        private long m_stopWid = -1, m_lastEnd = -1, m_first;
+        private bool m_power, m_booted, m_irq, m_adc, m_armed, m_ign;
+        private double m_dt = 1e-3, m_adcStart, m_boot, m_window;
+        private long m_stopWid = -1, m_lastEnd = -1, m_first, m_kvReset;
         private int m_need, m_cap, m_abort;
         private ushort m_mode;
 
@@ -186,7 +189,10 @@ namespace CyUSB
             {
                 case 0x01:
                     int sweep = m_mem[Sweep];
-                    m_dt = (sweep >= 1 && sweep <= SweepSeconds.Length ? SweepSeconds[sweep - 1] : 0.02) / Res;
+                    m_ign = sweep >= 0x30 && sweep <= 0x34;
+                    m_window = sweep > 0x30 && m_ign ? new[] { 1e-3, 2e-3, 5e-3, 10e-3 }[sweep - 0x31] : FiringSeconds;
+                    m_dt = (m_ign ? FiringSeconds : sweep >= 1 && sweep <= SweepSeconds.Length ? SweepSeconds[sweep - 1] : 0.02) / Res;
+                    m_kvReset = 0;
                     m_adcStart = Seconds;
                     m_adc = true;
                     m_armed = false;
@@ -210,12 +216,15 @@ namespace CyUSB
                     for (int c = 0; c < 4; c++) m_mem[Arg1 + c] = Counts(c, (long)((Seconds - m_adcStart) / m_dt));
                     return 1;
                 case 0x19: return Averages();
-                case 0x0A: case 0x0B: case 0x0D: case 0x11: case 0x12: case 0x17: case 0x20: return 1;
+                case 0x1F: return KvForm();
+                case 0x20: m_kvReset = (Newest() + 1) / Res; return 1;
+                case 0x21: return KvMinMaxAve();
+                case 0x0A: case 0x0B: case 0x0D: case 0x11: case 0x12: case 0x17: return 1;
                 default: return 8;
             }
         }
 
-        /// <summary>Waveform_Capture: arms a capture after the next trigger (or the auto delay), or right after the last one.</summary>
+        /// <summary>Waveform_Capture: arms a capture after the next trigger (or the auto delay; ignition: the next firing window), or right after the last one.</summary>
         private ushort Arm()
         {
             if (!m_adc) return 3;
@@ -226,6 +235,11 @@ namespace CyUSB
             if (pre == 0xFFFF)
             {
                 m_first = m_lastEnd + 1;
+            }
+            else if (m_ign)
+            {
+                // The next whole firing window, once every cylinder has fired.
+                m_first = Math.Max((Newest() + Res) / Res, Cylinders - 1) * Res;
             }
             else
             {
@@ -253,45 +267,120 @@ namespace CyUSB
             return -1;
         }
 
+        /// <summary>The wid written to Wid_Hi/Lo (0: the newest) widened to a sample index, or -1 before the first sample.</summary>
+        private long Wid()
+        {
+            long newest = Newest(), wid = (uint)(m_mem[WidHi] << 16 | m_mem[WidHi + 1]);
+            wid = wid == 0 ? newest : (newest & ~0xFFFFFFFFL) | wid;
+            if (wid > newest && wid >= 1L << 32) wid -= 1L << 32;
+            return newest < 0 ? -1 : wid;
+        }
+
         /// <summary>Waveform_Get: the Arg1 samples of channel Arg2 that end at the wid given, put at Buff_Ptr.</summary>
         private ushort Get()
         {
-            long newest = Newest(), wid = (uint)(m_mem[WidHi] << 16 | m_mem[WidHi + 1]);
+            long wid = Wid();
             int count = Math.Min((int)m_mem[Arg1], 0xE000), c = m_mem[Arg1 + 1] - 1;
-            if (newest < 0 || c < 0 || c > 3) return 8;
-            wid = wid == 0 ? newest : (newest & ~0xFFFFFFFFL) | wid;
-            if (wid > newest && wid >= 1L << 32) wid -= 1L << 32;
+            if (wid < 0 || c < 0 || c > 3) return 8;
             for (int i = 0; i < count; i++) m_mem[Buffer + i] = Counts(c, wid - count + 1 + i);
             m_mem[BuffPtr] = Buffer;
             m_mem[ArgX1] = m_mem[ArgX1 + 1] = 0;
             return 1;
         }
 
-        /// <summary>Get_Averages: mean of the last sweep per channel, and the running min and max.</summary>
+        /// <summary>Get_Averages: mean (RMS channels: zero plus the RMS) of the last sweep per channel, and the running min and max.</summary>
         private ushort Averages()
         {
             long newest = Newest(), from = Math.Max(0, newest - Res + 1);
             if (newest < 0) return 8;
             for (int c = 0; c < 4; c++)
             {
-                long sum = 0;
-                int lo = m_mem[ChanMin + 2 * c], hi = m_mem[ChanMin + 2 * c + 1];
-                for (long w = from; w <= newest; w++) { int s = Counts(c, w); sum += s; lo = Math.Min(lo, s); hi = Math.Max(hi, s); }
-                m_mem[Arg1 + c] = (ushort)(sum / (newest - from + 1));
+                double sum = 0, squares = 0;
+                int lo = m_mem[ChanMin + 2 * c], hi = m_mem[ChanMin + 2 * c + 1], zero = Adc(c, 0, 0);
+                for (long w = from; w <= newest; w++) { int s = Counts(c, w); sum += s; squares += (s - zero) * (s - zero); lo = Math.Min(lo, s); hi = Math.Max(hi, s); }
+                m_mem[Arg1 + c] = (ushort)((m_mem[ChanConfig + c] & 0xF) == 6 ? zero + Math.Sqrt(squares / (newest - from + 1)) : sum / (newest - from + 1));
                 m_mem[ChanMin + 2 * c] = (ushort)lo;
                 m_mem[ChanMin + 2 * c + 1] = (ushort)hi;
             }
             return 1;
         }
 
-        /// <summary>ADC counts of channel c at sample w: its sine through the selected range and calibration, plus a little noise.</summary>
+        /// <summary>KvCylForm_Get: the 500 samples of channel Arg2 in the newest whole window of cylinder Arg3 up to the wid given, put at Buff_Ptr.</summary>
+        private ushort KvForm()
+        {
+            long last = (Wid() + 1) / Res - 1, n = Cylinders, c = m_mem[Arg1 + 1] - 1;
+            long k = last - ((last - (m_mem[Arg1 + 2] - 1)) % n + n) % n;
+            if (!m_ign || last < 0 || k < 0 || c < 0 || c > 3) return 8;
+            for (int i = 0; i < Res; i++) m_mem[Buffer + i] = Counts((int)c, k * Res + i);
+            m_mem[BuffPtr] = Buffer;
+            return 1;
+        }
+
+        /// <summary>Get_Kv_MinMaxAve: min, max and mean blocks (cylinder count, then 12 x peak1, peak2, spark1, spark2, burn1, burn2) at Buff_Ptr,
+        /// over the firings since the last reset; kV in counts (min = smallest magnitude), burn times in µs, no firing yet: min past max.</summary>
+        private ushort KvMinMaxAve()
+        {
+            int n = Cylinders;
+            long last = (Newest() + 1) / Res - 1;
+            for (int cyl = 0; cyl < n; cyl++)
+            {
+                double[] lo = { double.MaxValue, double.MaxValue, double.MaxValue }, hi = { 0, 0, 0 }, sum = new double[3];
+                int count = 0;
+                for (long k = last - ((last - cyl) % n + n) % n; k >= m_kvReset && k > last - 64 * n; k -= n, count++)
+                {
+                    double[] v = { Peak(k), Spark(k), Burn(k) * 1e6 };
+                    for (int i = 0; i < 3; i++) { lo[i] = Math.Min(lo[i], v[i]); hi[i] = Math.Max(hi[i], v[i]); sum[i] += v[i]; }
+                }
+                for (int b = 0; b < 3; b++)
+                {
+                    double[] v = b == 0 ? lo : b == 1 ? hi : sum;
+                    int at = Buffer + 73 * b + 1 + 6 * cyl;
+                    for (int c = 0; c < 2; c++)
+                    {
+                        for (int i = 0; i < 2; i++) m_mem[at + 2 * i + c] = b == 2 && count == 0 ? (ushort)0xFFFF : Adc(c, (2 * c - 1) * v[i] / (b == 2 ? count : 1), 0);
+                        m_mem[at + 4 + c] = (ushort)Math.Min(0xFFFF, b == 2 && count == 0 ? 0xFFFF : v[2] / (b == 2 ? count : 1));
+                    }
+                }
+            }
+            for (int b = 0; b < 3; b++) m_mem[Buffer + 73 * b] = (ushort)n;
+            m_mem[Arg1 + 3] = (ushort)n;
+            m_mem[BuffPtr] = Buffer;
+            return 1;
+        }
+
+        private int Cylinders { get { return Math.Max(1, Math.Min(12, (int)m_mem[NumCyl])); } }
+
+        /// <summary>Seconds between two firings (stroke 2 or 4).</summary>
+        private double FiringSeconds { get { return 30.0 * (m_mem[Stroke] == 2 ? 2 : 4) / EngineRpm / Cylinders; } }
+
+        /// <summary>Peak kV, spark-line kV and burn time of firing k; they vary a little by cylinder and firing.</summary>
+        private double Peak(long k) { return 9 + 1.5 * (k % Cylinders % 3) + ((ulong)(k * 2654435761L) >> 9 & 15) / 10.0 - 0.75; }
+
+        private double Spark(long k) { return 1.5 + 0.2 * (k % Cylinders % 2); }
+
+        private double Burn(long k) { return 1.2e-3 + 0.1e-3 * (k % Cylinders % 4); }
+
+        /// <summary>Secondary kV at sample w of the firing windows: a spike at 10 % of the window, the spark line for the burn time, then ringing.</summary>
+        private double Kv(long w)
+        {
+            long k = w / Res;
+            double t = w % Res * m_window / Res - m_window / 10, b = Burn(k);
+            return t < 0 ? 0 : t < 2e-5 ? Peak(k) : t < b ? Spark(k) : 4 * Math.Exp((b - t) / 3e-4) * Math.Cos(2 * Math.PI * (t - b) / 2e-4);
+        }
+
+        /// <summary>ADC counts of channel c at sample w: its sine (ignition: kV, channel 1 negative) plus a little noise.</summary>
         private ushort Counts(int c, long w)
+        {
+            double volts = m_ign && c < 2 ? (2 * c - 1) * Kv(w) : m_amplitude[c] * Math.Sin(2 * Math.PI * w * m_dt / m_period[c]);
+            return Adc(c, volts, (int)((ulong)(w * 2654435761L + c) >> 7 & 7) - 3);
+        }
+
+        /// <summary>ADC counts of the volts on channel c through the selected range and calibration.</summary>
+        private ushort Adc(int c, double volts, int noise)
         {
             int r = m_range[c], at = ChanCal + (c * 9 + Math.Max(r, 0)) * 4;
             if (r < 0) return Zero;
             int zero = m_eeprom[at] | m_eeprom[at + 1] << 8, span = m_eeprom[at + 2] | m_eeprom[at + 3] << 8;
-            double volts = m_amplitude[c] * Math.Sin(2 * Math.PI * w * m_dt / m_period[c]);
-            int noise = (int)((ulong)(w * 2654435761L + c) >> 7 & 7) - 3;
             return (ushort)Math.Max(0, Math.Min(4095, Math.Round(zero + volts / RangeVolts[r] * (span - zero)) + noise));
         }
 
@@ -309,7 +398,8 @@ namespace CyUSB
             for (int i = 0; i < 2; i++) { m_mem[OldestHi + 2 * i] = (ushort)(wids[i] >> 16); m_mem[OldestHi + 2 * i + 1] = (ushort)wids[i]; }
             m_mem[Silo] = (ushort)((newest - oldest + 1) * 1000 / Depth);
             m_mem[Silo + 1] = 1000;
-            m_mem[Rpm] = (ushort)(m_adc ? 60 / m_period[0] : 0);
+            // Ignition: a pickup on the number 1 plug wire, which fires every turn in waste spark (the host halves that).
+            m_mem[Rpm] = (ushort)(!m_adc ? 0 : m_ign ? EngineRpm * (m_mem[IgnType] == 2 ? 2 : 1) : 60 / m_period[0]);
         }
 
         /// <summary>A DSP memory write; the entry-point word (0x7F) of the firmware image starts the DSP.</summary>

@@ -438,6 +438,8 @@ namespace Dortatro.Scope.Presentation
                     digitalMeterControlHeight = this.Height;
                 }
                 this.ignitionScopeDigitalKVControl.Control.Height = CheckHeight(digitalMeterControlHeight);
+                // Mono does not anchor a hidden control, so its width is set here.
+                this.ignitionScopeDigitalKVControl.Control.Width = this.Width;
             }
             else
             {

@@ -81,6 +81,8 @@ namespace Dortatro.Scope.Presentation
                 new object[] { Ignition.Number1Trigger.Coil, Ignition.Number1Trigger.Plug },
                 Resources.SetupForm_CoilButtonText, Resources.SetupForm_PlugButtonText);
             polarityComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            // Its own text colour: the form's light text colour would vanish on the white box.
+            polarityComboBox.ForeColor = SystemColors.WindowText;
             polarityComboBox.Bounds = new Rectangle(8, 20, 212, 25);
             polarityComboBox.SelectionChangeCommitted += PolarityChangeCommitted;
             AddGroup(ignitionTab, Resources.SetupForm_PolarityGroupText, 242, 126, 228, 55).Controls.Add(polarityComboBox);
@@ -296,6 +298,11 @@ namespace Dortatro.Scope.Presentation
                 rpmFactorButton.Enabled = ignition.IsSupportedRPMFactor && ignition.IsModifiableRPMFactor;
                 polarityComboBox.Items.Clear();
                 polarityComboBox.Items.AddRange(ignition.GetPolarityOrderTexts(ignition.NumberOfCylinders));
+                // A polarity set with the cylinder count (alternating signs) may not be in the list.
+                if (ignition.Polarity != string.Empty && !polarityComboBox.Items.Contains(ignition.Polarity))
+                {
+                    polarityComboBox.Items.Add(ignition.Polarity);
+                }
                 polarityComboBox.SelectedItem = ignition.Polarity;
                 polarityComboBox.Enabled = ignition.IsSupportedPolarity && ignition.IsModifiablePolarity;
 

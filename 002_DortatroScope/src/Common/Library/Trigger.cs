@@ -10,7 +10,7 @@ namespace Dortatro.Scope.Common.Library
     [Serializable]
     public class Trigger
     {
-        private bool m_inPlaybackMode;
+        private bool m_inPlaybackMode, m_cylinderSweep;
 
         /// <summary>
         /// For XmlSerializer: a trigger with no source.
@@ -43,6 +43,7 @@ namespace Dortatro.Scope.Common.Library
             Slope = new TriggerSlope(trigger.Slope);
             CylinderNumber = new TriggerCylinder(trigger.CylinderNumber.Value);
             m_inPlaybackMode = trigger.m_inPlaybackMode;
+            m_cylinderSweep = trigger.m_cylinderSweep;
         }
 
         public TriggerSource Source { get; set; }
@@ -78,12 +79,14 @@ namespace Dortatro.Scope.Common.Library
         public bool IsModifiableMode { get { return !m_inPlaybackMode && IsSupportedMode; } }
         [XmlIgnore]
         public bool IsModifiableSlope { get { return !m_inPlaybackMode && IsSupportedSlope; } }
+        // The cylinder number is taken in the Cylinder ignition sweeps only (ChangeTriggerCylinderNumber).
         [XmlIgnore]
-        public bool IsModifiableCylinderNumber { get { return !m_inPlaybackMode && Source.IsCylinder(); } }
+        public bool IsModifiableCylinderNumber { get { return !m_inPlaybackMode && m_cylinderSweep && Source.IsCylinder(); } }
 
-        internal void SetAttibuteVisibility(bool inPlaybackMode)
+        internal void SetAttibuteVisibility(bool inPlaybackMode, bool cylinderSweep)
         {
             m_inPlaybackMode = inPlaybackMode;
+            m_cylinderSweep = cylinderSweep;
         }
     }
 }

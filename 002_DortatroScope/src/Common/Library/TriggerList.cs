@@ -111,7 +111,7 @@ namespace Dortatro.Scope.Common.Library
         {
             foreach (Trigger trigger in this)
             {
-                trigger.SetAttibuteVisibility(inPlaybackMode);
+                trigger.SetAttibuteVisibility(inPlaybackMode, scopeSettings.Sweep != null && scopeSettings.Sweep.IsIgnitionCylinderSweep());
             }
         }
 

@@ -9,8 +9,8 @@ namespace Dortatro.Scope.Presentation.Graph
 {
     /// <summary>
     /// The "Digital + KV" ignition view: firing kV, spark kV and burn time with min and max, one
-    /// column per ignition trace (two for waste spark). Like DigitalControl, each paint asks
-    /// playback for the next update.
+    /// column per cylinder and ignition trace (two for waste spark), in the order the hardware
+    /// gives. Like DigitalControl, each paint asks playback for the next update.
     /// </summary>
     public class DigitalViewISControl : UserControl, IDigitalISControl
     {
@@ -96,6 +96,12 @@ namespace Dortatro.Scope.Presentation.Graph
                 values.Add(new IgnitionDigitalValue(new TraceId(1), float.NaN, float.NaN, float.NaN, 0,
                     float.NaN, float.NaN, float.NaN, 0, float.NaN, float.NaN, float.NaN, 0));
             }
+            else if ((this.scopeSettings != null) && (this.scopeSettings.Ignition.IgnitionType != Ignition.Type.WasteSpark))
+            {
+                // The hardware sends traces 1 and 2 for each cylinder in turn; trace 2 is used in waste spark only.
+                values = new IgnitionDigitalValueList();
+                values.AddRange(this.dataUpdate.FindAll(v => (v.TraceId == null) || (v.TraceId.Value == 1)));
+            }
             int columnWidth = Width / values.Count;
             int rowHeight = Height / 3;
             string kv = Dortatro.Scope.Common.Library.Properties.Resources.TraceScaleKilovolts;
@@ -103,13 +109,16 @@ namespace Dortatro.Scope.Presentation.Graph
             {
                 IgnitionDigitalValue v = values[i];
                 int colorIndex = (v.TraceId == null) ? i : (v.TraceId.Value - 1);
+                // The kV values are the channel's volts; an inverted trace (the ignition probe) shows them negated, as its graph does.
+                Trace trace = ((this.scopeSettings == null) || (v.TraceId == null)) ? null : this.scopeSettings.Traces[v.TraceId];
+                float sign = ((trace != null) && trace.Inverted.Value) ? -1f : 1f;
                 using (Brush brush = new SolidBrush(this.colorSettings.Traces[colorIndex]))
                 {
                     int x = i * columnWidth;
                     DrawReading(e.Graphics, brush, new Rectangle(x, 0, columnWidth, rowHeight), "DigitalIS_Firing", kv,
-                        v.FiringValue, v.FiringMin, v.FiringMax, v.FiringPrecision);
+                        sign * v.FiringValue, sign * v.FiringMin, sign * v.FiringMax, v.FiringPrecision);
                     DrawReading(e.Graphics, brush, new Rectangle(x, rowHeight, columnWidth, rowHeight), "DigitalIS_Spark", kv,
-                        v.SparkValue, v.SparkMin, v.SparkMax, v.SparkPrecision);
+                        sign * v.SparkValue, sign * v.SparkMin, sign * v.SparkMax, v.SparkPrecision);
                     DrawReading(e.Graphics, brush, new Rectangle(x, 2 * rowHeight, columnWidth, rowHeight), "DigitalIS_BurnTime",
                         Dortatro.Scope.Common.Library.Properties.Resources.TraceScaleMillisecond,
                         v.BurnTimeValue, v.BurnTimeMin, v.BurnTimeMax, v.BurnTimePrecision);

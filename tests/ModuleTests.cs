@@ -17,6 +17,7 @@ using DortaTro.Interfaces.DaqDisplay;
 using Host;
 using TALTANOR.Viewer.Interface;
 using Xunit;
+using static Dortatro.Scope.Tests.TestHost;
 
 namespace Dortatro.Scope.Tests
 {
@@ -125,9 +126,6 @@ namespace Dortatro.Scope.Tests
                 open();
             }
         }
-
-        static IEnumerable<T> All<T>(Control parent) where T : Control =>
-            parent.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(All<T>(c)));
 
         [Fact]
         public void HostActivationBuildsThePresetPageAndBackLeavesAScopePage()

@@ -11,6 +11,7 @@ using Dortatro.Scope.Module.Presentation;
 using Dortatro.Scope.Presentation;
 using Dortatro.Scope.Presentation.Interfaces;
 using Xunit;
+using static Dortatro.Scope.Tests.TestHost;
 using Probe = Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType;
 
 namespace Dortatro.Scope.Tests
@@ -50,50 +51,12 @@ namespace Dortatro.Scope.Tests
 
         IScopePresentationCommands Page => controller.ScopePresentation.ScopePresentationCommands;
 
-        static IEnumerable<T> All<T>(Control parent) where T : Control
-        {
-            foreach (Control child in parent.Controls)
-            {
-                if (child is T match)
-                {
-                    yield return match;
-                }
-                foreach (T inner in All<T>(child))
-                {
-                    yield return inner;
-                }
-            }
-        }
-
         /// <summary>A selected button shows the selected colours.</summary>
         static bool IsSelected(SelectedButton b) => b.BackColor == b.SelectedBackColor && b.BackColor != b.UnselectedBackColor;
 
         static string Selected(Control group) => All<SelectedButton>(group).Single(IsSelected).Text;
 
         static Button Named(Form form, string name) => (Button)form.Controls.Find(name, true).Single();
-
-        /// <summary>Opens a modal dialog and, once it shows, runs drive on it; the dialog is always closed.</summary>
-        static void InDialog<T>(Action open, Action<T> drive) where T : Form
-        {
-            Exception failure = null;
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                    if (form != null)
-                    {
-                        timer.Stop();
-                        try { drive(form); }
-                        catch (Exception ex) { failure = ex; }
-                        if (!form.IsDisposed && form.Visible) form.Close();
-                    }
-                };
-                timer.Start();
-                open();
-            }
-            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
-        }
 
         [Fact]
         public void TraceScaleFormShowsTheScaleAndItsChoiceReachesTheSettings()

@@ -11,6 +11,7 @@ using Dortatro.Scope.Module.Presentation;
 using Dortatro.Scope.Presentation;
 using Host;
 using Xunit;
+using static Dortatro.Scope.Tests.TestHost;
 
 namespace Dortatro.Scope.Tests
 {
@@ -53,9 +54,6 @@ namespace Dortatro.Scope.Tests
         static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
-        static IEnumerable<T> All<T>(Control parent) where T : Control =>
-            parent.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(All<T>(c)));
-
         static T Named<T>(Control parent, string name) where T : Control => parent.Controls.Find(name, true).OfType<T>().Single();
 
         static void Pump(int milliseconds)
@@ -69,29 +67,6 @@ namespace Dortatro.Scope.Tests
         /// <summary>A click as the mouse gives it, for controls that have no PerformClick.</summary>
         static void Click(Control control) =>
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
-
-        /// <summary>Runs open; once a dialog of type T shows, runs drive on it, then closes it if still open.</summary>
-        static void InDialog<T>(Action open, Action<T> drive) where T : Form
-        {
-            Exception failure = null;
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                    if (form != null)
-                    {
-                        timer.Stop();
-                        try { drive(form); }
-                        catch (Exception ex) { failure = ex; }
-                        if (!form.IsDisposed && form.Visible) form.Close();
-                    }
-                };
-                timer.Start();
-                open();
-            }
-            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
-        }
 
         [Fact]
         public void CommandBarConfigurationLeadsToTheViewLayoutWhichReachesThePageAndTheConfiguration()

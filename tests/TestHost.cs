@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
 using Host;
 
 namespace Dortatro.Scope.Tests
@@ -23,6 +28,33 @@ namespace Dortatro.Scope.Tests
         public static HostServices Start()
         {
             return Services;
+        }
+
+        /// <summary>Every control of type T below parent, depth first.</summary>
+        public static IEnumerable<T> All<T>(Control parent) where T : Control =>
+            parent.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(All<T>(c)));
+
+        /// <summary>Runs open; once a dialog of type T shows, runs drive on it, then closes it if still open.</summary>
+        public static void InDialog<T>(Action open, Action<T> drive) where T : Form
+        {
+            Exception failure = null;
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                    if (form != null)
+                    {
+                        timer.Stop();
+                        try { drive(form); }
+                        catch (Exception ex) { failure = ex; }
+                        if (!form.IsDisposed && form.Visible) form.Close();
+                    }
+                };
+                timer.Start();
+                open();
+            }
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
     }
 }

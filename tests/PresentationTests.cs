@@ -9,6 +9,7 @@ using Dortatro.Scope.Business;
 using Dortatro.Scope.Common.Library;
 using Dortatro.Scope.Module.Presentation;
 using Dortatro.Scope.Presentation;
+using Dortatro.Scope.Presentation.Graph;
 using Dortatro.Scope.Presentation.Interfaces;
 using Xunit;
 using static Dortatro.Scope.Tests.TestHost;
@@ -129,6 +130,33 @@ namespace Dortatro.Scope.Tests
                 typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, right.X, right.Y, 0) });
             }
             Assert.True(business.ScopeSettings.Cursors[0].Position.Value > before);
+        }
+
+        [Fact]
+        public void IgnitionRasterStacksTheCylindersAndCylinderDisplayNamesTheCylinder()
+        {
+            Func<Sweep.SweepType, object[]> preset = type => new object[] { ScopeType.ScopeType_IgnitionScope, Probe.PROBE_IGNITION, new TraceScale(20000.0, TraceScale.Units.kV, 1, 0), new Sweep(type) };
+            business.LoadSettings(preset(Sweep.SweepType.Ignition_Raster_5ms));
+            business.Start();
+            // Four fifths along, every cylinder's window is back on its own flat baseline: count the trace's rows there.
+            GraphPlotControl plot = All<GraphPlotControl>(controller.Control).Single(p => p.Visible);
+            int baselines = 0;
+            for (DateTime end = DateTime.Now.AddSeconds(10); baselines < 6 && DateTime.Now < end; System.Threading.Thread.Sleep(50))
+            {
+                Application.DoEvents();
+                using (Bitmap picture = new Bitmap(plot.Width, plot.Height))
+                {
+                    plot.DrawToBitmap(picture, new Rectangle(Point.Empty, plot.Size));
+                    Color trace = Color.Yellow;
+                    bool[] lit = Enumerable.Range(0, plot.Height).Select(y => picture.GetPixel(plot.Width * 4 / 5, y).ToArgb() == trace.ToArgb()).ToArray();
+                    baselines = Enumerable.Range(1, plot.Height - 1).Count(y => lit[y] && !lit[y - 1]);
+                }
+            }
+            Assert.Equal((int)business.ScopeSettings.Ignition.NumberOfCylinders, baselines);
+
+            business.LoadSettings(preset(Sweep.SweepType.Ignition_Cylinder_5ms));
+            ScopeSettings cylinder = business.ScopeSettings;
+            Assert.Equal("1 Cylinder 5 ms", cylinder.SelectedTriggers.CylinderNumber + " " + cylinder.Sweep.Name);
         }
     }
 }

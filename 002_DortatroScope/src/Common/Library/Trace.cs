@@ -33,7 +33,8 @@ namespace Dortatro.Scope.Common.Library
 
         /// <summary>
         /// Trace number id (1 based) on the first probe of the list; ScopeSettings sets the
-        /// per-mode defaults afterwards.
+        /// per-mode defaults afterwards, the ignition trace's 20 kV scale among them. On that scale the
+        /// cylinders of a raster display start 3 kV apart, which stacks six cylinders over the plot.
         /// </summary>
         public Trace(ScopeType scopeType, int id, TraceProbeList probes)
             : this()
@@ -43,6 +44,10 @@ namespace Dortatro.Scope.Common.Library
             {
                 Probe = probes[0];
                 Scale = Probe.SelectedScale;
+            }
+            if (scopeType == ScopeType.ScopeType_IgnitionScope)
+            {
+                RasterSpacing.Value = 3000;
             }
         }
 

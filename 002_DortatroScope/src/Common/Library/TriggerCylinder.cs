@@ -32,5 +32,13 @@ namespace Dortatro.Scope.Common.Library
             get { return m_value; }
             set { m_value = value; }
         }
+
+        /// <summary>
+        /// The cylinder number as text, as the ignition plots label it.
+        /// </summary>
+        public override string ToString()
+        {
+            return m_value.ToString();
+        }
     }
 }

@@ -52,14 +52,24 @@ namespace Dortatro.Scope.Tests
         /// <summary>Opens with the OBDELIA device reported, sends a 10 ms lab scope setup (trace 1 on 2 V, trace 2 on 20 V) changed by adjust, records.</summary>
         void Record(Action<ScopeSettings> adjust = null)
         {
+            Record(ScopeType.ScopeType_LabScope, settings =>
+            {
+                settings.Sweep = settings.Sweeps[0.01];
+                settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[2.0];
+                settings.Traces[T2].Scale = settings.Traces[T2].Probe.Scales[20.0];
+                settings.Traces[T2].Enabled.Value = true;
+                adjust?.Invoke(settings);
+            });
+        }
+
+        /// <summary>Opens with the OBDELIA device reported, sends a setup of the type with trace 1 on, changed by setup, records.</summary>
+        void Record(ScopeType type, Action<ScopeSettings> setup)
+        {
             TestHost.Broker.Providers.Insert(0, obdelia);
             Assert.Equal(OpenStatus.Open, hardware.Open(ScopeInstanceType.ScopeInstanceType_Labscope));
-            ScopeSettings settings = hardware.CreateScopeSettings(ScopeType.ScopeType_LabScope, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
-            settings.Sweep = settings.Sweeps[0.01];
-            settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[2.0];
-            settings.Traces[T2].Scale = settings.Traces[T2].Probe.Scales[20.0];
-            settings.Traces[T1].Enabled.Value = settings.Traces[T2].Enabled.Value = true;
-            adjust?.Invoke(settings);
+            ScopeSettings settings = hardware.CreateScopeSettings(type, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
+            settings.Traces[T1].Enabled.Value = true;
+            setup(settings);
             hardware.ScopeBusiness_OnScopeSettingsChangeEvent(this, new ScopeSettingsChangeEventArgs(false, settings, new ScopeSettings(settings)));
             hardware.StartRecording();
             Thread.Sleep(100);
@@ -67,11 +77,16 @@ namespace Dortatro.Scope.Tests
 
         Waveform Next(TraceId traceId)
         {
+            return Next().First(w => w.TraceId.Value == traceId.Value);
+        }
+
+        WaveformList Next()
+        {
             hardware.RequestUpdateWaveformValues();
             Assert.True(received.WaitOne(5000), "no waveform update");
             lock (frames)
             {
-                return frames.Last().First(w => w.TraceId.Value == traceId.Value);
+                return frames.Last();
             }
         }
 
@@ -135,6 +150,57 @@ namespace Dortatro.Scope.Tests
             int at = (int)Math.Round(0.002 / 0.01 * hardware.FrameSize.Value);
             Assert.True(frames.Last().DisplayTriggerFound);
             Assert.True(points[at - 1] < 1.5F && points[at] >= 1.5F, points[at - 1] + " -> " + points[at]);
+        }
+
+        [Fact]
+        public void AGraphMeterSweepComesInPiecesThatTheShownListTakesIn()
+        {
+            Record(ScopeType.ScopeType_GraphingMeter, settings => settings.Sweep = settings.Sweeps[10.0]);
+
+            // Merged as the scope page does: a full (or first) list is shown, a part goes into it.
+            // Reads come faster than the 17 ms between points, so some bring nothing new.
+            WaveformList shown = null;
+            int points = 0, empty = 0;
+            for (int i = 0; (i < 5000) && ((points < 20) || (empty == 0)); i++)
+            {
+                WaveformList next = Next();
+                int length = next.Sum(w => w.Points.Length);
+                points += length;
+                empty += (length == 0) ? 1 : 0;
+                if ((shown == null) || next.IsFullWaveform())
+                {
+                    shown = next;
+                }
+                else
+                {
+                    shown.WaveformsUpdate(next, false);
+                }
+            }
+            Assert.Equal(points, shown[T1].Points.Length);
+        }
+
+        [Fact]
+        public void AnRmsProbeReadsTheRmsOfTheModulesSignal()
+        {
+            DigitalValueList digital = null;
+            AutoResetEvent read = new AutoResetEvent(false);
+            hardware.OnUpdateDigitalValues += (s, e) =>
+            {
+                digital = e.DigitalValueList;
+                read.Set();
+            };
+            Record(ScopeType.ScopeType_DigitalMeter, settings =>
+            {
+                settings.Traces[T1].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS_AC_RMS];
+                settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[20.0];
+            });
+            Thread.Sleep(300);
+
+            hardware.RequestUpdateDigitalValues();
+            Assert.True(read.WaitOne(5000), "no digital update");
+            // Channel 1 is the module's offset sine: RMS = sqrt(offset^2 + amplitude^2 / 2).
+            double rms = Math.Sqrt(Math.Pow(AcquisitionModule.Offset[0], 2) + Math.Pow(AcquisitionModule.Amplitude[0], 2) / 2);
+            Assert.InRange(digital[T1].Value, rms * 0.97, rms * 1.03);
         }
 
         [Fact]

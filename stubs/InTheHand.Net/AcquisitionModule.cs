@@ -1,7 +1,8 @@
 // Stand-in for the OBDELIA acquisition module (not part of this project): the far end of a
 // BluetoothClient link, answering the ASCII commands of Hardware/Obdelia/ObdeliaCommands.cs on its
-// own thread. Each channel carries a sine of its own amplitude and period; START records it into
-// a buffer at the sweep's sample rate as time passes, clipped to the channel's range.
+// own thread. Each channel carries a sine of its own amplitude and period on a DC offset of its
+// own; START records it into a buffer at the sweep's sample rate as time passes, clipped to the
+// channel's range. DIG gives each channel's min, max and average, or RMS on the DMM_Vac probe.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,14 +20,15 @@ namespace InTheHand.Net.Sockets
         /// <summary>Points stored per channel (the newest are kept), and points sampled per sweep.</summary>
         public const int BufferPoints = 20000, PointsPerSweep = 580;
 
-        /// <summary>Signal of channels 1 and 2: peak volts and seconds per cycle.</summary>
+        /// <summary>Signal of channels 1 and 2: DC volts, peak volts and seconds per cycle.</summary>
+        public static readonly float[] Offset = { 1F, 0F };
         public static readonly float[] Amplitude = { 5F, 3F };
         public static readonly double[] Period = { 0.012, 0.0045 };
 
         /// <summary>Seconds per sweep code (24-26 unused); codes from 12 on roll instead of triggering.</summary>
         private static readonly double[] s_sweeps = { 5e-5, 1e-4, 2e-4, 5e-4, 1e-3, 2e-3, 5e-3, 0.01, 0.02, 0.05, 0.1, 0.2,
             0.5, 1, 2, 5, 10, 20, 30, 60, 120, 180, 240, 300, 0, 0, 0, 3600 };
-        private const int SLOW_SWEEP = 12;
+        private const int SLOW_SWEEP = 12, RMS_PROBE = 5;
 
         private readonly Socket m_socket;
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
@@ -34,6 +36,7 @@ namespace InTheHand.Net.Sockets
         private int m_sweep = 10;
         private readonly bool[] m_on = { true, true };
         private readonly float[] m_range = { 20F, 20F };
+        private readonly int[] m_probe = new int[2];
         private int m_triggerSource, m_triggerSlope;
         private float m_triggerLevel, m_triggerDelay;
         private bool m_recording;
@@ -113,6 +116,7 @@ namespace InTheHand.Net.Sockets
                 case "CH":
                     int c = int.Parse(f[1], CultureInfo.InvariantCulture) - 1;
                     m_on[c] = (f[2] == "1");
+                    m_probe[c] = int.Parse(f[3], CultureInfo.InvariantCulture);
                     m_range[c] = Number(f[7]);
                     return "OK";
                 case "TRIG":
@@ -155,8 +159,9 @@ namespace InTheHand.Net.Sockets
         }
 
         /// <summary>
-        /// Live: the newest points of a fast sweep (placed on the trigger when one is set and
-        /// found), or the points not yet sent of a slow sweep. Otherwise stored points from position.
+        /// Live: the newest frame of a fast sweep, none until one is stored (placed on the trigger
+        /// when one is set and found), or the points not yet sent of a slow sweep. Otherwise stored
+        /// points from position.
         /// </summary>
         private string Wave(bool live, long position, int count)
         {
@@ -168,7 +173,7 @@ namespace InTheHand.Net.Sockets
             }
             else if (live)
             {
-                from = Math.Max(oldest, total - count);
+                from = (total - oldest < count) ? total : total - count;
                 found = (m_triggerSource == 0) || FindTrigger(oldest, total, count, ref from);
             }
             long n = Math.Max(0, Math.Min(count, total - from));
@@ -207,7 +212,7 @@ namespace InTheHand.Net.Sockets
             return false;
         }
 
-        /// <summary>Minimum, maximum and average of each channel's points since START or RESETMM.</summary>
+        /// <summary>Minimum, maximum and average (RMS on the RMS probe) of each channel's points since START or RESETMM.</summary>
         private string Digital()
         {
             long total = Total, from = Math.Max(m_minMaxFrom, total - Stored(total));
@@ -215,16 +220,17 @@ namespace InTheHand.Net.Sockets
             for (int c = 0; c < 2; c++)
             {
                 float min = float.NaN, max = float.NaN;
-                double sum = 0;
+                double sum = 0, squares = 0;
                 for (long k = from; k < total; k++)
                 {
                     float v = Sample(c, k);
                     min = ((k == from) || (v < min)) ? v : min;
                     max = ((k == from) || (v > max)) ? v : max;
                     sum += v;
+                    squares += v * v;
                 }
                 reply.Append(' ').Append(Text(min)).Append(' ').Append(Text(max)).Append(' ')
-                    .Append(Text((total > from) ? (float)(sum / (total - from)) : float.NaN));
+                    .Append(Text((total > from) ? (float)((m_probe[c] == RMS_PROBE) ? Math.Sqrt(squares / (total - from)) : sum / (total - from)) : float.NaN));
             }
             return reply.ToString();
         }
@@ -240,10 +246,10 @@ namespace InTheHand.Net.Sockets
             return Math.Min(total, BufferPoints);
         }
 
-        /// <summary>Point k of the recording: the channel's sine, clipped to its range.</summary>
+        /// <summary>Point k of the recording: the channel's offset sine, clipped to its range.</summary>
         private float Sample(int c, long k)
         {
-            double v = Amplitude[c] * Math.Sin(2 * Math.PI * (m_start + k * m_dt) / Period[c]);
+            double v = Offset[c] + Amplitude[c] * Math.Sin(2 * Math.PI * (m_start + k * m_dt) / Period[c]);
             return (float)Math.Max(-m_range[c], Math.Min(m_range[c], v));
         }
 

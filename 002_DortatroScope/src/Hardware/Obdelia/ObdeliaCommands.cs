@@ -12,12 +12,14 @@
 //   STOP                                 -> OK <stored>
 //   STAT                                 -> OK <stored> <bufferSize>
 //   WAVE <live 0|1> <position> <frame> <count> -> OK <n1> <n2> <triggerFound 0|1> <stored> <bytes>
-//        live 1: the newest points, at most count (in a slow sweep only those not yet sent in the
-//        current sweep of frame points); it never waits for a trigger. live 0: up to count stored
-//        points from position. n is 0 for a channel that is off or has nothing new.
+//        live 1: in a fast sweep the newest count points, none until that many are stored; in a
+//        slow sweep the points not yet sent, at most count; it never waits for a trigger.
+//        live 0: up to count stored points from position. n is 0 for a channel that is off or
+//        has nothing new.
 //   DATA                                 -> exactly <bytes> bytes, no line end: n1 values of
 //                                           channel 1 then n2 of channel 2, separated by spaces
 //   DIG                                  -> OK <min1> <max1> <avg1> <min2> <max2> <avg2>
+//                                           avg is the RMS for a channel on the DMM_Vac probe
 //   RESETMM                              -> OK            restarts the digital min/max
 //   SNAP                                 -> OK            marks the start of a manual snapshot
 //   BEEP <0|1>                           -> OK
@@ -227,7 +229,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
         /// <summary>
         /// Live data gives the newest points and moves the buffer position to the end of the
         /// stored data; otherwise stored points are read from the buffer position. A channel
-        /// with no points gives null.
+        /// that is off gives null, one that is on but has no points an empty array, so that every
+        /// read gives one waveform per channel shown.
         /// </summary>
         public int GetWaveform(bool liveData, uint frameSize, uint bulkFrameSize, out float[] data1, out float[] data2, out bool displayTriggerFound)
         {
@@ -256,8 +259,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 }
             }
 
-            data1 = points1;
-            data2 = points2;
+            data1 = points1 ?? NoPoints(1);
+            data2 = points2 ?? NoPoints(2);
             displayTriggerFound = triggerFound;
             return Report(result);
         }
@@ -446,6 +449,17 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 points[i] = Value(values[start + i]) - correction;
             }
             return points;
+        }
+
+        /// <summary>
+        /// What a read gives a channel without points: null when it is off, no points when shown.
+        /// </summary>
+        private float[] NoPoints(int channel)
+        {
+            ObdeliaSettings settings = m_settings;
+            bool displayed = (settings != null) && (((channel == 1) ? settings.ChannelDisplayed1 : settings.ChannelDisplayed2) ==
+                ObdeliaSettings.ObdeliaChannelDisplayed.ObdeliaChannelDisplayed_On);
+            return displayed ? new float[0] : null;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace InTheHand.Net.Sockets
         /// <summary>Signal of channels 1 and 2: DC volts, peak volts and seconds per cycle.</summary>
         public static readonly float[] Offset = { 1F, 0F };
         public static readonly float[] Amplitude = { 5F, 3F };
-        public static readonly double[] Period = { 0.012, 0.0045 };
+        public static readonly double[] Period = { 0.0121, 0.0047 };
 
         /// <summary>Seconds per sweep code (24-26 unused); codes from 12 on roll instead of triggering.</summary>
         private static readonly double[] s_sweeps = { 5e-5, 1e-4, 2e-4, 5e-4, 1e-3, 2e-3, 5e-3, 0.01, 0.02, 0.05, 0.1, 0.2,

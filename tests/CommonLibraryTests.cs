@@ -121,6 +121,15 @@ namespace Dortatro.Scope.Tests
         }
 
         [Fact]
+        public void ScaleReading_ShownInTheDisplayPrefixAtTheHardwarePrecision()
+        {
+            // The hardware counts decimals of the base unit (ignition: of kV).
+            Assert.Equal("0.0503", new TraceScale(1000, TraceScale.Units.Hz, 1, 0).FormatValue(50.25, 1));
+            Assert.Equal("12.35", new TraceScale(40000, TraceScale.Units.Ohms, 1, 0).FormatValue(12345, -1));
+            Assert.Equal("9.12", new TraceScale(20000, TraceScale.Units.kV, 1, 0).FormatValue(9123, 2));
+        }
+
+        [Fact]
         public void AutoScaler_StepsOneSupportedScaleWithHysteresisGoingDown()
         {
             Trace t = LabScope().Traces[0];

@@ -15,14 +15,15 @@ namespace Dortatro.Scope.Tests
 {
     /// <summary>
     /// The USB scope layer (ScopeHardwareDortatro over LabScopeApi, EzScopeApi and CyUsbLayer) on the
-    /// CyUSB stand-in device, whose channel 1 carries a 4 V, 19.9 ms sine (ignition sweeps: the
-    /// negative kV spikes of a 6-cylinder engine at 800 RPM).
+    /// CyUSB stand-in device, whose channel 1 carries a 4 V, 19.9 ms sine on 1.5 V DC (ignition sweeps: the
+    /// negative kV spikes of a 6-cylinder engine at 800 RPM) and whose ohms input holds 6.8 Ω.
     /// </summary>
     public class UsbScopeTests : IDisposable
     {
         static readonly TraceId T1 = new TraceId(1);
         readonly ScopeHardware hardware = new ScopeHardware();
         readonly List<WaveformList> frames = new List<WaveformList>();
+        readonly BlockingCollection<DigitalValueList> digital = new BlockingCollection<DigitalValueList>();
         ScopeSettings settings;
 
         public UsbScopeTests()
@@ -35,6 +36,7 @@ namespace Dortatro.Scope.Tests
             {
                 if (e.Waveforms != null && e.Waveforms.Count > 0) lock (frames) { frames.Add(e.Waveforms); Monitor.PulseAll(frames); }
             };
+            hardware.OnUpdateDigitalValues += (s, e) => digital.Add(e.DigitalValueList);
         }
 
         public void Dispose()
@@ -64,6 +66,62 @@ namespace Dortatro.Scope.Tests
             }
         }
 
+        /// <summary>Asks for a digital update and returns trace 1's reading.</summary>
+        float NextReading1()
+        {
+            while (digital.TryTake(out _)) { }
+            hardware.RequestUpdateDigitalValues();
+            Assert.True(digital.TryTake(out DigitalValueList values, 5000));
+            return values[T1].Value;
+        }
+
+        /// <summary>Trace 1 with the probe and scale, lead calibration declined.</summary>
+        static Action<ScopeSettings> Probe(TraceProbe.TraceProbeType type, double scale, float threshold = 2.8f) => s =>
+        {
+            Trace trace = s.Traces[T1];
+            trace.Probe = s.Probes[type];
+            trace.Scale = trace.Probe.Scales[scale];
+            trace.ThresholdValue1.Value = threshold;
+            trace.CalibrationCancelled = true;
+        };
+
+        [Theory]
+        [InlineData(ScopeHardwareType.ScopeHardwareType_LSPI)]
+        [InlineData(ScopeHardwareType.ScopeHardwareType_M4)]
+        public void OhmsMeterReadsTheResistanceOnTheInput(ScopeHardwareType type)
+        {
+            // LSPI: the multimeter chip's 400 Ω range; M4: channel 4 on the DSP's 50 Ω range.
+            Open(type, Probe(TraceProbe.TraceProbeType.PROBE_OHMS, type == ScopeHardwareType.ScopeHardwareType_LSPI ? 400.0 : 40.0), ScopeType.ScopeType_DigitalMeter);
+            hardware.StartRecording();
+
+            Assert.InRange(NextReading1(), 6.75f, 6.85f);
+        }
+
+        [Fact]
+        public void FrequencyGraphMeterReadsTheSignalFrequency()
+        {
+            Open(ScopeHardwareType.ScopeHardwareType_LSPI, Probe(TraceProbe.TraceProbeType.PROBE_TEST_LEAD_FREQUENCY, 1000.0), ScopeType.ScopeType_GraphingMeter);
+            hardware.StartRecording();
+
+            Assert.InRange(NextReading1(), 50.2f, 50.3f);
+            Assert.InRange(NextTrace1().Average(), 50.2f, 50.3f);
+        }
+
+        [Fact]
+        public void DutyCycleFollowsTheThreshold()
+        {
+            Open(ScopeHardwareType.ScopeHardwareType_LSPI, Probe(TraceProbe.TraceProbeType.PROBE_TEST_LEAD_DUTY_CYCLE, 100.0), ScopeType.ScopeType_GraphingMeter);
+            hardware.StartRecording();
+            Assert.InRange(NextReading1(), 60f, 60.6f);
+
+            // Falling slope: the share of the period below the threshold grows as it rises.
+            ScopeSettings next = new ScopeSettings(settings);
+            next.Traces[T1].ThresholdValue1.Value = 3.8f;
+            hardware.ScopeBusiness_OnScopeSettingsChangeEvent(this, new ScopeSettingsChangeEventArgs(false, next, settings));
+
+            Assert.InRange(NextReading1(), 69f, 69.6f);
+        }
+
         [Theory]
         [InlineData(ScopeHardwareType.ScopeHardwareType_LSPI)]
         [InlineData(ScopeHardwareType.ScopeHardwareType_M4)]
@@ -75,7 +133,7 @@ namespace Dortatro.Scope.Tests
 
             Assert.NotNull(points);
             Assert.Equal(500, points.Length);
-            Assert.InRange(points.Min(), -4.2f, -3.8f);
+            Assert.InRange(points.Min(), -2.7f, -2.3f);
             // 10 % of 500 points before the trigger: the level is crossed falling at point 50.
             Assert.True(points[49] > 2f && points[50] <= 2f, points[49] + " " + points[50]);
 
@@ -99,7 +157,7 @@ namespace Dortatro.Scope.Tests
             float[] points = NextTrace1();
 
             // Same volts on the 5 V range, now in steps of 5 V / 1800 counts.
-            Assert.InRange(points.Min(), -4.2f, -3.8f);
+            Assert.InRange(points.Min(), -2.7f, -2.3f);
             float[] levels = points.Distinct().OrderBy(p => p).ToArray();
             Assert.InRange(levels.Zip(levels.Skip(1), (a, b) => b - a).Min(), 0.002f, 0.004f);
         }

@@ -1,10 +1,15 @@
 // Stand-in for the scope hardware behind the CyUSB driver (not part of this project): a USB
 // bridge with a DSP. It keeps DSP memory and an EEPROM, boots when the firmware image's entry
-// record is written, and runs an ADC whose four channels each see a sine (amplitude and period
-// kept here), converted through the selected range and the EEPROM calibration. In an ignition
-// sweep, channels 1 (negative) and 2 (positive) see instead the secondary kV of an engine at a
-// fixed RPM, cut into one 500-sample window per firing. Captures are signalled on the interrupt
-// endpoint, and their samples are put in DSP memory on request.
+// record is written, and runs an ADC whose four channels each see a sine (amplitude, period and,
+// unless the channel is AC coupled, DC offset kept here), converted through the selected range and
+// the EEPROM calibration. A channel configured to measure period, pulse width or duty cycle gives
+// instead that timing of its sine, at the pulse threshold and on the slope written to the DSP. In
+// an ignition sweep, channels 1 (negative) and 2 (positive) see instead the secondary kV of an
+// engine at a fixed RPM, cut into one 500-sample window per firing. The ohms input holds a
+// resistor and a diode: on M4 and M5 channel 4 sees the resistor through the DSP ohms range set on
+// the CPLD; the LSPI's multimeter chip reads the resistor in its ohms ranges, or the diode's drop.
+// Captures are signalled on the interrupt endpoint, and their samples are put in DSP memory on
+// request.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,15 +27,21 @@ namespace CyUSB
         private const long Never = long.MaxValue / 4;
         private const ushort Status = 0x101, WidHi = 0x104, SweepRes = 0x106, BuffPtr = 0x107, DoneFlag = 0x109, Arg1 = 0x10A, ArgX1 = 0x10E,
             Rpm = 0x113, OldestHi = 0x114, Silo = 0x118, ChanConfig = 0x11A, ClockHi = 0x11E, Sweep = 0x120, TrigMode = 0x121, TrigChannel = 0x122,
-            TrigLevel = 0x123, TrigSlope = 0x124, TrigAutoDelay = 0x126, IgnType = 0x12C, NumCyl = 0x12D, Stroke = 0x12E, ChanMin = 0x130;
-        private const int EngineRpm = 800;
+            TrigLevel = 0x123, TrigSlope = 0x124, TrigAutoDelay = 0x126, IgnType = 0x12C, NumCyl = 0x12D, Stroke = 0x12E, ChanMin = 0x130,
+            PulseThresh = 0x138, PulseSlope = 0x13C;
+        private const int EngineRpm = 800, DspOhmsCal = CalBase + 422, DmmCounts = 20000, DmmOverload = 50000;
+        private const double Resistor = 6.8, DiodeDrop = 0.62;
         private static readonly double[] SweepSeconds = { 10e-6, 20e-6, 50e-6, 100e-6, 200e-6, 500e-6, 1e-3, 2e-3, 5e-3, 10e-3, 20e-3, 50e-3,
             0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 30, 60, 120, 180, 240, 300 };
         private static readonly byte[] RangeCodes = { 0x88, 0xC8, 0x50, 0xB0, 0xF0, 0x51, 0xB1, 0xF1, 0xB9 };
         private static readonly double[] RangeVolts = { 1, 2, 5, 10, 20, 50, 100, 200, 400 };
+        private static readonly double[] OhmsM4 = { 50, 1e3, 1e4, 1e5, 1e6, 1e7 }, OhmsM5 = { 40, 400, 4e3, 4e4, 4e5, 4e6 };
 
         private readonly double[] m_amplitude = { 4, 2.5, 8, 3 };
         private readonly double[] m_period = { 0.0199, 0.0049, 0.0023, 0.0077 };
+        private readonly double[] m_offset = { 1.5, 0, 0, 0 };
+        private readonly bool[] m_ac = new bool[4];
+        private readonly int[] m_dmmReg = new int[5];
         private readonly ushort[] m_mem = new ushort[0x10000];
         private readonly byte[] m_eeprom = new byte[4096];
         private readonly int[] m_range = { -1, -1, -1, -1 };
@@ -39,7 +50,9 @@ namespace CyUSB
         private bool m_power, m_booted, m_irq, m_adc, m_armed, m_ign;
         private double m_dt = 1e-3, m_adcStart, m_boot, m_window;
         private long m_stopWid = -1, m_lastEnd = -1, m_first, m_kvReset;
-        private int m_need, m_cap, m_abort;
+        private int m_need, m_cap, m_abort, m_ohms = -1, m_dmmLeads, m_dmmMode;
+        private bool m_dmmOn;
+        private long m_dmmReading, m_dmmCount;
         private ushort m_mode;
 
         internal readonly ushort ProductId;
@@ -199,6 +212,7 @@ namespace CyUSB
                     m_lastEnd = -1;
                     m_mem[SweepRes] = Res;
                     m_mem[Status] = 1;
+                    // Period multiplier and divisor 1 for channels 1 and 2: timings are given in µs.
                     for (int c = 0; c < 4; c++) { m_mem[Arg1 + c] = 1; m_mem[ChanMin + 2 * c] = 0xFFFF; m_mem[ChanMin + 2 * c + 1] = 0; }
                     return 1;
                 case 0x02:
@@ -208,18 +222,17 @@ namespace CyUSB
                     return 1;
                 case 0x03: return Arm();
                 case 0x04: return Get();
-                case 0x0E:
-                    int word = m_mem[Arg1];
-                    if ((word & 0xFC00) == 0) m_range[(word >> 8) & 3] = Array.IndexOf(RangeCodes, (byte)(word & 0xFD));
-                    return 1;
+                case 0x0E: Outport(m_mem[Arg1]); return 1;
+                case 0x11: case 0x12: m_dmmOn = message == 0x11; return 1;
+                case 0x13: return Dmm(m_mem[Arg1]);
                 case 0x16:
-                    for (int c = 0; c < 4; c++) m_mem[Arg1 + c] = Counts(c, (long)((Seconds - m_adcStart) / m_dt));
+                    for (int c = 0; c < 4; c++) m_mem[Arg1 + c] = Input(c, (long)((Seconds - m_adcStart) / m_dt));
                     return 1;
                 case 0x19: return Averages();
                 case 0x1F: return KvForm();
                 case 0x20: m_kvReset = (Newest() + 1) / Res; return 1;
                 case 0x21: return KvMinMaxAve();
-                case 0x0A: case 0x0B: case 0x0D: case 0x11: case 0x12: case 0x17: return 1;
+                case 0x0A: case 0x0B: case 0x0D: case 0x17: return 1;
                 default: return 8;
             }
         }
@@ -260,7 +273,7 @@ namespace CyUSB
             bool rising = m_mem[TrigSlope] != 2, ready = false;
             for (long w = from; w < from + count; w++)
             {
-                int s = Counts(c, w);
+                int s = Input(c, w);
                 if (ready && (rising ? s >= level : s <= level)) return w;
                 ready |= rising ? s < level - 8 : s > level + 8;
             }
@@ -368,20 +381,92 @@ namespace CyUSB
             return t < 0 ? 0 : t < 2e-5 ? Peak(k) : t < b ? Spark(k) : 4 * Math.Exp((b - t) / 3e-4) * Math.Cos(2 * Math.PI * (t - b) / 2e-4);
         }
 
-        /// <summary>ADC counts of channel c at sample w: its sine (ignition: kV, channel 1 negative) plus a little noise.</summary>
+        /// <summary>What channel c gives at sample w: the timing its configuration measures (period, pulse width, duty cycle, injector pulse width), or its input.</summary>
         private ushort Counts(int c, long w)
         {
-            double volts = m_ign && c < 2 ? (2 * c - 1) * Kv(w) : m_amplitude[c] * Math.Sin(2 * Math.PI * w * m_dt / m_period[c]);
-            return Adc(c, volts, (int)((ulong)(w * 2654435761L + c) >> 7 & 7) - 3);
+            int measure = m_mem[ChanConfig + c] & 0xF;
+            return measure >= 2 && measure <= 5 ? Timing(c, measure) : Input(c, w);
+        }
+
+        /// <summary>ADC counts of channel c's input at sample w, plus a little noise: its sine (ignition: kV, channel 1 negative),
+        /// or on channel 4 with a DSP ohms range (M4, M5) the resistor, the range's resistance being full scale.</summary>
+        private ushort Input(int c, long w)
+        {
+            int noise = (int)((ulong)(w * 2654435761L + c) >> 7 & 7) - 3;
+            if (c == 3 && m_ohms >= 0) return Cal(DspOhmsCal + 4 * m_ohms, Resistor / (ProductId == ProductIds[2] ? OhmsM5 : OhmsM4)[m_ohms], noise);
+            double volts = m_ign && c < 2 ? (2 * c - 1) * Kv(w) : Offset(c) + m_amplitude[c] * Math.Sin(2 * Math.PI * w * m_dt / m_period[c]);
+            return Adc(c, volts, noise);
+        }
+
+        /// <summary>The DC offset of channel c's sine, none when the channel is AC coupled.</summary>
+        private double Offset(int c) { return m_ac[c] ? 0 : m_offset[c]; }
+
+        /// <summary>The timing of channel c's sine (2 period, 3 pulse width, 5 injector pulse width: µs; 4 duty cycle: 0.01 %) at the pulse
+        /// threshold A and slope of its set (channel 2: set 2, the others: set 1), taken back to volts through the channel's range; the pulse
+        /// is the part of the period after a rising (slope 1) or falling crossing. 0xFFFF when the sine never crosses the threshold.</summary>
+        private ushort Timing(int c, int measure)
+        {
+            int set = c == 1 ? 1 : 0, r = Math.Max(0, m_range[c]), at = ChanCal + (c * 9 + r) * 4, zero = U16(m_eeprom, at);
+            double level = (m_mem[PulseThresh + set] - zero) * RangeVolts[r] / (U16(m_eeprom, at + 2) - zero), x = (level - Offset(c)) / m_amplitude[c];
+            if (Math.Abs(x) >= 1) return 0xFFFF;
+            double above = 0.5 - Math.Asin(x) / Math.PI, pulse = m_mem[PulseSlope + set] == 2 ? 1 - above : above;
+            return (ushort)Math.Round(measure == 4 ? pulse * 10000 : (measure == 2 ? 1 : pulse) * m_period[c] * 1e6);
         }
 
         /// <summary>ADC counts of the volts on channel c through the selected range and calibration.</summary>
         private ushort Adc(int c, double volts, int noise)
         {
-            int r = m_range[c], at = ChanCal + (c * 9 + Math.Max(r, 0)) * 4;
-            if (r < 0) return Zero;
-            int zero = m_eeprom[at] | m_eeprom[at + 1] << 8, span = m_eeprom[at + 2] | m_eeprom[at + 3] << 8;
-            return (ushort)Math.Max(0, Math.Min(4095, Math.Round(zero + volts / RangeVolts[r] * (span - zero)) + noise));
+            int r = m_range[c];
+            return r < 0 ? (ushort)Zero : Cal(ChanCal + (c * 9 + r) * 4, volts / RangeVolts[r], noise);
+        }
+
+        /// <summary>ADC counts of a share of full scale through the EEPROM zero and span at 'at'.</summary>
+        private ushort Cal(int at, double share, int noise)
+        {
+            int zero = U16(m_eeprom, at), span = U16(m_eeprom, at + 2);
+            return (ushort)Math.Max(0, Math.Min(4095, Math.Round(zero + share * (span - zero)) + noise));
+        }
+
+        /// <summary>OutPort_SET, a CPLD word by its high byte: 0 to 3 a channel's range and coupling; 4 the multimeter leads (bit 0) and diode
+        /// current (bit 1); 5 on the LSPI the multimeter mode (bit 0: ohms), on M4 and M5 channel 4's DSP ohms range (one bit from 0x04 up, none: volts).</summary>
+        private void Outport(int word)
+        {
+            int c = word >> 8;
+            if (c < 4) { m_range[c] = Array.IndexOf(RangeCodes, (byte)(word & 0xFD)); m_ac[c] = (word & 2) != 0; }
+            else if (c == 4) m_dmmLeads = word & 3;
+            else if (c == 5 && ProductId == ProductIds[0]) m_dmmMode = word & 3;
+            else if (c == 5) m_ohms = (word & 0xFC) == 0 ? -1 : (int)Math.Round(Math.Log(word & 0xFC, 2)) - 2;
+        }
+
+        /// <summary>Dmm_Access to the LSPI's multimeter chip (done flag 2 while it is off). A write (0x0n, value in the low nibble) is acknowledged
+        /// with 0xFA, and one to register 0 with the hold bit set takes a reading; a read (0x8n) gives register 5's status (never holding) or,
+        /// for n = 0 to 4, the reading's decimal digit n (a negative reading as 100000 plus it).</summary>
+        private ushort Dmm(int command)
+        {
+            int reg = command >> 4 & 7;
+            if (!m_dmmOn) return 2;
+            if ((command & 0x80) == 0 && reg < 5)
+            {
+                m_dmmReg[reg] = command & 0xF;
+                if (reg == 0 && (command & 8) != 0) m_dmmReading = DmmReading();
+            }
+            m_mem[Arg1] = (ushort)((command & 0x80) == 0 ? 0xFA : reg == 5 ? 8 : (m_dmmReading + 100000) % 100000 / (long)Math.Pow(10, reg) % 10);
+            return 1;
+        }
+
+        /// <summary>A multimeter reading in counts, plus a little noise: the input shorted while register 4's read-zero bit is set; an overload
+        /// unless the CPLD connects the leads and selects ohms; in ohms (register 3 bit 0) the resistor, 20000 counts to the range of the sc10 bits
+        /// (register 2 bits 3 to 0: 400 Ω to 400 kΩ, register 1 bit 3: 4 MΩ); otherwise 20000 counts per volt of the diode's drop while the CPLD
+        /// drives the diode current.</summary>
+        private long DmmReading()
+        {
+            long noise = (long)(((ulong)(++m_dmmCount * 2654435761L) >> 7) % 3) - 1;
+            int bits = (m_dmmReg[2] & 0xF) << 1 | (m_dmmReg[1] >> 3 & 1), k = 4;
+            while (k >= 0 && (bits >> k & 1) == 0) k--;
+            if ((m_dmmReg[4] & 2) != 0) return noise;
+            if ((m_dmmLeads & 1) == 0 || (m_dmmMode & 1) == 0) return DmmOverload;
+            if ((m_dmmReg[3] & 1) != 0) return k < 0 ? DmmOverload : (long)Math.Round(Resistor / (400 * Math.Pow(10, 4 - k)) * DmmCounts) + noise;
+            return ((m_dmmLeads & 2) != 0 ? (long)Math.Round(DiodeDrop * DmmCounts) : 0) + noise;
         }
 
         /// <summary>Updates the registers the DSP keeps running: clock, wids, silo level and rpm.</summary>

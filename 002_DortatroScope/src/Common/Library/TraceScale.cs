@@ -80,23 +80,29 @@ namespace Dortatro.Scope.Common.Library
             return Number(FullScaleValue / numberOfDivisions / factor) + " " + unit + R.TraceScalePerDivision;
         }
 
-        /// <summary>Value in the display unit with the given decimals, without unit text.</summary>
+        /// <summary>
+        /// A reading in the display unit, without unit text. The precision is the hardware's: decimals
+        /// of the family's base unit (negative: rounded to tens, hundreds...), of kilovolts on a kV
+        /// scale; so 50.25 Hz with precision 1 on a kHz scale gives "0.0503".
+        /// </summary>
         public string FormatValue(double value, int precision)
         {
             string unit;
-            return (value / Prefix(out unit)).ToString("F" + Math.Max(0, precision));
+            double factor = Prefix(out unit);
+            return (value / factor).ToString("F" + Math.Max(0, precision + (int)Math.Round(Math.Log10(Unit == Units.kV ? factor / 1e3 : factor))));
         }
 
-        /// <summary>Trace position formatted like FormatValue.</summary>
+        /// <summary>Trace position in the display unit with the given decimals, without unit text.</summary>
         public string FormatPosition(double value, int precision)
         {
-            return FormatValue(value, precision);
+            return FormatLevel(value, precision);
         }
 
-        /// <summary>Trigger level formatted like FormatValue, so it parses back as a number.</summary>
+        /// <summary>Trigger level in the display unit with the given decimals, so it parses back as a number.</summary>
         public string FormatLevel(double value, int precision)
         {
-            return FormatValue(value, precision);
+            string unit;
+            return (value / Prefix(out unit)).ToString("F" + Math.Max(0, precision));
         }
 
         /// <summary>

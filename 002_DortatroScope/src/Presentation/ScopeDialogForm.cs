@@ -7,7 +7,7 @@ using Dortatro.Scope.Common.Library;
 namespace Dortatro.Scope.Presentation
 {
     /// <summary>
-    /// Common part of the setting dialogs that are built in code: Back and Exit buttons, dragging,
+    /// Common part of the setting dialogs that are built in code: Back and Exit buttons, tabs, dragging,
     /// the centre position kept in the configuration and the form colours.
     /// </summary>
     public class ScopeDialogForm : Form
@@ -28,6 +28,8 @@ namespace Dortatro.Scope.Presentation
         protected readonly Button backButton = new Button();
         /// <summary>Closes the form with Cancel, which tells the caller to leave its menu too.</summary>
         protected readonly Button exitButton = new Button();
+        /// <summary>The pages of a dialog that has tabs (SetupForm, ViewForm).</summary>
+        protected readonly TabControl tabMain = new TabControl();
 
         /// <summary>
         /// Builds the buttons; formName is the configuration table that keeps the form's centre.
@@ -127,6 +129,31 @@ namespace Dortatro.Scope.Presentation
             button.Click += click;
             parent.Controls.Add(button);
             return button;
+        }
+
+        /// <summary>
+        /// The index of the selected tab; an index beyond the tabs offered is ignored.
+        /// </summary>
+        public int SelectedIndex
+        {
+            get { return tabMain.SelectedIndex; }
+            set
+            {
+                if (value < tabMain.TabCount)
+                {
+                    tabMain.SelectedIndex = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds a tab page of the given caption.
+        /// </summary>
+        protected TabPage AddTab(string text)
+        {
+            TabPage tab = new TabPage(text);
+            tabMain.TabPages.Add(tab);
+            return tab;
         }
 
         /// <summary>

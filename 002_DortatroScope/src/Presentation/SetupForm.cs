@@ -17,7 +17,6 @@ namespace Dortatro.Scope.Presentation
     {
         private const int ButtonWidth = 108;
 
-        private readonly TabControl tabMain = new TabControl();
         private readonly TabPage ignitionTab = new TabPage();
         private SelectedButton[] pressureButtons;
         private SelectedButton[] vacuumButtons;
@@ -146,27 +145,6 @@ namespace Dortatro.Scope.Presentation
             }
         }
 
-        /// <summary>
-        /// The index of the selected tab (Units, Snapshot, Ignition); an index beyond the tabs offered is ignored.
-        /// </summary>
-        public int SelectedIndex
-        {
-            get { return tabMain.SelectedIndex; }
-            set
-            {
-                if (value < tabMain.TabCount)
-                {
-                    tabMain.SelectedIndex = value;
-                }
-            }
-        }
-
-        private TabPage AddTab(string text)
-        {
-            TabPage tab = new TabPage(text);
-            tabMain.TabPages.Add(tab);
-            return tab;
-        }
 
         private SelectedButton[] AddChoices(GroupBox group, object[] values, params string[] texts)
         {

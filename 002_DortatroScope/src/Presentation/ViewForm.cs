@@ -15,7 +15,6 @@ namespace Dortatro.Scope.Presentation
     /// </summary>
     public class ViewForm : ScopeDialogForm
     {
-        private readonly TabControl tabMain = new TabControl();
         private readonly SelectedButton gridButton;
         private readonly SelectedButton rpmButton;
         private readonly SelectedButton digitalButton;
@@ -105,27 +104,6 @@ namespace Dortatro.Scope.Presentation
             }
         }
 
-        /// <summary>
-        /// The index of the selected tab (Display, Layout, Units); an index beyond the tabs is ignored.
-        /// </summary>
-        public int SelectedIndex
-        {
-            get { return tabMain.SelectedIndex; }
-            set
-            {
-                if (value < tabMain.TabCount)
-                {
-                    tabMain.SelectedIndex = value;
-                }
-            }
-        }
-
-        private TabPage AddTab(string text)
-        {
-            TabPage tab = new TabPage(text);
-            tabMain.TabPages.Add(tab);
-            return tab;
-        }
 
         private SelectedButton AddToggle(GroupBox group, string text, int row)
         {

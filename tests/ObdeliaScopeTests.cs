@@ -98,10 +98,10 @@ namespace Dortatro.Scope.Tests
 
             Waveform trace1 = Next(T1), trace2 = Next(T2);
             Assert.Equal(hardware.FrameSize.Value, (uint)trace2.Points.Length);
-            // Channel 1's 5 V sine is clipped at the 2 V range the project picked for its 2 V scale;
+            // Channel 1's 5 V sine is clipped over the 2 V range the project picked for its 2 V scale;
             // channel 2's 3 V sine passes whole through the 20 V range.
-            Assert.Equal(2F, trace1.Points.Max());
-            Assert.Equal(-2F, trace1.Points.Min());
+            Assert.Equal(2.2F, trace1.Points.Max());
+            Assert.Equal(-2.2F, trace1.Points.Min());
             Assert.InRange(trace2.Points.Max(), AcquisitionModule.Amplitude[1] * 0.95F, AcquisitionModule.Amplitude[1]);
             Assert.InRange(trace2.Points.Min(), -AcquisitionModule.Amplitude[1], -AcquisitionModule.Amplitude[1] * 0.95F);
             Assert.True(hardware.IsRecording());
@@ -179,28 +179,89 @@ namespace Dortatro.Scope.Tests
             Assert.Equal(points, shown[T1].Points.Length);
         }
 
-        [Fact]
-        public void AnRmsProbeReadsTheRmsOfTheModulesSignal()
+        /// <summary>The next digital reading of the trace, after the module has stored some points.</summary>
+        DigitalValue Digital(TraceId traceId)
         {
             DigitalValueList digital = null;
             AutoResetEvent read = new AutoResetEvent(false);
-            hardware.OnUpdateDigitalValues += (s, e) =>
+            UpdateDigitalValues handler = (s, e) =>
             {
                 digital = e.DigitalValueList;
                 read.Set();
             };
+            Thread.Sleep(300);
+            hardware.OnUpdateDigitalValues += handler;
+            hardware.RequestUpdateDigitalValues();
+            Assert.True(read.WaitOne(5000), "no digital update");
+            hardware.OnUpdateDigitalValues -= handler;
+            return digital[traceId];
+        }
+
+        [Fact]
+        public void AnRmsProbeReadsTheRmsOfTheModulesSignal()
+        {
             Record(ScopeType.ScopeType_DigitalMeter, settings =>
             {
                 settings.Traces[T1].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_VOLTS_AC_RMS];
                 settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[20.0];
             });
-            Thread.Sleep(300);
 
-            hardware.RequestUpdateDigitalValues();
-            Assert.True(read.WaitOne(5000), "no digital update");
             // Channel 1 is the module's offset sine: RMS = sqrt(offset^2 + amplitude^2 / 2).
             double rms = Math.Sqrt(Math.Pow(AcquisitionModule.Offset[0], 2) + Math.Pow(AcquisitionModule.Amplitude[0], 2) / 2);
-            Assert.InRange(digital[T1].Value, rms * 0.97, rms * 1.03);
+            Assert.InRange(Digital(T1).Value, rms * 0.97, rms * 1.03);
+        }
+
+        [Fact]
+        public void TimingProbesReadTheSignalsFrequencyAndADutyCycleAtTheThresholdWhichTheManualThresholdShowsInVolts()
+        {
+            Record(ScopeType.ScopeType_GraphingMeter, settings =>
+                settings.Traces[T1].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_FREQUENCY]);
+            Assert.Equal(1 / AcquisitionModule.Period[0], Digital(T1).Value, 1);
+            hardware.StopRecording();
+
+            // Rising through 1 V, channel 1's offset, the sine is high half its period; through 3.5 V a third.
+            ScopeSettings duty = hardware.CreateScopeSettings(ScopeType.ScopeType_GraphingMeter, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
+            duty.Traces[T1].Probe = duty.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_DUTY_CYCLE];
+            duty.Traces[T1].ThresholdSlope.Slope = ThresholdSlope.ThresholdSlopeType.Up;
+            foreach (float level in new[] { 1F, 3.5F })
+            {
+                ScopeSettings previous = new ScopeSettings(duty);
+                duty.Traces[T1].ThresholdValue1.Value = level;
+                hardware.ScopeBusiness_OnScopeSettingsChangeEvent(this, new ScopeSettingsChangeEventArgs(false, duty, previous));
+                hardware.StartRecording();
+                Assert.Equal((level == 1F) ? 50 : 100 / 3.0, Digital(T1).Value, 0);
+                hardware.StopRecording();
+            }
+
+            // The manual threshold reads the volts of the trace meanwhile: the offset sine's range,
+            // once the module has points.
+            ManualThresholdEventArgs range = null;
+            AutoResetEvent shown = new AutoResetEvent(false);
+            hardware.OnManualThresholdData += (s, e) =>
+            {
+                if (!float.IsNaN(e.Min.Value))
+                {
+                    range = e;
+                    shown.Set();
+                }
+            };
+            hardware.StartManualThreshold(T1);
+            Assert.True(shown.WaitOne(5000), "no manual threshold data");
+            hardware.StopManualThreshold();
+            Assert.Equal(AcquisitionModule.Offset[0] - AcquisitionModule.Amplitude[0], range.Min.Value, 0);
+            Assert.Equal(AcquisitionModule.Offset[0] + AcquisitionModule.Amplitude[0], range.Max.Value, 0);
+        }
+
+        [Fact]
+        public void AnOhmsProbeReadsTheResistanceOnTheMetersInput()
+        {
+            Record(ScopeType.ScopeType_DigitalMeter, settings =>
+            {
+                settings.Traces[T1].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_OHMS];
+                settings.Traces[T1].Scale = settings.Traces[T1].Probe.Scales[40.0];
+                settings.Traces[T1].CalibrationCancelled = true;
+            });
+            Assert.Equal(AcquisitionModule.Resistor, Digital(T1).Value, 2);
         }
 
         [Fact]

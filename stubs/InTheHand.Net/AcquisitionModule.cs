@@ -1,8 +1,12 @@
 // Stand-in for the OBDELIA acquisition module (not part of this project): the far end of a
 // BluetoothClient link, answering the ASCII commands of Hardware/Obdelia/ObdeliaCommands.cs on its
 // own thread. Each channel carries a sine of its own amplitude and period on a DC offset of its
-// own; START records it into a buffer at the sweep's sample rate as time passes, clipped to the
-// channel's range. DIG gives each channel's min, max and average, or RMS on the DMM_Vac probe.
+// own (none when AC coupled); START records it into a buffer at the sweep's sample rate as time
+// passes, clipped a tenth over the channel's range. On the frequency, duty-cycle and pulse-width
+// probes a channel records instead that timing of its sine (Hz, %, s) at the threshold level and
+// slope set by CH; on the ohms, diode and capacitance probes its meter input holds a resistor, a
+// diode and a capacitor (ohms, volts, millifarads). DIG gives each channel's min, max and
+// average, or RMS on the DMM_Vac probe.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,10 +29,14 @@ namespace InTheHand.Net.Sockets
         public static readonly float[] Amplitude = { 5F, 3F };
         public static readonly double[] Period = { 0.0121, 0.0047 };
 
+        /// <summary>The meter input: ohms of the resistor, forward volts of the diode, millifarads of the capacitor.</summary>
+        public const float Resistor = 6.8F, DiodeDrop = 0.62F, Capacitance = 0.0022F;
+
         /// <summary>Seconds per sweep code (24-26 unused); codes from 12 on roll instead of triggering.</summary>
         private static readonly double[] s_sweeps = { 5e-5, 1e-4, 2e-4, 5e-4, 1e-3, 2e-3, 5e-3, 0.01, 0.02, 0.05, 0.1, 0.2,
             0.5, 1, 2, 5, 10, 20, 30, 60, 120, 180, 240, 300, 0, 0, 0, 3600 };
-        private const int SLOW_SWEEP = 12, RMS_PROBE = 5;
+        private const int SLOW_SWEEP = 12, FREQUENCY_PROBE = 1, DUTY_CYCLE_PROBE = 2, PULSE_WIDTH_PROBE = 3, RMS_PROBE = 5,
+            OHMS_PROBE = 6, DIODE_PROBE = 7, CAPACITANCE_PROBE = 8;
 
         private readonly Socket m_socket;
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
@@ -37,9 +45,11 @@ namespace InTheHand.Net.Sockets
         private readonly bool[] m_on = { true, true };
         private readonly float[] m_range = { 20F, 20F };
         private readonly int[] m_probe = new int[2];
+        private readonly bool[] m_ac = new bool[2], m_falling = new bool[2];
+        private readonly float[] m_threshold = new float[2];
         private int m_triggerSource, m_triggerSlope;
         private float m_triggerLevel, m_triggerDelay;
-        private bool m_recording;
+        private bool m_recording, m_minMaxReset;
         private double m_start, m_stop, m_dt = 1;
         private long m_sent, m_minMaxFrom;
         private byte[] m_data = new byte[0];
@@ -117,7 +127,10 @@ namespace InTheHand.Net.Sockets
                     int c = int.Parse(f[1], CultureInfo.InvariantCulture) - 1;
                     m_on[c] = (f[2] == "1");
                     m_probe[c] = int.Parse(f[3], CultureInfo.InvariantCulture);
+                    m_ac[c] = (f[4] == "1");
                     m_range[c] = Number(f[7]);
+                    m_threshold[c] = Number(f[8]);
+                    m_falling[c] = (f[9] == "1");
                     return "OK";
                 case "TRIG":
                     m_triggerSource = int.Parse(f[1], CultureInfo.InvariantCulture);
@@ -141,6 +154,7 @@ namespace InTheHand.Net.Sockets
                 case "DIG": return Digital();
                 case "RESETMM":
                     m_minMaxFrom = Total;
+                    m_minMaxReset = true;
                     return "OK";
                 case "PROG":
                     m_image = new List<byte>(int.Parse(f[1], CultureInfo.InvariantCulture));
@@ -180,6 +194,8 @@ namespace InTheHand.Net.Sockets
             if (live)
             {
                 m_sent = from + n;
+                m_minMaxFrom = m_minMaxReset ? Math.Min(m_minMaxFrom, from) : m_minMaxFrom;
+                m_minMaxReset = false;
             }
 
             StringBuilder block = new StringBuilder();
@@ -212,7 +228,10 @@ namespace InTheHand.Net.Sockets
             return false;
         }
 
-        /// <summary>Minimum, maximum and average (RMS on the RMS probe) of each channel's points since START or RESETMM.</summary>
+        /// <summary>
+        /// Minimum, maximum and average (RMS on the RMS probe) of each channel's points since START or
+        /// RESETMM; the first live WAVE after RESETMM adds the points it sends.
+        /// </summary>
         private string Digital()
         {
             long total = Total, from = Math.Max(m_minMaxFrom, total - Stored(total));
@@ -246,11 +265,42 @@ namespace InTheHand.Net.Sockets
             return Math.Min(total, BufferPoints);
         }
 
-        /// <summary>Point k of the recording: the channel's offset sine, clipped to its range.</summary>
+        /// <summary>
+        /// Point k of the recording: what the channel's probe reads (its sine, a timing of it or the
+        /// meter input), clipped a tenth over its range, so that a reading over range reads above it.
+        /// </summary>
         private float Sample(int c, long k)
         {
-            double v = Offset[c] + Amplitude[c] * Math.Sin(2 * Math.PI * (m_start + k * m_dt) / Period[c]);
-            return (float)Math.Max(-m_range[c], Math.Min(m_range[c], v));
+            double offset = m_ac[c] ? 0 : Offset[c], v;
+            switch (m_probe[c])
+            {
+                case FREQUENCY_PROBE:
+                case DUTY_CYCLE_PROBE:
+                case PULSE_WIDTH_PROBE: v = Timing(c, offset); break;
+                case OHMS_PROBE: v = Resistor; break;
+                case DIODE_PROBE: v = DiodeDrop; break;
+                case CAPACITANCE_PROBE: v = Capacitance; break;
+                default: v = offset + Amplitude[c] * Math.Sin(2 * Math.PI * (m_start + k * m_dt) / Period[c]); break;
+            }
+            double limit = 1.1 * m_range[c];
+            return (float)Math.Max(-limit, Math.Min(limit, v));
+        }
+
+        /// <summary>
+        /// Frequency, duty cycle or pulse width of channel c's sine at its threshold: the pulse is the
+        /// part of the period after a rising (or, on the falling slope, a falling) crossing. A sine
+        /// that never crosses has no frequency and a pulse of none or all of the period.
+        /// </summary>
+        private double Timing(int c, double offset)
+        {
+            double x = (m_threshold[c] - offset) / Amplitude[c], above = 0.5 - Math.Asin(Math.Max(-1, Math.Min(1, x))) / Math.PI;
+            double pulse = m_falling[c] ? 1 - above : above;
+            switch (m_probe[c])
+            {
+                case FREQUENCY_PROBE: return (Math.Abs(x) < 1) ? 1 / Period[c] : 0;
+                case DUTY_CYCLE_PROBE: return pulse * 100;
+                default: return pulse * Period[c];
+            }
         }
 
         private static float Number(string text)

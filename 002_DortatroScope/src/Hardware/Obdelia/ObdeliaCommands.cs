@@ -19,8 +19,10 @@
 //   DATA                                 -> exactly <bytes> bytes, no line end: n1 values of
 //                                           channel 1 then n2 of channel 2, separated by spaces
 //   DIG                                  -> OK <min1> <max1> <avg1> <min2> <max2> <avg2>
-//                                           avg is the RMS for a channel on the DMM_Vac probe
-//   RESETMM                              -> OK            restarts the digital min/max
+//                                           avg is the RMS for a channel on the DMM_Vac probe;
+//                                           values are in the probe's base unit (see ObdeliaScale)
+//   RESETMM                              -> OK            restarts the digital min/max; the points
+//                                           that the next live WAVE sends count in it
 //   SNAP                                 -> OK            marks the start of a manual snapshot
 //   BEEP <0|1>                           -> OK
 //   PROG <bytes>                         -> OK            starts a firmware download

@@ -25,7 +25,7 @@ namespace Dortatro.Scope.Tests
         }
 
         /// <summary>A recorded buffer as a hardware layer holds it: trace k, point i = 1000k + i.</summary>
-        sealed class Recording : IScopeDataPlayback
+        internal sealed class Recording : IScopeDataPlayback
         {
             public readonly WaveformBufferList Buffers = new WaveformBufferList();
             uint m_pos;

@@ -45,38 +45,11 @@ namespace Dortatro.Scope.Tests
             Directory.Delete(m_dir, true);
         }
 
-        /// <summary>A recorded buffer as a hardware layer holds it: 6 frames of 500 points, trace k point i = 1000k + i.</summary>
-        sealed class Recording : IScopeDataPlayback
-        {
-            uint m_pos;
-            public BufferPosition BufferPosition { get { return new BufferPosition(m_pos); } set { m_pos = value.Value; } }
-            public BufferPosition FrameSize { get { return new BufferPosition(500); } set { } }
-            public BufferPosition BufferSize { get { return new BufferPosition(3000); } }
-            public ScopeHardwareType ScopeHardwareType { get { return ScopeHardwareType.ScopeHardwareType_LSPI; } }
-            public WaveformBufferList WaveformBufferList { set { } }
-            public void StartPlaying() { }
-            public void StopPlaying() { }
-            public event StartPlaying OnStartPlaying { add { } remove { } }
-            public event StopPlaying OnStopPlaying { add { } remove { } }
-            public event UpdateBufferValues OnUpdateBufferValues { add { } remove { } }
-
-            public WaveformList GetWaveforms(GetWaveformReadType readType)
-            {
-                WaveformList list = new WaveformList();
-                for (int k = 1; k <= 4; k++)
-                {
-                    list.Add(new Waveform { TraceId = new TraceId(k), Points = Enumerable.Range((int)m_pos, 500).Select(i => 1000f * k + i).ToArray(),
-                        NumberPointsPerSweep = new BufferPosition(500), IndexOfPartialWaveform = new BufferPosition(0) });
-                }
-                return list;
-            }
-        }
-
         string Recorded()
         {
             string path = Path.Combine(m_dir, "recorded.vsm");
             ScopeSettings settings = new ScopeData().CreateScopeSettings(ScopeType.ScopeType_LabScope, PressureUnits.psi, VacuumUnits.inHg, TemperatureUnits.degF);
-            new VerusWriteFile(new Recording()).WriteAllFramesData(path, "2020", "Make", "Model", "recorded", settings);
+            new VerusWriteFile(new DataTests.Recording(3000, 500) { ScopeHardwareType = ScopeHardwareType.ScopeHardwareType_LSPI }).WriteAllFramesData(path, "2020", "Make", "Model", "recorded", settings);
             return path;
         }
 

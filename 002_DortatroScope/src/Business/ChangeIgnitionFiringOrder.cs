@@ -62,7 +62,7 @@ namespace Dortatro.Scope.Business
             }
 
             // Drops the trailing space left by the loop.
-            newFiringOrder = newFiringOrder.Substring(0, newFiringOrder.Length - 1);
+            newFiringOrder = newFiringOrder.TrimEnd(' ');
 
             eventArgs.NewScopeSettings.Ignition.FiringOrder = newFiringOrder;
 

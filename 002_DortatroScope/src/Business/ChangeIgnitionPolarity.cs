@@ -72,7 +72,10 @@ namespace Dortatro.Scope.Business
 
                 // Drops the trailing space, so the string length is 2N-1 and the signs sit at even
                 // indexes.
-                newPolarity = newPolarity.Substring(0, newPolarity.Length - 1);
+                if (newPolarity.Length > 0)
+                {
+                    newPolarity = newPolarity.Substring(0, newPolarity.Length - 1);
+                }
                 // When the count is a multiple of 4, the signs in the second half are inverted.
                 if (0x00 == (eventArgs.NewScopeSettings.Ignition.NumberOfCylinders % 4))
                 {

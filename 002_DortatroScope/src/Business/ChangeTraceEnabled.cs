@@ -172,16 +172,6 @@ namespace Dortatro.Scope.Business {
                         trace.Enabled.Switch();
                         changed = true;
                         }
-                    else {
-                        if (trace.Id.Value == 1) {
-                            continue;
-                            }
-                        if (trace.Enabled.Value) {
-                            trace.ForcedEnabledChange = true;
-                            trace.Enabled.Switch();
-                            changed = true;
-                            }
-                        }
                     }
                 else {
                     // For a non waste spark ignition at an ignition sweep, trace 2 is turned off

@@ -47,6 +47,10 @@ namespace Dortatro.Scope.Business
 				{
 					num2--;
 				}
+				if (trace.Filter.Value == TraceFilter.FilterStatus.On && trace.Enabled.Value)
+				{
+					num--;
+				}
 				// The +1 counts the trace being switched on. Example: with 2 filters already On
 				// and a limit of 2, 2 + 1 > 2, so the request becomes Disabled.
 				if (num + 1 > maxNumberOfFilters)

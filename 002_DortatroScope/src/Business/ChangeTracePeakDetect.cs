@@ -49,6 +49,10 @@ namespace Dortatro.Scope.Business
 				{
 					num2--;
 				}
+				if (trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.On && trace.Enabled.Value)
+				{
+					num--;
+				}
 				// Example: with a peak detect limit of 1 and one trace already On, 1 + 1 > 1, so
 				// the request becomes Disabled.
 				if (num + 1 > maxNumberOfPeakDetects)

@@ -88,9 +88,9 @@ namespace Dortatro.Scope.Business
             if (cylTrig != null &&
                 eventArgs.NewScopeSettings.Ignition.NumberOfCylinders < cylTrig.CylinderNumber.Value)
             {
-                // The firing order is split on single spaces, so its first token must parse as an
-                // unsigned number or uint.Parse throws.
-                string[] cyls = eventArgs.NewScopeSettings.Ignition.FiringOrder.Split(new[] { ' ' });
+                // The firing order is split on spaces with empty entries dropped, so its first token
+                // must parse as an unsigned number or uint.Parse throws.
+                string[] cyls = eventArgs.NewScopeSettings.Ignition.FiringOrder.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // set the cylNumber to the first in the firing order (that way we are guarenteed
                 // to have a valid cyl number, or we won't set it to anything)

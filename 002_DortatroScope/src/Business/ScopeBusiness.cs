@@ -845,7 +845,6 @@ namespace Dortatro.Scope.Business
 				// Scope hardware is no longer communicating, update states and stop if playing
 				if (openStatus == OpenStatus.Open)
 				{
-					openStatus = OpenStatus.OpenNoComm;
 					if (playbackState == PlaybackState.Playing)
 					{
 						// The data flag is cleared before StopPlaying so the status it sends
@@ -853,10 +852,8 @@ namespace Dortatro.Scope.Business
 						hardwareHasData = false;
 						StopPlaying();
 					}
-					else
-					{
-						SendPlaybackStatus();
-					}
+					openStatus = OpenStatus.OpenNoComm;
+					SendPlaybackStatus();
 				}
 				else
 				{
@@ -1838,8 +1835,8 @@ namespace Dortatro.Scope.Business
 				}
 				else
 				{
-                    // A OBDELIA_M2 that lost communication during playback keeps its Playing state.
-                    // Only the status is refreshed.
+                    // Without communication an OBDELIA_M2 keeps its Playing state; only the status is
+                    // refreshed.
                     if(scopeSettings != null)
                     {
 						if ((scopeSettings.ScopeHardwareType == ScopeHardwareType.ScopeHardwareType_OBDELIA_M2) &&

@@ -995,7 +995,20 @@ namespace Dortatro.Scope.Common.Library
         /// </summary>
         protected void CalculateFiringOrderCylinderIndex()
         {
-            string[] firingOrders = FiringOrder.Split(new char[] { ' ' });
+            string firingOrder = FiringOrder;
+            // A compact order is expanded to its spaced built-in entry before splitting.
+            if (firingOrder.IndexOf(' ') < 0)
+            {
+                foreach (string firingOrderText in m_firingOrderTexts)
+                {
+                    if (firingOrderText.Replace(" ", "") == firingOrder)
+                    {
+                        firingOrder = firingOrderText;
+                        break;
+                    }
+                }
+            }
+            string[] firingOrders = firingOrder.Split(new char[] { ' ' });
             m_firingOrderCylinderIndex = new uint[firingOrders.Length];
             for (uint i = 0; i < firingOrders.Length; ++i)
             {

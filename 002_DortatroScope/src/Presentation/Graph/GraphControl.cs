@@ -554,8 +554,13 @@ namespace Dortatro.Scope.Presentation.Graph
 
                         char[] delim = { ' ' };
                         // The firing order is split on single spaces, and one entry is needed for
-                        // each horizontal division. A shorter list throws here.
-                        String[] firingOrderArray = scopeSettings.Ignition.FiringOrder.Split(delim);
+                        // each horizontal division. A compact order is expanded to its spaced built-in entry first.
+                        String firingOrder = scopeSettings.Ignition.FiringOrder;
+                        if (firingOrder.IndexOf(' ') < 0)
+                        {
+                            firingOrder = Array.Find(scopeSettings.Ignition.GetFiringOrderTexts(), text => text.Replace(" ", "") == firingOrder) ?? firingOrder;
+                        }
+                        String[] firingOrderArray = firingOrder.Split(delim);
                         String fullText = String.Empty;
 
                         // When Waste Spark\ signal is selected fire orders would be in the order of 

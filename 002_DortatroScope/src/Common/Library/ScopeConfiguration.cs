@@ -348,7 +348,15 @@ namespace Dortatro.Scope.Common.Library
             // The constructor does file input and output. A load failure escapes from here and the
             // instance is never published.
             m_configData = new DataSet();
-            LoadConfigurationData();
+            try
+            {
+                LoadConfigurationData();
+            }
+            catch
+            {
+                GC.SuppressFinalize(this);
+                throw;
+            }
         }
 
         ~ScopeConfiguration()

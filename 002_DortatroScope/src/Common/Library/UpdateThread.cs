@@ -40,6 +40,12 @@ namespace Dortatro.Scope.Common.Library
                 throw new Exception("UpdateThread.StartRecording: already running");
             }
 
+            // Let a previous thread see the abort and finish before the stop event is reset.
+            if (m_timerThread != null && m_timerThread != Thread.CurrentThread)
+            {
+                m_timerThread.Join();
+            }
+
             // Reset the stop event before it's used.
 		    m_eventAbort.Reset();
 

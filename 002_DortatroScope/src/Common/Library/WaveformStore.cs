@@ -372,8 +372,11 @@ namespace Dortatro.Scope.Common.Library
             // stay unset, limits and precision return to their defaults, and the first later
             // Waveform set takes its settings from that waveform.
             this.traceId = new TraceId(waveformBuffer.TraceId);
-            this.points = new float[waveformBuffer.Points.Length];
-            Array.Copy(waveformBuffer.Points, this.points, this.points.Length);
+            if (waveformBuffer.Points != null)
+            {
+                this.points = new float[waveformBuffer.Points.Length];
+                Array.Copy(waveformBuffer.Points, this.points, this.points.Length);
+            }
         }
 
         /// <summary>

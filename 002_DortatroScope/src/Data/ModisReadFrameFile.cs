@@ -164,7 +164,7 @@ namespace Dortatro.Scope.Data
 				{
 					for( i = 0; i < pointCount; i++ )
 					{
-						if( pointsFrom[0] != null )
+						if( pointsFrom[0] != null && i < pointsFrom[0].Length )
 						{
 							pointsFrom[0][i] = (UInt16)binaryReader.ReadInt16( );
 						}
@@ -173,7 +173,7 @@ namespace Dortatro.Scope.Data
 							binaryReader.BaseStream.Position += 2;
 						}      
 
-						if( pointsFrom[1] != null )
+						if( pointsFrom[1] != null && i < pointsFrom[1].Length )
 						{
 							pointsFrom[1][i] = (UInt16)binaryReader.ReadInt16( );
 						}
@@ -182,7 +182,7 @@ namespace Dortatro.Scope.Data
 							binaryReader.BaseStream.Position += 2;
 						}
 
-						if( pointsFrom[2] != null )
+						if( pointsFrom[2] != null && i < pointsFrom[2].Length )
 						{
                             pointsFrom[2][i] = (UInt16)binaryReader.ReadInt16( );
 						}
@@ -191,7 +191,7 @@ namespace Dortatro.Scope.Data
 							binaryReader.BaseStream.Position += 2;
 						}
 
-						if( pointsFrom[3] != null )
+						if( pointsFrom[3] != null && i < pointsFrom[3].Length )
 						{
                             pointsFrom[3][i] = (UInt16)binaryReader.ReadInt16( );
 						}
@@ -208,13 +208,14 @@ namespace Dortatro.Scope.Data
 					int			dataFrameDataIndex		= 0;
 					int			dataFramePointCount		= pointCount * TRACE_COUNT;
 
-					// These work buffers are sized to the 560 constant, so a pass can never hold
-					// more than 560 rows even when the file width is 600.
-					UInt16[][]	dataCycleData			= new UInt16[LSPI_FILE_VERSION_1_1_SWEEP_WIDTH][];
-					UInt16[][]	dataConvertData			= new UInt16[LSPI_FILE_VERSION_1_1_SWEEP_WIDTH][];
+					// These work buffers hold the largest of 560 and both widths so the resampling
+					// fits; a pass still reads at most 560 rows.
+					int			workWidth				= Math.Max( (int)LSPI_FILE_VERSION_1_1_SWEEP_WIDTH, Math.Max( (int)widthFrom, (int)widthTo ) );
+					UInt16[][]	dataCycleData			= new UInt16[workWidth][];
+					UInt16[][]	dataConvertData			= new UInt16[workWidth][];
 					UInt16[][]	pointDataConvert		= new UInt16[dataFramePointCount][];
 
-					for( i = 0; i < LSPI_FILE_VERSION_1_1_SWEEP_WIDTH; i++ )
+					for( i = 0; i < workWidth; i++ )
 					{
 						dataCycleData[i]					= new UInt16[TRACE_COUNT];
 						dataConvertData[i]					= new UInt16[TRACE_COUNT];
@@ -238,7 +239,7 @@ namespace Dortatro.Scope.Data
 						passCount++;
 
 						// Initialize the data
-						for( i = 0; i < LSPI_FILE_VERSION_1_1_SWEEP_WIDTH; i++ )
+						for( i = 0; i < workWidth; i++ )
 						{
 							for( j = 0; j < TRACE_COUNT; j++ )
 							{

@@ -66,7 +66,7 @@ namespace Dortatro.Scope.Data
             byte[] buffer = null;
             string header = null;
 
-            using (Stream fileIOStream = File.Open(filename, FileMode.Open))
+            using (Stream fileIOStream = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 this.ReadHeader(fileIOStream, ref buffer);
 
@@ -245,9 +245,9 @@ namespace Dortatro.Scope.Data
         /// <param name="isConfigFile"></param>
 		protected void ReadConfiguration(string filename, bool isConfigFile)
 		{
-            // Every failure after this point is swallowed by the empty catch. The caller then sees
-            // m_configSettings as it was after the last step that succeeded, or as null.
-            Stream fileIOStream = File.Open(filename, FileMode.Open);
+            // Every failure after this point is logged and leaves ConfigurationSettings null, so
+            // callers refuse the file.
+            Stream fileIOStream = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             GZipStream expandStream = new GZipStream(fileIOStream, CompressionMode.Decompress);
             XmlSerializer xmlSerializerConfigSettings = new XmlSerializer(typeof(ConfigurationSettings));
             MemoryStream memoryStream = null;
@@ -427,8 +427,11 @@ namespace Dortatro.Scope.Data
 
                 buffer = null;
 	        }
-	        catch
+	        catch (Exception e)
 	        {
+                // A file that cannot be read or upgraded is refused as a whole, never half upgraded.
+                Common.Library.Logging.Error("Error Message: ", e);
+                this.m_configSettings = null;
             }
             // Closing the GZipStream also closes fileIOStream, because it was created without
             // leaveOpen. This line is skipped if GZipStream construction fails before the try

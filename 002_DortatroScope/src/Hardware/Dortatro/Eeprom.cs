@@ -422,7 +422,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
             // length check, so they are set even if it throws.
             Aux_Offset = 2048;
             Aux_Multiplier = 5;
-            Aux_Divisor = -1023;
+            Aux_Divisor = 1023;
 
             if (EePromData.Length != m_calDataNumberOfBytes)
             {

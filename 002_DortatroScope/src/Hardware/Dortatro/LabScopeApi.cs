@@ -1158,9 +1158,9 @@ namespace Dortatro.Scope.Hardware.Dortatro
             lock (m_h2lMutex)
             {
                 status = DspMemReadSingle((ushort)DspAddress.Status);
-                // Only a raw value that equals a declared Status member passes. A word with
-                // several flag bits set, such as 0x0009, is not a declared member and throws here.
-                if (!Enum.IsDefined(typeof(Status), status))
+                // Any combination of declared Status flag bits passes. A word with a bit set that
+                // no Status member declares throws here.
+                if ((status & ~(ushort)(Status.Adc_Running | Status.AuxV_Fail | Status.Wid_Wrapped | Status.Cyl1_Sync_Ok | Status.Power_Down | Status.Host_No_Timeout)) != 0)
                 {
                     throw new Exception("StatusRegisterRead: unknown Enumeration = " + status.ToString());
                 }
@@ -2364,7 +2364,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
         }
         public Done_Flag DmmGetReading(out long value, bool zerocal)
         {
-            Done_Flag df = Done_Flag.Success;
+            Done_Flag df = Done_Flag.Clear;
             long tempValue;
             int timeout = 50;
 
@@ -2418,7 +2418,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
                     factor /= 10;
                 }
                 // i ends below 0 only if all five registers were read. A partial read leaves value
-                // at 0 and still returns Success.
+                // at 0 and returns Clear.
                 if (i < 0)
                 {
                     // Raw values of 50480 and above are taken as negative by subtracting 100000.
@@ -2665,6 +2665,9 @@ namespace Dortatro.Scope.Hardware.Dortatro
             {
                 if (DmmGetReading(out discardValue, false) == Done_Flag.Clear)
                 {
+                    // Leave the meter measuring its input, not the shorted zero.
+                    m_DmmWriteReg[4] &= (byte)(~(DMM_REG4.read_zero));
+                    DmmWriteRegister(4);
                     return drv_result;
                 }
             }
@@ -2678,6 +2681,8 @@ namespace Dortatro.Scope.Hardware.Dortatro
                     if (DmmGetReading(out measuredZeroOffset, m_MM_OhmsCal) == Done_Flag.Clear)
                     {
                         m_MM_OhmsCal = false;
+                        m_DmmWriteReg[4] &= (byte)(~(DMM_REG4.read_zero));
+                        DmmWriteRegister(4);
                         return drv_result;
                     }
                     else

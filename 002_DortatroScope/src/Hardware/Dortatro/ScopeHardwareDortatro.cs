@@ -3550,7 +3550,10 @@ namespace Dortatro.Scope.Hardware.Dortatro
 
       internal void WaveformThread()
       {
-         this.OnUpdateWaveformValues(this, new WaveformUpdateEventArgs());
+         if (this.OnUpdateWaveformValues != null)
+         {
+            this.OnUpdateWaveformValues(this, new WaveformUpdateEventArgs());
+         }
 
          ManualResetEvent[] eventList = { this.m_eventAbortWaveform, this.m_eventUpdateWaveformValues };
 
@@ -4043,7 +4046,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
 
          if (m_recording == true)
          {
-            this.SignalSweepStop();
+            this.StopThreads();
          }
 
          ScopeSettingsValidation saveValidation = m_scopeSettingsValidation;
@@ -4129,14 +4132,14 @@ namespace Dortatro.Scope.Hardware.Dortatro
             Logging.Error("Error Message: ", exception);
          }
 
-         // The original settings are restored, and the sweep is restarted if recording, even after
-         // an exception.
+         // The original settings are restored, and the capture threads are restarted if recording,
+         // even after an exception.
          m_scopeSettings = saveSettings;
          m_scopeSettingsValidation = saveValidation;
 
          if (m_recording == true)
          {
-            this.SignalSweepStart();
+            this.StartThreads();
          }
 
          return foundScale;

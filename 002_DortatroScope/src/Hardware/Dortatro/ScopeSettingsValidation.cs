@@ -1457,7 +1457,7 @@ namespace Dortatro.Scope.Hardware.Dortatro
         /// precisions count as well, so equal hardware with different display settings is not
         /// equal.
         /// </summary>
-        public bool Equals(object obj)
+        public override bool Equals(object obj)
         {
             bool e = false;
             ScopeSettingsValidation s = obj as ScopeSettingsValidation;
@@ -1538,6 +1538,10 @@ namespace Dortatro.Scope.Hardware.Dortatro
                 }
             }
             return e;
+        }
+        public override int GetHashCode()
+        {
+            return ((int)m_sweep * 397) ^ (int)m_trig_mode;
         }
         #endregion
     }

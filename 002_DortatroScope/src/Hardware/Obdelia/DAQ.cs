@@ -29,6 +29,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         private long m_socketAddress = 0;
         private ASCIIEncoding m_encoding = new ASCIIEncoding();
         private byte[] m_readLineBuffer = new byte[100];
+        private int m_readLinePending = 0;
         private byte[] m_clearBuffer = new byte[1000];
         /// <summary>
         /// Searched from COM30 down so that a longer name such as "COM10" is matched before its
@@ -94,7 +95,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
                             {
                                 // This is a prefix match, so a line such as "COM3 something" still
                                 // selects port 3.
-                                if (port.Length >= s.Length && port.Substring(0, s.Length) == s)
+                                if (port.Length >= s.Length && port.Substring(0, s.Length) == s &&
+                                    (port.Length == s.Length || !char.IsDigit(port[s.Length])))
                                 {
                                     m_comPortNumber = int.Parse(s.Substring(3));
                                     m_useSocket = false;
@@ -145,6 +147,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             DateTime end = new DateTime();
 
             start = DateTime.Now;
+            Close();
             rc = Initialize();
             if (true == rc)
             {
@@ -182,6 +185,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                     string portName = "COM" + m_comPortNumber.ToString();
                     int baudRate = 115200;
 
+                    Close();
                     m_serialPort = new SerialPort(portName, baudRate);
                     if (null != m_serialPort)
                     {
@@ -212,8 +216,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
         }
 
         /// <summary>
-        /// Only the transport selected by m_useSocket is released. If Initialize switched modes
-        /// since the last Open, the other object stays open.
+        /// Only the transport selected by m_useSocket is released. Open calls this before
+        /// Initialize, so the transport of the previous Open is the one released.
         /// </summary>
         internal bool Close()
         {
@@ -237,6 +241,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                         m_socket.Dispose();
                         m_socket = null;
                     }
+                    m_readLinePending = 0;
 
                     rc = true;
                 }
@@ -363,16 +368,23 @@ namespace Dortatro.Scope.Hardware.Obdelia
                         int bytesRead = 0;
                         bool eoFound = false;
 
-                        // clear out the read line buffer of any old content
+                        // clear out the read line buffer beyond bytes kept from the last call
+                        int bytesFilled = m_readLinePending;
+                        m_readLinePending = 0;
 
-                        System.Array.Clear(m_readLineBuffer, 0, m_readLineBuffer.Length);
+                        System.Array.Clear(m_readLineBuffer, bytesFilled, m_readLineBuffer.Length - bytesFilled);
 
                         // while the end of line char has not been found, keep reading
                         // from the socket 
 
                         while (false == eoFound && bytesRead < m_readLineBuffer.Length)
                         {
-                            int bytesJustRead = m_socketStream.Read(m_readLineBuffer, bytesRead, m_readLineBuffer.Length - bytesRead);
+                            int bytesJustRead = bytesFilled - bytesRead;
+                            if (0 == bytesJustRead)
+                            {
+                                bytesJustRead = m_socketStream.Read(m_readLineBuffer, bytesRead, m_readLineBuffer.Length - bytesRead);
+                                bytesFilled += bytesJustRead;
+                            }
 
                             // nothing more was read, exit while loop 
                             
@@ -382,8 +394,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                             }
                             
                             // bytesRead moves one byte at a time. Bytes that arrived after the
-                            // '\n' in the same Read stay in the buffer but are excluded from the
-                            // returned string.
+                            // '\n' in the same Read are kept for the next call.
                             for (int i = 0; i < bytesJustRead; ++i)
                             {
                                 // The returned string includes the '\n'. The serial path's
@@ -400,6 +411,8 @@ namespace Dortatro.Scope.Hardware.Obdelia
                         }
 
                         data = m_encoding.GetString(m_readLineBuffer, 0, bytesRead);
+                        m_readLinePending = bytesFilled - bytesRead;
+                        System.Array.Copy(m_readLineBuffer, bytesRead, m_readLineBuffer, 0, m_readLinePending);
                         Trace.WriteLine("From DAQ '" + data + "'");
                     }
                 }
@@ -442,6 +455,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
         {
             if (true == m_useSocket)
             {
+                m_readLinePending = 0;
                 if ((null != m_socket) && (true == m_socket.Connected) && (null != m_socketStream))
                 {
                     if (0 != m_socket.Available)

@@ -590,6 +590,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                     // start playing again if we stopped because we started with nothing in buffer
                     if (m_recording == true)
                     {
+                        m_slowSweepIndex = 0;
                         m_commands.StartRecording(m_obdeliaSettings);
                     }
                 } // else 

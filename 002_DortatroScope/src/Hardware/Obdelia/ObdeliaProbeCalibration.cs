@@ -232,8 +232,11 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 try
                 {
                     // need to read from the 500mV scale to get the offsets we need
-                    scales = obdeliaSettings.GetScaleList(ObdeliaSettings.ObdeliaChannelId.ObdeliaChannelId_1);       // 500 mV is the 4th entry (index 3)
-                    obdeliaSettings.ChannelSoftwareScale1 = scales[3].Value;
+                    scales = obdeliaSettings.GetScaleList((channelIndex == 0) ? ObdeliaSettings.ObdeliaChannelId.ObdeliaChannelId_1 : ObdeliaSettings.ObdeliaChannelId.ObdeliaChannelId_2);       // 500 mV is the 4th entry (index 3)
+                    if (channelIndex == 0)
+                        obdeliaSettings.ChannelSoftwareScale1 = scales[3].Value;
+                    else
+                        obdeliaSettings.ChannelSoftwareScale2 = scales[3].Value;
 
                     while (false == calibrated && false == cancelled)
                     {
@@ -265,7 +268,10 @@ namespace Dortatro.Scope.Hardware.Obdelia
                                     if (scales[i].Scale >= ObdeliaScale.ObdeliaScaleId.ObdeliaScaleId_5mV &&
                                         scales[i].Scale <= ObdeliaScale.ObdeliaScaleId.ObdeliaScaleId_50mV)
                                     {
-                                        obdeliaSettings.ChannelSoftwareScale1 = scales[i].Value;
+                                        if (channelIndex == 0)
+                                            obdeliaSettings.ChannelSoftwareScale1 = scales[i].Value;
+                                        else
+                                            obdeliaSettings.ChannelSoftwareScale2 = scales[i].Value;
 
                                         diodeOffsetEstimate = ReadPressureVacuumVoltage(hardware, obdeliaSettings, channelIndex);
 

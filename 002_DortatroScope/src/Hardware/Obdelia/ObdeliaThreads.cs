@@ -109,9 +109,9 @@ namespace Dortatro.Scope.Hardware.Obdelia
         public bool Start()
         {
             bool returnValue = false;
-            m_eventAbortWaveform.Reset();
-            m_eventAbortDigital.Reset();
-            m_eventAbortBufferStatus.Reset();
+            m_eventAbortWaveform = new ManualResetEvent(false);
+            m_eventAbortDigital = new ManualResetEvent(false);
+            m_eventAbortBufferStatus = new ManualResetEvent(false);
 
             if (m_hardware != null)
             {
@@ -181,7 +181,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 return returnValue;
             }
 
-            m_eventAbortHeartbeat.Reset();
+            m_eventAbortHeartbeat = new ManualResetEvent(false);
             if (m_hardware != null)
             {
                 m_heartbeatThread = new Thread(this.HeartbeatThread);
@@ -256,7 +256,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 minUpdateTimeSpan = new TimeSpan(0, 0, 0, 0, (int)(m_hardware.ObdeliaSettings.GetSweep().Value * 1000));
             }
 
-            while (!m_eventAbortWaveform.WaitOne(0, false))
+            while (!waitList[0].WaitOne(0, false))
             {
                 try
                 {
@@ -290,7 +290,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                                 int comReturn = this.CreateWaveformUpdateEventArgs(out waveformEvent);
                                 if ((comReturn == 0) && (waveformEvent != null))
                                 {
-                                    if (!m_eventAbortWaveform.WaitOne(0, false))
+                                    if (!waitList[0].WaitOne(0, false))
                                     {
                                         if (m_callbacks != null)
                                         {
@@ -348,7 +348,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             waitList[0] = m_eventAbortDigital;
             waitList[1] = m_eventUpdateDigitalValues;
 
-            while (!m_eventAbortDigital.WaitOne(0, false))
+            while (!waitList[0].WaitOne(0, false))
             {
                 int i = WaitHandle.WaitAny(waitList);
                 switch (i)
@@ -363,7 +363,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                                 int comReturn = this.CreateDigitalUpdateEventArgs(out digitalEvent);
                                 if ((comReturn == 0) && (digitalEvent != null))
                                 {
-                                    if (!m_eventAbortDigital.WaitOne(0, false))
+                                    if (!waitList[0].WaitOne(0, false))
                                     {
                                         if (m_callbacks != null)
                                         {
@@ -409,7 +409,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             waitList[0] = m_eventAbortBufferStatus;
             waitList[1] = m_eventUpdateBufferValues;
 
-            while (!m_eventAbortBufferStatus.WaitOne(0, false))
+            while (!waitList[0].WaitOne(0, false))
             {
                 int i = WaitHandle.WaitAny(waitList);
                 switch (i)
@@ -424,7 +424,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
                                 int comReturn = this.CreateUpdateBufferValuesEventArgs(out statusEvent);
                                 if ((comReturn == 0) && (statusEvent != null))
                                 {
-                                    if (!m_eventAbortBufferStatus.WaitOne(0, false))
+                                    if (!waitList[0].WaitOne(0, false))
                                     {
                                         if (m_callbacks != null)
                                         {
@@ -470,7 +470,7 @@ namespace Dortatro.Scope.Hardware.Obdelia
             waitList[0] = m_eventAbortHeartbeat;
             waitList[1] = m_eventHeartbeat;
 
-            while (!m_eventAbortHeartbeat.WaitOne(0, false))
+            while (!waitList[0].WaitOne(0, false))
             {
                 int i = WaitHandle.WaitAny(waitList);
                 switch (i)

@@ -1230,9 +1230,9 @@ namespace Dortatro.Scope.Hardware.Obdelia
                 {
                     float scaleValue = obdeliaScale.Value;
                     global::Dortatro.Scope.Common.Library.TraceScaleList scales = m_scopeSettings.Traces[traceId].Probe.Scales;
-                    // Picks the first scale whose full-scale value reaches the measured value. The
-                    // last entry is never checked, so a value above every other scale gives null.
-                    for (int i = 0; i < scales.Count - 1; ++i)
+                    // Picks the first scale whose full-scale value reaches the measured value. A
+                    // value above every scale gives null.
+                    for (int i = 0; i < scales.Count; ++i)
                     {
                         if (scales[i].FullScaleValue >= scaleValue)
                         {

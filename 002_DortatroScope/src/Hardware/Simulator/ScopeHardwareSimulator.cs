@@ -1027,7 +1027,7 @@ namespace Dortatro.Scope.Hardware.Simulator
                                     m_bufferPosition += (uint)eventArgs.Waveforms[0].Points.Length;
                                     if (m_bufferPosition >= TotalBufferSize)
                                     {
-                                        m_bufferPosition = TotalBufferSize - m_bufferPosition;
+                                        m_bufferPosition = m_bufferPosition - TotalBufferSize;
                                     }
 
                                     // fire the event with ne waveform values

@@ -173,6 +173,12 @@ namespace Dortatro.Scope.Hardware.Simulator
             // per frame, sweep 1 s gives 0.1*500/1 + 0.5 = 50.5, truncated to 50 points.
             uint numberOfPointsPerSample = (uint)((m_triggerDelay.Value * m_numberOfPointsPerFrame) / m_sweep.Seconds + 0.5);
             uint i, prev;
+            // A delayed start past the buffer end wraps to the front.
+            uint start = index + numberOfPointsPerSample;
+            if (start >= m_points.Length)
+            {
+                start -= (uint)m_points.Length;
+            }
 
             // A level above the full amplitude setting is treated as never crossed, so the scan is
             // skipped and uint.MaxValue means no trigger.
@@ -183,7 +189,7 @@ namespace Dortatro.Scope.Hardware.Simulator
             
             // Scans forward from the delayed start to the end of the buffer. The first crossing
             // found wins.
-            for (i = index + numberOfPointsPerSample; i < m_points.Length; i++)
+            for (i = start; i < m_points.Length; i++)
             {
                 // Compute previous point
                 prev = (i == 0) ? (uint)(m_points.Length - 1) : i - 1;
@@ -219,7 +225,7 @@ namespace Dortatro.Scope.Hardware.Simulator
             // stops where the first scan began.
             if (triggerPosition == uint.MaxValue)
             {
-                for (i = 0; i < index + numberOfPointsPerSample; i++)
+                for (i = 0; i < start; i++)
                 {
                     prev = (i == 0) ? (uint)m_points.Length - 1 : i - 1;
 

@@ -76,9 +76,9 @@ namespace Dortatro.Scope.Module.Presentation
             if (f != null)
             {
                 Settings1.Default.IsMaximized = f.WindowState == FormWindowState.Maximized;
-                // Bounds are saved in every window state; SetFormState ignores them while
-                // IsMaximized is true.
-                Settings1.Default.LastFormState = f.DesktopBounds;
+                // Outside the normal state the restore bounds are saved; SetFormState ignores them
+                // while IsMaximized is true.
+                Settings1.Default.LastFormState = f.WindowState == FormWindowState.Normal ? f.DesktopBounds : f.RestoreBounds;
                 Settings1.Default.Save();
             }
         }

@@ -678,9 +678,8 @@ namespace Dortatro.Scope.Presentation
                     if (graphTrace.Enabled.Value)
                     {
                         // Replaces the default trace-per-graph mapping set in the constructor.
-                        this.graphControls[gcIndex].DisplayOnlyTraceId = gcIndex < this.graphControls.Length
-                                                                       ? graphTrace.Id
-                                                                       : new Dortatro.Scope.Common.Library.TraceId(gcIndex + 1);
+                        if (gcIndex < this.graphControls.Length)
+                            this.graphControls[gcIndex].DisplayOnlyTraceId = graphTrace.Id;
                         gcIndex++;
                     }
                 }
@@ -688,9 +687,8 @@ namespace Dortatro.Scope.Presentation
                 {
                     if (!graphTrace.Enabled.Value)
                     {
-                        this.graphControls[gcIndex].DisplayOnlyTraceId = gcIndex < this.graphControls.Length
-                                                                       ? graphTrace.Id
-                                                                       : new Dortatro.Scope.Common.Library.TraceId(gcIndex + 1);
+                        if (gcIndex < this.graphControls.Length)
+                            this.graphControls[gcIndex].DisplayOnlyTraceId = graphTrace.Id;
                         gcIndex++;
                     }
                 }

@@ -512,16 +512,16 @@ namespace Dortatro.Scope.Presentation.Graph
 					CalculateFullDigitalValueArea(Dortatro.Scope.Presentation.Graph.Properties.TranslatedStrings.ValueUnknownDashes);
 					return;
 				}
-				// This reads trace.Scale, so the over-range checks rely on trace having been set
-				// from ScopeSettings. Exceeding either the average limit or plus or minus full
+				// The full-scale checks read trace.Scale, so they apply only once trace has been
+				// set from ScopeSettings. Exceeding either the average limit or plus or minus full
 				// scale shows an arrow instead of digits.
-				if (this.dataUpdate.IsAverageHighLimitExceeded(this.dataUpdate.Value) || this.dataUpdate.Value > this.trace.Scale.FullScaleValue)
+				if (this.dataUpdate.IsAverageHighLimitExceeded(this.dataUpdate.Value) || (this.trace != null && this.dataUpdate.Value > this.trace.Scale.FullScaleValue))
 				{
 					isDigitalVlaueImage = true;
 					CalculateFullDigitalValueArea(imageUpArrowFive);
 					return;
 				}
-				else if (this.dataUpdate.IsAverageLowLimitExceeded(this.dataUpdate.Value) || this.dataUpdate.Value < -this.trace.Scale.FullScaleValue)
+				else if (this.dataUpdate.IsAverageLowLimitExceeded(this.dataUpdate.Value) || (this.trace != null && this.dataUpdate.Value < -this.trace.Scale.FullScaleValue))
 				{
 					isDigitalVlaueImage = true;
 					CalculateFullDigitalValueArea(imageDownArrowFive);
@@ -633,12 +633,12 @@ namespace Dortatro.Scope.Presentation.Graph
 				g.DrawString(unitsString, fontProbeUnits, brushDigitalText, this.rectDigitalValue, drawFormatProbeUnits);
 				return;
 			}
-			if (this.dataUpdate.IsAverageHighLimitExceeded(this.dataUpdate.Value) || this.dataUpdate.Value > this.trace.Scale.FullScaleValue)
+			if (this.dataUpdate.IsAverageHighLimitExceeded(this.dataUpdate.Value) || (this.trace != null && this.dataUpdate.Value > this.trace.Scale.FullScaleValue))
 			{
 				g.DrawImage(imageUpArrowFive, rectDigitalValue, 0, 0, rectDigitalValue.Width, rectDigitalValue.Height, GraphicsUnit.Pixel, imageAttributes);
 				g.DrawString(unitsString, fontProbeUnits, brushDigitalText, rectProbeUnits, drawFormatProbeUnits);
 			}
-			else if (this.dataUpdate.IsAverageLowLimitExceeded(this.dataUpdate.Value) || this.dataUpdate.Value < -this.trace.Scale.FullScaleValue)
+			else if (this.dataUpdate.IsAverageLowLimitExceeded(this.dataUpdate.Value) || (this.trace != null && this.dataUpdate.Value < -this.trace.Scale.FullScaleValue))
 			{
 				g.DrawImage(imageDownArrowFive, rectDigitalValue, 0, 0, rectDigitalValue.Width, rectDigitalValue.Height, GraphicsUnit.Pixel, imageAttributes);
 				g.DrawString(unitsString, fontProbeUnits, brushDigitalText, rectProbeUnits, drawFormatProbeUnits);

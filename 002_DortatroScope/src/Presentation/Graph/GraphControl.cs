@@ -296,7 +296,8 @@ namespace Dortatro.Scope.Presentation.Graph
                     {
                         // Applies the offset saved at mouse down and removes the left margin,
                         // which gives a pixel position relative to the plot origin.
-                        int cursorPosition = e.X - this.LeftMargin + this.grabberClickOffset;
+                        int cursorPosition = e.X + this.grabberClickOffset;
+                        cursorPosition = cursorPosition < this.LeftMargin ? 0 : cursorPosition > this.PlotSize.Width + this.LeftMargin ? this.PlotSize.Width : cursorPosition - this.LeftMargin;
                         Cursor cursor = this.scopeSettings.Cursors[this.cursorIndex];
 
                         if (cursor.IsModifiablePosition)

@@ -547,6 +547,7 @@ namespace Dortatro.Scope.Presentation
             }
             // This runs only after the loop because the form width depends on the widest of all
             // four buttons.
+            graphics.Dispose();
             ResizeForm(widths);
             manualResize = false;
         }

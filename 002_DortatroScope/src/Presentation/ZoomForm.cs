@@ -326,6 +326,7 @@ namespace Dortatro.Scope.Presentation
                 widthButtons = Math.Max(widthButtons, (int)(g.MeasureString(zoomText, this.Font).Width * 1.1));
                 heightButtons = Math.Max(heightButtons, (int)(g.MeasureString(zoomText, this.Font).Height * 1.1));
             }
+            g.Dispose();
         }
 
         private void SetFormColors()

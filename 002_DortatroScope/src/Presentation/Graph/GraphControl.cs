@@ -1085,6 +1085,7 @@ namespace Dortatro.Scope.Presentation.Graph
                         this.cursorIdSize = currentIdSize;
                     }
                 }
+                graphics.Dispose();
 
                 // Grabber arrays are resized to match the trace and cursor counts, so indexes
                 // taken from the settings stay valid.

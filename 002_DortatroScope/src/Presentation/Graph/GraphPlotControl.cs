@@ -537,7 +537,7 @@ namespace Dortatro.Scope.Presentation.Graph
                     }
                 }
             }
-            else if ((Math.Abs(lastMouseDownPoint.X - e.X) >= AllowedPointOffset && Math.Abs(lastMouseDownPoint.Y - e.Y) >= AllowedPointOffset))
+            else if (draggingRpm && (Math.Abs(lastMouseDownPoint.X - e.X) >= AllowedPointOffset && Math.Abs(lastMouseDownPoint.Y - e.Y) >= AllowedPointOffset))
             {
                 #region RPM String
 
@@ -2175,6 +2175,7 @@ namespace Dortatro.Scope.Presentation.Graph
             // Width is measured against the dashes placeholder and kept at least 140 px, so the
             // box does not resize as values change.
             height = (int)graphics.MeasureString(rpmLabel, fontRpmString).Height;
+            graphics.Dispose();
             rectRpmString.Width = Math.Max(width, MinRpmStringWidth);
             rectRpmString.Height = height;
             double x, y;

@@ -990,7 +990,7 @@ namespace Dortatro.Scope.Presentation
                 isUpdateTooQuick = false;
             }
             this.trackBar.Minimum = 0;
-            // The maximum is set to bufferMaxSize only once per UpdatePlaybackControls cycle,
+            // The maximum is set from bufferMaxSize only once per UpdatePlaybackControls cycle,
             // because that method resets the flag. SetupTrackBars can still override it from a
             // status change.
             if (!this.setupTrackbarMax)
@@ -1056,7 +1056,7 @@ namespace Dortatro.Scope.Presentation
 
         private void SetupTrackBarMax(uint bufferMaxSize)
         {
-            this.trackBar.Maximum = (int)bufferMaxSize;
+            this.trackBar.Maximum = bufferMaxSize > 0 ? (int)bufferMaxSize - 1 : 0;
             
         }
 

@@ -381,9 +381,8 @@ namespace Dortatro.Scope.Presentation
         /// <param name="mouseEventArgs">Arguments which describe the event.</param>
         private void OnFormMouseMove(object sender, MouseEventArgs mouseEventArgs)
         {
-            // Both axes must move at least AllowedPointOffset pixels before any drag happens, so a
-            // purely horizontal or purely vertical drag never moves the form.
-            if (((Math.Abs(mouseEventArgs.X - pointClicked.X) >= AllowedPointOffset) && (Math.Abs(mouseEventArgs.Y - pointClicked.Y) >= AllowedPointOffset)) && (dragging))
+            // Either axis must move at least AllowedPointOffset pixels before any drag happens.
+            if (((Math.Abs(mouseEventArgs.X - pointClicked.X) >= AllowedPointOffset) || (Math.Abs(mouseEventArgs.Y - pointClicked.Y) >= AllowedPointOffset)) && (dragging))
             {
                 Point point = PointToScreen(new Point(mouseEventArgs.X, mouseEventArgs.Y));
 

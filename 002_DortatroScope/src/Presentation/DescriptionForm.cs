@@ -149,8 +149,8 @@ namespace Dortatro.Scope.Presentation
         private void OnFormMouseMove(object sender, MouseEventArgs e)
         {
             // The form moves only after the cursor has moved at least AllowedPointOffset pixels on
-            // both axes since the press.
-            if ((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) && (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset)
+            // either axis since the press.
+            if (((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) || (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset))
                 && this.dragging)
             {
                 Point point = this.PointToScreen(new Point(e.X, e.Y));

@@ -1020,8 +1020,8 @@ namespace Dortatro.Scope.Presentation
         /// <param name="e">Event objecg</param>
         private void OnFormMouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            // If the drag was more than dX and dY and we are dragggin...
-            if ((Math.Abs(e.X - this.pointClicked.X) >= FiringOrderForm.AllowedPointOffset) && (Math.Abs(e.Y - this.pointClicked.Y) >= FiringOrderForm.AllowedPointOffset) && this.dragging)
+            // If the drag was more than dX or dY and we are dragggin...
+            if (((Math.Abs(e.X - this.pointClicked.X) >= FiringOrderForm.AllowedPointOffset) || (Math.Abs(e.Y - this.pointClicked.Y) >= FiringOrderForm.AllowedPointOffset)) && this.dragging)
             {
                 // Get the point where the mouse was
                 Point point = new Point(e.X, e.Y);

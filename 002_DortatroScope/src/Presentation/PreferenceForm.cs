@@ -230,11 +230,10 @@ namespace Dortatro.Scope.Presentation
         }
         private void OnFormMouseMove(object sender, MouseEventArgs e)
         {
-            // Both axes must move at least AllowedPointOffset (3) pixels from the press point
-            // before the form moves; a purely horizontal or vertical drag of any length never
-            // moves it.
-            if ((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) &&
-                (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset) &&
+            // Either axis must move at least AllowedPointOffset (3) pixels from the press point
+            // before the form moves.
+            if (((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) ||
+                (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset)) &&
                 this.dragging)
             {
                 Point point = this.PointToScreen(new Point(e.X, e.Y));

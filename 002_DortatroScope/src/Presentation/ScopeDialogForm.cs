@@ -277,7 +277,7 @@ namespace Dortatro.Scope.Presentation
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (dragging && Math.Abs(e.X - pointClicked.X) >= AllowPointOffset && Math.Abs(e.Y - pointClicked.Y) >= AllowPointOffset)
+            if (dragging && (Math.Abs(e.X - pointClicked.X) >= AllowPointOffset || Math.Abs(e.Y - pointClicked.Y) >= AllowPointOffset))
             {
                 Point point = PointToScreen(e.Location);
                 point.Offset(-pointClicked.X, -pointClicked.Y);

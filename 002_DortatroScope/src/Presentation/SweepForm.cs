@@ -202,10 +202,9 @@ namespace Dortatro.Scope.Presentation
         }
         private void OnFormMouseMove(object sender, MouseEventArgs e)
         {
-            // The mouse must move at least AllowPointOffset pixels on both axes before the form
-            // follows it, so a pure horizontal or vertical drag smaller than that on one axis does
-            // not move the form.
-            if ((Math.Abs(e.X - pointClicked.X) >= AllowPointOffset) &&
+            // The mouse must move at least AllowPointOffset pixels on either axis before the form
+            // follows it.
+            if ((Math.Abs(e.X - pointClicked.X) >= AllowPointOffset) ||
                 (Math.Abs(e.Y - pointClicked.Y) >= AllowPointOffset))
             {
                 if (this.dragging)

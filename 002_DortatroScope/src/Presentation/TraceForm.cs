@@ -519,8 +519,8 @@ namespace Dortatro.Scope.Presentation
     private void OnFormMouseMove(object sender, MouseEventArgs e)
     {
       // Dragging starts only after the pointer has moved at least AllowedPointOffset (3) pixels on
-      // both axes from the click point. Smaller jitter does not move the form.
-      if ((Math.Abs(e.X - pointClicked.X) >= AllowedPointOffset) && (Math.Abs(e.Y - pointClicked.Y) >= AllowedPointOffset))
+      // either axis from the click point. Smaller jitter does not move the form.
+      if ((Math.Abs(e.X - pointClicked.X) >= AllowedPointOffset) || (Math.Abs(e.Y - pointClicked.Y) >= AllowedPointOffset))
       {
         if (dragging)
         {

@@ -210,10 +210,10 @@ namespace Dortatro.Scope.Presentation
 
         void OnFormMouseMove(object sender, MouseEventArgs e)
         {
-            // Both axes must move at least AllowedPointOffset pixels before the window follows, so
+            // Either axis must move at least AllowedPointOffset pixels before the window follows, so
             // a plain click does not nudge it.
-            if ((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) && 
-                  (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset) && dragging)
+            if (((Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset) || 
+                  (Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset)) && dragging)
             {
                 Point pointMoveTo = this.PointToScreen(new Point(e.X, e.Y));
                 // Subtracting the grab point keeps the cursor over the same spot of the form while

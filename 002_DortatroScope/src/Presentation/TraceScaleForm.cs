@@ -156,9 +156,9 @@ namespace Dortatro.Scope.Presentation {
 
 		private void OnFormMouseMove(Object sender, MouseEventArgs e) {
 			// A move is applied only when the pointer has left the click point by at least
-			// AllowedPointOffset pixels on both axes. Small jitter therefore does not shift the
+			// AllowedPointOffset pixels on either axis. Small jitter therefore does not shift the
 			// form.
-			if ((Math.Abs(e.X - pointClicked.X) >= AllowedPointOffset) && (Math.Abs(e.Y - pointClicked.Y) >= AllowedPointOffset)) {
+			if ((Math.Abs(e.X - pointClicked.X) >= AllowedPointOffset) || (Math.Abs(e.Y - pointClicked.Y) >= AllowedPointOffset)) {
 				if (dragging) {
 					Point pointMoveTo = this.PointToScreen(new Point(e.X, e.Y));
 					// Subtracting the client point that was clicked keeps the same spot of the

@@ -364,7 +364,7 @@ namespace Dortatro.Scope.Presentation
         private void OnFormMouseMove(object sender, MouseEventArgs e)
         {
             // Check if pixels exceeded allowed offset
-            if (Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset &&
+            if (Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset ||
                 Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset)
             {
                 if (this.dragging == true)

@@ -18,7 +18,7 @@ namespace Dortatro.Scope.Presentation
         #region Constants
 
         /// <summary>
-        /// This is the minimum mouse movement in pixels, on each axis, before a drag moves the
+        /// This is the minimum mouse movement in pixels, on either axis, before a drag moves the
         /// form.
         /// </summary>
         private const int AllowedPointOffset = 3;
@@ -434,9 +434,8 @@ namespace Dortatro.Scope.Presentation
         private void Form_MouseMove(object sender, MouseEventArgs e)
         {
             // A drag starts only after the mouse has moved at least AllowedPointOffset pixels on
-            // both axes. A move that is purely horizontal or purely vertical does not move the
-            // form.
-            if (Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset &&
+            // either axis.
+            if (Math.Abs(e.X - this.pointClicked.X) >= AllowedPointOffset ||
                 Math.Abs(e.Y - this.pointClicked.Y) >= AllowedPointOffset)
             {
                 // Have the form follow the mouse around the screen, but

@@ -537,7 +537,7 @@ namespace Dortatro.Scope.Presentation.Graph
                     }
                 }
             }
-            else if (draggingRpm && (Math.Abs(lastMouseDownPoint.X - e.X) >= AllowedPointOffset && Math.Abs(lastMouseDownPoint.Y - e.Y) >= AllowedPointOffset))
+            else if (draggingRpm && (Math.Abs(lastMouseDownPoint.X - e.X) >= AllowedPointOffset || Math.Abs(lastMouseDownPoint.Y - e.Y) >= AllowedPointOffset))
             {
                 #region RPM String
 
@@ -1683,7 +1683,7 @@ namespace Dortatro.Scope.Presentation.Graph
                 string displayText = rpmLabel + rpmData_;
                 // The drawn box follows rpmLocation only past the same 3 px dead zone that the
                 // mouse move applies.
-                if (Math.Abs(lastMouseDownPoint.X - lastMouseMovePoint.X) >= AllowedPointOffset && Math.Abs(lastMouseDownPoint.Y - lastMouseMovePoint.Y) >= AllowedPointOffset)
+                if (Math.Abs(lastMouseDownPoint.X - lastMouseMovePoint.X) >= AllowedPointOffset || Math.Abs(lastMouseDownPoint.Y - lastMouseMovePoint.Y) >= AllowedPointOffset)
                 {
                     if (draggingRpm)
                     {

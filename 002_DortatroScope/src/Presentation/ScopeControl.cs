@@ -648,7 +648,7 @@ namespace Dortatro.Scope.Presentation
             {
                 bool showZoomForm = (meterState != MeterState.MeterState_Started);
 
-                if (isActivated || !showZoomForm)
+                if (isActivated || showZoomForm)
                 {
                     if (!isActivated)
                     {
@@ -2115,7 +2115,7 @@ namespace Dortatro.Scope.Presentation
 
             if (zoomFactor.Value != ZoomFactor.Zoom.Out && this.zoomFocusPosition.Value > zoomedFrameSize / 2)
             {
-                zoomStartPosition = zoomFocusPosition.Value - zoomedFrameSize / 2;
+                zoomStartPosition = this.zoomFocusPosition.Value - zoomedFrameSize / 2;
             }
             this.zoomFocusPosition = zoomFocusPosition;
 
@@ -2734,7 +2734,7 @@ namespace Dortatro.Scope.Presentation
                             // Flatten partial waveforms.  This ensures the points per sweep is consistent.
                             // Do not flatten when recording because these waveforms will be merged
                             // into the recorded waveforms that have the desired point per sweep.
-                            if (!IsRecording)
+                            if (!IsRecording && currentWaveforms != null)
                             {
                                 foreach (Waveform waveform in currentWaveforms)
                                 {

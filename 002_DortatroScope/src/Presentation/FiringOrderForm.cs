@@ -340,6 +340,7 @@ namespace Dortatro.Scope.Presentation
                 if (ctrl is SelectedButton && ((SelectedButton)ctrl).Tag != null && ((SelectedButton)ctrl).Tag.ToString() == selectedOrder)
                 {
                     // Mark the control as selected
+                    this.ResetSelectedButtons();
                     ((SelectedButton)ctrl).Selected = true;
 
                     // Set the selecte to the selected order

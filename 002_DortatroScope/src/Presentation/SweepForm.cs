@@ -278,6 +278,7 @@ namespace Dortatro.Scope.Presentation
                 if ((ctl is SelectedButton) &&
                     (((SelectedButton)ctl).Text == scopeSettings.Sweep.Name))
                 {
+                    ResetSweepButtons();
                     ((SelectedButton)ctl).Selected = true;
                     // selected is synchronised with the instrument's current sweep. If no button
                     // text matches, it keeps its previous value.

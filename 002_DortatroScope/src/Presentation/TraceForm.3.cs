@@ -106,9 +106,8 @@ namespace Dortatro.Scope.Presentation
         }
 
         /// <summary>
-        /// Builds the form from the current settings. With null settings only the title and buttons
-        /// are set, and SetTitle then reads ScopeType from those settings. It can run again after
-        /// the probe dialog closes.
+        /// Builds the form from the current settings. With null settings only the buttons are set
+        /// and the title is left as it is. It can run again after the probe dialog closes.
         /// </summary>
         private void SetupForm()
         {
@@ -218,7 +217,10 @@ namespace Dortatro.Scope.Presentation
                 }
             }
 
-            SetTitle();
+            if (scopeSettings != null)
+            {
+                SetTitle();
+            }
 
             // With an exit button, the two buttons sit 7 pixels to either side of the form's
             // center. Without one, the back button is centered alone.
@@ -276,7 +278,7 @@ namespace Dortatro.Scope.Presentation
 
                                 if ((scopeSettings.ScopeType == ScopeType.ScopeType_IgnitionScope) && (scopeSettings.Sweep.IsIgnitionRasterSweep()))
                                 {
-                                    this.trace2RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[0].Scale.FullScaleValue;
+                                    this.trace2RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[1].Scale.FullScaleValue;
                                     this.trace2RasterSpacingScrollBar.Minimum = 0;
                                     this.trace2RasterSpacingScrollBar.ActualMaximum = graphSize.Height;
                                     this.trace2RasterSpacingScrollBar.Maximum = graphSize.Height;
@@ -292,7 +294,7 @@ namespace Dortatro.Scope.Presentation
 
                                 if ((scopeSettings.ScopeType == ScopeType.ScopeType_IgnitionScope) && (scopeSettings.Sweep.IsIgnitionRasterSweep()))
                                 {
-                                    this.trace3RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[0].Scale.FullScaleValue;
+                                    this.trace3RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[2].Scale.FullScaleValue;
                                     this.trace3RasterSpacingScrollBar.Minimum = 0;
                                     this.trace3RasterSpacingScrollBar.ActualMaximum = graphSize.Height;
                                     this.trace3RasterSpacingScrollBar.Maximum = graphSize.Height;
@@ -308,7 +310,7 @@ namespace Dortatro.Scope.Presentation
 
                                 if ((scopeSettings.ScopeType == ScopeType.ScopeType_IgnitionScope) && (scopeSettings.Sweep.IsIgnitionRasterSweep()))
                                 {
-                                    this.trace4RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[0].Scale.FullScaleValue;
+                                    this.trace4RasterSpacingScrollBar.FullScaleValue = this.scopeSettings.Traces[3].Scale.FullScaleValue;
                                     this.trace4RasterSpacingScrollBar.Minimum = 0;
                                     this.trace4RasterSpacingScrollBar.ActualMaximum = graphSize.Height;
                                     this.trace4RasterSpacingScrollBar.Maximum = graphSize.Height;

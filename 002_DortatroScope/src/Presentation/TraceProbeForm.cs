@@ -296,6 +296,8 @@ namespace Dortatro.Scope.Presentation
 
         private void DisplayProbeSetting()
         {
+            ResetSelectedButtons();
+            selected = String.Empty;
             foreach (Control control in probeGroup.Controls)
             {
                 // Matches on button text against the trace's probe name; if no button matches,

@@ -246,6 +246,7 @@ namespace Dortatro.Scope.Presentation {
 				// Selects the button that matches the current setting: the auto button when auto
 				// scale is on, otherwise the button whose Tag equals the trace's scale text. If
 				// nothing matches, no button is selected.
+				ResetSelectedButtons();
 				if (scopeSettings.Traces[id].Probe.Scales.IsAutoScaleSelected) {
 					foreach (Control control in scaleGroup.Controls) {
 						if (control is SelectedButton &&
@@ -275,11 +276,12 @@ namespace Dortatro.Scope.Presentation {
 		}
 
 		protected void ReformatScaleButtonNames() {
-			// This walks the form's own Controls, not scaleGroup.Controls, yet the scale buttons
-			// are added to scaleGroup.
-			foreach (Control control in Controls) {
+			// This walks scaleGroup.Controls, since the scale buttons are added to scaleGroup. The
+			// auto button keeps its own text.
+			foreach (Control control in scaleGroup.Controls) {
 				if (control.Name.Contains("scale") &&
-					(control is SelectedButton)) {
+					(control is SelectedButton) &&
+					!"AutoScale".Equals(control.Tag)) {
 
 					if (showTraceScaleSetupAs == ShowUnits.Units_Scope) {
 						control.Text = control.Tag.ToString();

@@ -1037,9 +1037,9 @@ namespace Dortatro.Scope.Presentation
             }
 
 
-            // The delay text is updated only when playback commands are set. It is scaled by the
-            // zoom compression of the frame size against the buffer size.
-            if (this.playbackCommands != null)
+            // The delay text is updated only when playback commands and a sweep are set. It is
+            // scaled by the zoom compression of the frame size against the buffer size.
+            if (this.playbackCommands != null && this.scopeSettings.Sweep != null)
             {
                 BufferPosition size = this.playbackCommands.FrameSize;
                 BufferPosition bufferSize = this.playbackCommands.BufferSize;

@@ -13,6 +13,7 @@ using Dortatro.Scope.Common.Library.Exceptions;
 using Dortatro.Scope.Data;
 using Dortatro.Scope.Hardware.Interface;
 using Dortatro.Scope.Module.Presentation;
+using DortaTro.Interfaces.PeripheralManager;
 using Xunit;
 using Probe = Dortatro.Scope.Common.Library.TraceProbe.TraceProbeType;
 
@@ -244,6 +245,41 @@ namespace Dortatro.Scope.Tests
                 business.StopPlaying();
             }
             Assert.Equal(new uint[] { 0, 100, 200, 300, 0 }, shown);
+        }
+
+        [Fact]
+        public void WasteSparkLeavesTheSecondTraceOfAnIgnitionScopeOn()
+        {
+            ScopeBusiness business = JoinedToFakeHardware(new Fake<IScopeHardware>());
+            business.LoadSettings(new object[] { ScopeType.ScopeType_IgnitionScope });
+            TraceId t2 = new TraceId(2);
+            business.SetTraceEnabled(t2, new TraceEnabled(true));
+            Assert.True(business.ScopeSettings.Traces[t2].Enabled.Value);
+            // The ignition type is kept in the shared configuration, so it is put back afterwards.
+            Ignition.Type type = business.ScopeSettings.Ignition.IgnitionType;
+            business.SetIgnitionType(Ignition.Type.WasteSpark);
+            try
+            {
+                Assert.Equal(Ignition.Type.WasteSpark, business.ScopeSettings.Ignition.IgnitionType);
+                Assert.True(business.ScopeSettings.Traces[t2].Enabled.Value);
+            }
+            finally { business.SetIgnitionType(type); }
+        }
+
+        [Fact]
+        public void CommunicationLostDuringPlaybackStopsItSoRecordingCanStartAgain()
+        {
+            Fake<IScopeHardware> hardware = new Fake<IScopeHardware>();
+            ScopeBusiness business = JoinedToFakeHardware(hardware);
+            business.StartRecording();
+            business.StopRecording();
+            business.StartPlaying();
+            business.ScopeHardware_PeripheralCommState(null, new PeripheralCommunicationEventArgs2("Scope", PeripheralDeviceType.Scope, PeripheralCommunicationState.CommBad, PeripheralConnectionType.USB));
+            Assert.Equal(1, hardware.Count("StopPlaying"));
+            business.ScopeHardware_PeripheralCommState(null, new PeripheralCommunicationEventArgs2("Scope", PeripheralDeviceType.Scope, PeripheralCommunicationState.READY, PeripheralConnectionType.USB));
+            business.StartRecording();
+            business.StopRecording();
+            Assert.Equal(2, hardware.Count("StartRecording"));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Xml.Serialization;
 using Dortatro.Scope.Business;
 using Dortatro.Scope.Common.Library;
@@ -248,6 +249,33 @@ namespace Dortatro.Scope.Tests
             GC.SuppressFinalize(c);
             typeof(ScopeConfiguration).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(c, null);
             return (IScopeConfiguration)c;
+        }
+
+        /// <summary>An update thread whose Update records its thread and holds until Leave is set or one second passes.</summary>
+        class HeldUpdateThread : UpdateThread
+        {
+            public readonly ManualResetEvent Entered = new ManualResetEvent(false), Leave = new ManualResetEvent(false);
+            public Thread Worker;
+
+            protected override void Update()
+            {
+                Worker = Worker ?? Thread.CurrentThread;
+                Entered.Set();
+                Leave.WaitOne(1000);
+            }
+        }
+
+        [Fact]
+        public void UpdateThread_RestartedDuringAnUpdate_LeavesOnlyTheNewThreadRunning()
+        {
+            HeldUpdateThread u = new HeldUpdateThread();
+            u.Start();
+            Assert.True(u.Entered.WaitOne(2000));
+            u.Stop();
+            u.Start();
+            u.Leave.Set();
+            try { Assert.True(u.Worker.Join(2000)); }
+            finally { u.Stop(); }
         }
     }
 }

@@ -136,6 +136,13 @@ namespace Dortatro.Scope.Tests
             s = Reader(rec).ReadConfigurationData(vsc);
             AssertSettings(s);
             Assert.Equal(ScopeHardwareType.ScopeHardwareType_M4, s.ScopeHardwareType);
+
+            using (new FileStream(vsc, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (new FileStream(vss, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                AssertSettings(Reader(rec).ReadConfigurationData(vsc));
+                AssertSettings(Reader().ReadSingleFrameData(vss));
+            }
         }
 
         [Fact]
@@ -171,9 +178,10 @@ namespace Dortatro.Scope.Tests
         /// <summary>
         /// Legacy lab scope file: header, version, sweep (5 ms), four trace records (trace 1 on the
         /// given scale, the others 5 V; traces 1-2 enabled), then the frame with raw values
-        /// 100 + i % 200 + k calibrated as (raw - 100) * 5 / 2.
+        /// 100 + i % 200 + k calibrated as (raw - 100) * 5 / 2. Version 1.0 has no average block;
+        /// points1, if given, is the point count in trace 1's header.
         /// </summary>
-        static void WriteLegacy(string path, int version, int points, uint index, double scale1)
+        static void WriteLegacy(string path, int version, int points, uint index, double scale1, int points1 = 0)
         {
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
             {
@@ -192,13 +200,13 @@ namespace Dortatro.Scope.Tests
                 if (version >= 0x0102) w.Write((ushort)560);
                 w.Write((uint)points);
                 w.Write(index);
-                for (int k = 0; k < 12; k++) w.Write(1.0);
+                for (int k = 0; k < (version > 0x0100 ? 12 : 0); k++) w.Write(1.0);
                 for (int k = 0; k < 4; k++)
                 {
                     w.Write(5);
                     w.Write(2);
                     w.Write(100);
-                    w.Write(points);
+                    w.Write(k == 0 && points1 > 0 ? points1 : points);
                 }
                 for (int i = 0; i < points; i++)
                     for (int k = 0; k < 4; k++) w.Write((short)(100 + i % 200 + k));
@@ -239,6 +247,18 @@ namespace Dortatro.Scope.Tests
             w = d.GetWaveforms(GetWaveformReadType.GetWaveformReadType_Default);
             Assert.Equal(100 * 2.5f, w[0].Points[0]);
             Assert.True(float.IsNaN(w[0].Points[w[0].Points.Length - 1]));
+
+            WriteLegacy(lsm, 0x0100, 1200, 0, 20.0);
+            d = Reader();
+            Assert.NotNull(d.ReadAllFramesData(lsm));
+            Assert.Equal(1200u, d.BufferSize.Value);
+            Assert.Equal(2.5f, d.GetWaveforms(GetWaveformReadType.GetWaveformReadType_Default)[1].Points[0]);
+
+            WriteLegacy(lsm, 0x0101, 560, 0, 20.0, 100);
+            d = Reader();
+            Assert.NotNull(d.ReadAllFramesData(lsm));
+            w = d.GetWaveforms(GetWaveformReadType.GetWaveformReadType_Default);
+            Assert.Equal((559 % 200 + 1) * 2.5f, w[1].Points[559]);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Dortatro.Scope.Common.Library;
 using Dortatro.Scope.Data.Interfaces;
 using Dortatro.Scope.Hardware;
@@ -250,6 +251,37 @@ namespace Dortatro.Scope.Tests
             hardware.StopManualThreshold();
             Assert.Equal(AcquisitionModule.Offset[0] - AcquisitionModule.Amplitude[0], range.Min.Value, 0);
             Assert.Equal(AcquisitionModule.Offset[0] + AcquisitionModule.Amplitude[0], range.Max.Value, 0);
+        }
+
+        [Fact]
+        public void AutoFindOnADutyCycleTracePicksItsOnlyScale()
+        {
+            Record(ScopeType.ScopeType_GraphingMeter, settings =>
+                settings.Traces[T1].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_TEST_LEAD_DUTY_CYCLE]);
+            float min, max;
+            TraceScale scale = hardware.FindBestScale(T1, out min, out max);
+            Assert.NotNull(scale);
+            Assert.Equal(100, scale.FullScaleValue, 3);
+        }
+
+        [Fact]
+        public void CalibratingAPressureProbeOnTrace2ReadsEachFineScaleOnTrace2()
+        {
+            // Channel 2 holds 30 mV: its 5 mV range clips that a tenth over, at 5.5 mV.
+            float amplitude = AcquisitionModule.Amplitude[1], offset = AcquisitionModule.Offset[1];
+            AcquisitionModule.Amplitude[1] = 0;
+            AcquisitionModule.Offset[1] = 0.03F;
+            try
+            {
+                TestHost.InDialog<ScopeMessageBox>(() => Record(settings =>
+                    settings.Traces[T2].Probe = settings.Probes[TraceProbe.TraceProbeType.PROBE_PRESSURE_100]), box => box.DialogResult = DialogResult.Yes);
+                Assert.Equal(0.0055, ScopeConfiguration.Instance.GetDAQM2ProbeOffsets(2, TraceProbe.TraceProbeType.PROBE_PRESSURE_100)[0], 4);
+            }
+            finally
+            {
+                AcquisitionModule.Amplitude[1] = amplitude;
+                AcquisitionModule.Offset[1] = offset;
+            }
         }
 
         [Fact]

@@ -140,6 +140,20 @@ namespace Dortatro.Scope.Tests
         }
 
         [Fact]
+        public void FileViewerSliderAtItsRightEndShowsTheLastFrame()
+        {
+            ScopeFileViewerForm form = View(Recorded());
+            ScopeBusiness business = Business(form);
+            TrackBar slider = All<TrackBar>(form).Single();
+            WaveformList shown = null;
+            business.OnBusinessWaveformDataUpdate += (s, e) => shown = e.Waveforms;
+            slider.Value = slider.Maximum;
+            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(slider, new object[] { EventArgs.Empty });
+            Assert.NotNull(shown);
+            Assert.Equal(3000f + 2999, shown.Single(w => w.TraceId.Value == 3).Points[0]);
+        }
+
+        [Fact]
         public void ConfigurationAndFramesSavedFromAViewerReadBack()
         {
             ScopeBusiness business = Business(View(Recorded()));

@@ -117,6 +117,20 @@ namespace Dortatro.Scope.Tests
         }
 
         [Fact]
+        public void PresetLoadedWhilePlayingBackTheRecordingClearsTheDisplay()
+        {
+            PlaybackToolStrip strip = All<PlaybackToolStrip>(Page).Single();
+            Pump(1500);
+            Field<ToolStripItem>(strip, "stopButton").PerformClick();
+            Application.DoEvents();
+            Field<ToolStripItem>(strip, "playButton").PerformClick();
+            Pump(300);
+            Assert.NotNull(Field<WaveformList>(Page, "lastWaveforms"));
+            Business.LoadSettings(new object[] { ScopeType.ScopeType_LabScope, new Sweep(0.01) });
+            Assert.Null(Field<WaveformList>(Page, "lastWaveforms"));
+        }
+
+        [Fact]
         public void TraceFormBoxesAndZeroLineReachTheTrace()
         {
             Trace before = Business.ScopeSettings.Traces[T1];

@@ -153,6 +153,13 @@ namespace Dortatro.Scope.Tests
                 }
             }
             Assert.Equal((int)business.ScopeSettings.Ignition.NumberOfCylinders, baselines);
+            // Trace 2 on a volts probe keeps its own scale, and its raster spacing bar follows that scale.
+            TraceId t2 = new TraceId(2);
+            business.SetTraceProbe(t2, business.ScopeSettings.Probes[Probe.PROBE_TEST_LEAD_VOLTS]);
+            double volts = business.ScopeSettings.Traces[t2].Scale.FullScaleValue;
+            Assert.NotEqual(business.ScopeSettings.Traces[T1].Scale.FullScaleValue, volts);
+            InDialog<TraceForm>(() => Page.ShowTracesForm(1, true), f =>
+                Assert.Equal(volts, All<PercentageScrollBar>(f).Single(b => b.Name == "trace2RasterSpacingScrollBar").FullScaleValue));
 
             business.LoadSettings(preset(Sweep.SweepType.Ignition_Cylinder_5ms));
             ScopeSettings cylinder = business.ScopeSettings;

@@ -575,9 +575,6 @@ namespace Dortatro.Scope.Business
         {
             if (traceId > 0 && traceId <= settings.Traces.Count)
             {
-                // Bug   15903	Graphing meter test 06 - autoscale  is not working for cid - 88 ( ETAG4)
-                // Problem	GM selftest cid- 88 is not working. basically some issue with scale 134 - Autoscale.
-
                 int value = int.Parse(settingValue);
 
                 Trace trace = settings.Traces[new TraceId(traceId)];

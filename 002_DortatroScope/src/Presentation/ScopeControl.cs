@@ -3001,7 +3001,7 @@ namespace Dortatro.Scope.Presentation
         }
 
 		/// <summary>
-		/// Verdict #6889 fix to update the bread crumb when the file extension is edited for a preset file
+		/// Updates the bread crumb when the file extension is edited for a preset file
 		/// </summary>
         private bool IsCurrentBreadcrumbTrailPresetFile()
         {

@@ -35,9 +35,9 @@ namespace Dortatro.Scope.Business
 			int maxNumberOfFilters = sweep.MaxNumberOfFilters;
 			int maxNumberOfPeakDetectsAndFilters = sweep.MaxNumberOfPeakDetectsAndFilters;
 			bool isPeakDetectAndFilterExclusive = sweep.IsPeakDetectAndFilterExclusive;
-			int num = traces.NumberOfTracesWithFilterEnabled;
-			int num2 = traces.NumberOfTracesWithPeakDetectEnabled;
-			TraceFilter.FilterStatus value = filter.Value;
+			int numberOfFiltersEnabled = traces.NumberOfTracesWithFilterEnabled;
+			int numberOfPeakDetectsEnabled = traces.NumberOfTracesWithPeakDetectEnabled;
+			TraceFilter.FilterStatus newStatus = filter.Value;
 			if (filter.Value == TraceFilter.FilterStatus.On)
 			{
 				// When the sweep makes peak detect and filter exclusive, this trace's own peak
@@ -45,24 +45,24 @@ namespace Dortatro.Scope.Business
 				// limit.
 				if (isPeakDetectAndFilterExclusive && trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.On)
 				{
-					num2--;
+					numberOfPeakDetectsEnabled--;
 				}
 				if (trace.Filter.Value == TraceFilter.FilterStatus.On && trace.Enabled.Value)
 				{
-					num--;
+					numberOfFiltersEnabled--;
 				}
 				// The +1 counts the trace being switched on. Example: with 2 filters already On
 				// and a limit of 2, 2 + 1 > 2, so the request becomes Disabled.
-				if (num + 1 > maxNumberOfFilters)
+				if (numberOfFiltersEnabled + 1 > maxNumberOfFilters)
 				{
-					value = TraceFilter.FilterStatus.Disabled;
+					newStatus = TraceFilter.FilterStatus.Disabled;
 				}
-				else if (num2 + 1 + num > maxNumberOfPeakDetectsAndFilters)
+				else if (numberOfPeakDetectsEnabled + 1 + numberOfFiltersEnabled > maxNumberOfPeakDetectsAndFilters)
 				{
-					value = TraceFilter.FilterStatus.Disabled;
+					newStatus = TraceFilter.FilterStatus.Disabled;
 				}
 			}
-			ChangeFilterStatus(trace, eventArgs.TraceIdThatCausedChange, value);
+			ChangeFilterStatus(trace, eventArgs.TraceIdThatCausedChange, newStatus);
 			if (this.OnTraceFilterChangeEvent != null)
 			{
 				this.OnTraceFilterChangeEvent(this, eventArgs);
@@ -114,14 +114,14 @@ namespace Dortatro.Scope.Business
 			TraceId traceIdThatCausedChange = eventArgs.TraceIdThatCausedChange;
 			TraceList traces = eventArgs.NewScopeSettings.Traces;
 			int maxNumberOfFilters = eventArgs.NewScopeSettings.Sweep.MaxNumberOfFilters;
-			int num = traces.NumberOfTracesWithFilterEnabled;
-			if (num > maxNumberOfFilters)
+			int numberOfFiltersEnabled = traces.NumberOfTracesWithFilterEnabled;
+			if (numberOfFiltersEnabled > maxNumberOfFilters)
 			{
 				// Excess filters are disabled from the last trace backwards, so lower-indexed
 				// traces keep theirs.
-				for (int num2 = traces.Count - 1; num2 >= 0 && num > maxNumberOfFilters; num2--)
+				for (int index = traces.Count - 1; index >= 0 && numberOfFiltersEnabled > maxNumberOfFilters; index--)
 				{
-					Trace trace = traces[num2];
+					Trace trace = traces[index];
 					if (trace.Filter.Value == TraceFilter.FilterStatus.On)
 					{
 						ChangeFilterStatus(trace, trace.Id, TraceFilter.FilterStatus.Disabled);
@@ -132,26 +132,26 @@ namespace Dortatro.Scope.Business
 						{
 							this.OnTraceFilterChangeEvent(this, eventArgs);
 						}
-						num = traces.NumberOfTracesWithFilterEnabled;
+						numberOfFiltersEnabled = traces.NumberOfTracesWithFilterEnabled;
 					}
 				}
 			}
-			else if (num < maxNumberOfFilters)
+			else if (numberOfFiltersEnabled < maxNumberOfFilters)
 			{
 				// When the limit rises, Disabled filters are turned back On from the first trace
 				// forward until the limit is reached; filters that are Off are never touched.
-				for (int i = 0; i < traces.Count && num < maxNumberOfFilters; i++)
+				for (int i = 0; i < traces.Count && numberOfFiltersEnabled < maxNumberOfFilters; i++)
 				{
-					Trace trace2 = traces[i];
-					if (TraceFilter.FilterStatus.Disabled == trace2.Filter.Value)
+					Trace trace = traces[i];
+					if (TraceFilter.FilterStatus.Disabled == trace.Filter.Value)
 					{
-						ChangeFilterStatus(trace2, trace2.Id, TraceFilter.FilterStatus.On);
-						eventArgs.TraceIdThatCausedChange = trace2.Id;
+						ChangeFilterStatus(trace, trace.Id, TraceFilter.FilterStatus.On);
+						eventArgs.TraceIdThatCausedChange = trace.Id;
 						if (this.OnTraceFilterChangeEvent != null)
 						{
 							this.OnTraceFilterChangeEvent(this, eventArgs);
 						}
-						num = eventArgs.NewScopeSettings.Traces.NumberOfTracesWithFilterEnabled;
+						numberOfFiltersEnabled = eventArgs.NewScopeSettings.Traces.NumberOfTracesWithFilterEnabled;
 					}
 				}
 			}
@@ -162,7 +162,7 @@ namespace Dortatro.Scope.Business
 
 		private void ChangeFilterStatus(Trace trace, TraceId id, TraceFilter.FilterStatus newStatus)
 		{
-			TraceFilter.FilterStatus value = trace.Filter.Value;
+			TraceFilter.FilterStatus oldStatus = trace.Filter.Value;
 			trace.Filter.Value = newStatus;
 		}
 	}

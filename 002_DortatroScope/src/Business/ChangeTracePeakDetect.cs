@@ -38,33 +38,33 @@ namespace Dortatro.Scope.Business
 			int maxNumberOfPeakDetects = sweep.MaxNumberOfPeakDetects;
 			int maxNumberOfPeakDetectsAndFilters = sweep.MaxNumberOfPeakDetectsAndFilters;
 			bool isPeakDetectAndFilterExclusive = sweep.IsPeakDetectAndFilterExclusive;
-			int num = traces.NumberOfTracesWithPeakDetectEnabled;
-			int num2 = traces.NumberOfTracesWithFilterEnabled;
-			TracePeakDetect.PeakDetectStatus value = peakDetect.Value;
+			int numberOfPeakDetectsEnabled = traces.NumberOfTracesWithPeakDetectEnabled;
+			int numberOfFiltersEnabled = traces.NumberOfTracesWithFilterEnabled;
+			TracePeakDetect.PeakDetectStatus newStatus = peakDetect.Value;
 			if (peakDetect.Value == TracePeakDetect.PeakDetectStatus.On)
 			{
 				// With exclusive settings, this trace's own filter is about to go Off, so it is
 				// left out of the combined count.
 				if (isPeakDetectAndFilterExclusive && trace.Filter.Value == TraceFilter.FilterStatus.On)
 				{
-					num2--;
+					numberOfFiltersEnabled--;
 				}
 				if (trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.On && trace.Enabled.Value)
 				{
-					num--;
+					numberOfPeakDetectsEnabled--;
 				}
 				// Example: with a peak detect limit of 1 and one trace already On, 1 + 1 > 1, so
 				// the request becomes Disabled.
-				if (num + 1 > maxNumberOfPeakDetects)
+				if (numberOfPeakDetectsEnabled + 1 > maxNumberOfPeakDetects)
 				{
-					value = TracePeakDetect.PeakDetectStatus.Disabled;
+					newStatus = TracePeakDetect.PeakDetectStatus.Disabled;
 				}
-				else if (num + 1 + num2 > maxNumberOfPeakDetectsAndFilters)
+				else if (numberOfPeakDetectsEnabled + 1 + numberOfFiltersEnabled > maxNumberOfPeakDetectsAndFilters)
 				{
-					value = TracePeakDetect.PeakDetectStatus.Disabled;
+					newStatus = TracePeakDetect.PeakDetectStatus.Disabled;
 				}
 			}
-			ChangePeakDetectStatus(trace, eventArgs.TraceIdThatCausedChange, value);
+			ChangePeakDetectStatus(trace, eventArgs.TraceIdThatCausedChange, newStatus);
 			trace.ForcedPeakDetectChange = false;
 			if (this.OnTracePeakDetectChangeEvent != null)
 			{
@@ -113,15 +113,15 @@ namespace Dortatro.Scope.Business
 			TraceId traceIdThatCausedChange = eventArgs.TraceIdThatCausedChange;
 			TraceList traces = eventArgs.NewScopeSettings.Traces;
 			int maxNumberOfPeakDetects = eventArgs.NewScopeSettings.Sweep.MaxNumberOfPeakDetects;
-			int num = traces.NumberOfTracesWithPeakDetectEnabled;
-			if (num > maxNumberOfPeakDetects)
+			int numberOfPeakDetectsEnabled = traces.NumberOfTracesWithPeakDetectEnabled;
+			if (numberOfPeakDetectsEnabled > maxNumberOfPeakDetects)
 			{
 				// Excess peak detects are disabled from the last trace backwards; when the limit
 				// rises, Disabled ones are re-enabled from the first trace forward, and Off ones
 				// stay Off.
-				for (int num2 = traces.Count - 1; num2 >= 0 && num > maxNumberOfPeakDetects; num2--)
+				for (int index = traces.Count - 1; index >= 0 && numberOfPeakDetectsEnabled > maxNumberOfPeakDetects; index--)
 				{
-					Trace trace = traces[num2];
+					Trace trace = traces[index];
 					if (trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.On)
 					{
 						ChangePeakDetectStatus(trace, trace.Id, TracePeakDetect.PeakDetectStatus.Disabled);
@@ -130,24 +130,24 @@ namespace Dortatro.Scope.Business
 						{
 							this.OnTracePeakDetectChangeEvent(this, eventArgs);
 						}
-						num = traces.NumberOfTracesWithPeakDetectEnabled;
+						numberOfPeakDetectsEnabled = traces.NumberOfTracesWithPeakDetectEnabled;
 					}
 				}
 			}
-			else if (num < maxNumberOfPeakDetects)
+			else if (numberOfPeakDetectsEnabled < maxNumberOfPeakDetects)
 			{
-				for (int i = 0; i < traces.Count && num < maxNumberOfPeakDetects; i++)
+				for (int i = 0; i < traces.Count && numberOfPeakDetectsEnabled < maxNumberOfPeakDetects; i++)
 				{
-					Trace trace2 = traces[i];
-					if (TracePeakDetect.PeakDetectStatus.Disabled == trace2.PeakDetect.Value)
+					Trace trace = traces[i];
+					if (TracePeakDetect.PeakDetectStatus.Disabled == trace.PeakDetect.Value)
 					{
-						ChangePeakDetectStatus(trace2, trace2.Id, TracePeakDetect.PeakDetectStatus.On);
-						eventArgs.TraceIdThatCausedChange = trace2.Id;
+						ChangePeakDetectStatus(trace, trace.Id, TracePeakDetect.PeakDetectStatus.On);
+						eventArgs.TraceIdThatCausedChange = trace.Id;
 						if (this.OnTracePeakDetectChangeEvent != null)
 						{
 							this.OnTracePeakDetectChangeEvent(this, eventArgs);
 						}
-						num = traces.NumberOfTracesWithPeakDetectEnabled;
+						numberOfPeakDetectsEnabled = traces.NumberOfTracesWithPeakDetectEnabled;
 					}
 				}
 			}
@@ -157,7 +157,7 @@ namespace Dortatro.Scope.Business
 
 		private void ChangePeakDetectStatus(Trace trace, TraceId id, TracePeakDetect.PeakDetectStatus newStatus)
 		{
-			TracePeakDetect.PeakDetectStatus value = trace.PeakDetect.Value;
+			TracePeakDetect.PeakDetectStatus oldStatus = trace.PeakDetect.Value;
 			trace.PeakDetect.Value = newStatus;
 		}
 
@@ -176,8 +176,8 @@ namespace Dortatro.Scope.Business
 		private void OnTraceProbeChangeEvent(object changeTraceProbe, ScopeSettingsChangeEventArgs eventArgs)
 		{
 			Trace trace = eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-			Trace trace2 = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-			TracePeakDetect other = new TracePeakDetect(trace.PeakDetect);
+			Trace previousTrace = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
+			TracePeakDetect originalPeakDetect = new TracePeakDetect(trace.PeakDetect);
 			if (trace.Probe.IsCalculatedProbe() && trace.PeakDetect.Value == TracePeakDetect.PeakDetectStatus.Off)
 			{
 				trace.PeakDetect.Value = TracePeakDetect.PeakDetectStatus.On;
@@ -193,7 +193,7 @@ namespace Dortatro.Scope.Business
 				trace.PeakDetect.Value = TracePeakDetect.PeakDetectStatus.Off;
 				trace.ForcedPeakDetectChange = false;
 			}
-			if (other.Value != trace.PeakDetect.Value)
+			if (originalPeakDetect.Value != trace.PeakDetect.Value)
 			{
 				if (this.OnTracePeakDetectChangeEvent != null)
 				{

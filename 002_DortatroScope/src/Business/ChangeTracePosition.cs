@@ -63,14 +63,14 @@ namespace Dortatro.Scope.Business
 		private void OnTraceScaleChangeEvent(object changeTraceScale, ScopeSettingsChangeEventArgs eventArgs)
 		{
 			Trace trace = eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-			Trace trace2 = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-			if (trace2.Scale.FullScaleValue != 0.0)
+			Trace previousTrace = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
+			if (previousTrace.Scale.FullScaleValue != 0.0)
 			{
-				double value = trace2.Position.Value;
-				double value2 = trace2.Scale.FullScaleValue;
-				double value3 = trace.Scale.FullScaleValue;
-				double num = value * value3 / value2;
-				trace.Position.Value = num;
+				double previousPosition = previousTrace.Position.Value;
+				double previousFullScale = previousTrace.Scale.FullScaleValue;
+				double newFullScale = trace.Scale.FullScaleValue;
+				double newPosition = previousPosition * newFullScale / previousFullScale;
+				trace.Position.Value = newPosition;
 				if (this.OnTracePositionChangeEvent != null)
 				{
 					this.OnTracePositionChangeEvent(this, eventArgs);
@@ -97,13 +97,13 @@ namespace Dortatro.Scope.Business
 			{
 				return;
 			}
-			bool flag = Ignition.Type.WasteSpark == eventArgs.NewScopeSettings.Ignition.IgnitionType;
-			int num = flag ? (eventArgs.NewScopeSettings.Traces.Count - 1) : 0;
-			int num2 = flag ? (-1) : 1;
+			bool isWasteSpark = Ignition.Type.WasteSpark == eventArgs.NewScopeSettings.Ignition.IgnitionType;
+			int positionIndex = isWasteSpark ? (eventArgs.NewScopeSettings.Traces.Count - 1) : 0;
+			int positionIndexIncrement = isWasteSpark ? (-1) : 1;
 			foreach (Trace trace in eventArgs.NewScopeSettings.Traces)
 			{
-				trace.Position.Value = trace.Scale.FullScaleValue * (0.4 * (double)num + 0.1);
-				num += num2;
+				trace.Position.Value = trace.Scale.FullScaleValue * (0.4 * (double)positionIndex + 0.1);
+				positionIndex += positionIndexIncrement;
 			}
 		}
 	}

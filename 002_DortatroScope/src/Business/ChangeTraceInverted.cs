@@ -63,8 +63,8 @@ namespace Dortatro.Scope.Business
         private void OnTraceProbeChangeEvent(object changeTraceProbe, ScopeSettingsChangeEventArgs eventArgs)
         {
             Trace trace = eventArgs.NewScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-            Trace trace2 = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
-            TraceInverted other = new TraceInverted(trace.Inverted);
+            Trace previousTrace = eventArgs.PreviousScopeSettings.Traces[eventArgs.TraceIdThatCausedChange];
+            TraceInverted originalInverted = new TraceInverted(trace.Inverted);
             if (TraceProbe.TraceProbeType.PROBE_IGNITION == trace.Probe.Type && !trace.Inverted.Value)
             {
                 trace.Inverted.Value = true;
@@ -77,7 +77,7 @@ namespace Dortatro.Scope.Business
             }
             // Listeners are notified only when the inverted value actually differs from the value
             // it had on entry.
-            if (other.Value != trace.Inverted.Value && this.OnTraceInvertChangeEvent != null)
+            if (originalInverted.Value != trace.Inverted.Value && this.OnTraceInvertChangeEvent != null)
             {
                 this.OnTraceInvertChangeEvent(this, eventArgs);
             }
@@ -102,13 +102,13 @@ namespace Dortatro.Scope.Business
                 return;
             }
             bool isIgnitionSweep = eventArgs.NewScopeSettings.Sweep.IsIgnitionSweep();
-            bool isIgnitionSweep2 = eventArgs.PreviousScopeSettings.Sweep.IsIgnitionSweep();
+            bool wasIgnitionSweep = eventArgs.PreviousScopeSettings.Sweep.IsIgnitionSweep();
             Trace trace = eventArgs.NewScopeSettings.Traces[new TraceId(2)];
             if (trace != null)
             {
-                bool value = trace.Inverted.Value;
-                bool flag = false;
-                if (!isIgnitionSweep2 && isIgnitionSweep)
+                bool invertedValue = trace.Inverted.Value;
+                bool hasChanged = false;
+                if (!wasIgnitionSweep && isIgnitionSweep)
                 {
                     // Entering an ignition sweep with waste spark un-inverts an inverted trace.
                     // The forced flag is toggled rather than set, so switching back can restore
@@ -125,16 +125,16 @@ namespace Dortatro.Scope.Business
                             trace.ForcedInvertedChange = true;
                         }
                         trace.Inverted.Switch();
-                        flag = true;
+                        hasChanged = true;
                     }
                 }
-                else if (isIgnitionSweep2 && !isIgnitionSweep && trace.ForcedInvertedChange)
+                else if (wasIgnitionSweep && !isIgnitionSweep && trace.ForcedInvertedChange)
                 {
                     trace.Inverted.Switch();
-                    flag = true;
+                    hasChanged = true;
                     trace.ForcedInvertedChange = false;
                 }
-                if (flag && this.OnTraceInvertChangeEvent != null)
+                if (hasChanged && this.OnTraceInvertChangeEvent != null)
                 {
                     // New args carry this trace's id so the caller's TraceIdThatCausedChange is
                     // left unchanged.

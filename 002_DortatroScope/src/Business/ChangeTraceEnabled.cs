@@ -141,10 +141,10 @@ namespace Dortatro.Scope.Business {
                     if (traceEnabledChangeEvent != null) {
                         // Each changed trace gets its own event args carrying its own id, so
                         // listeners can tell which trace flipped.
-                        ScopeSettingsChangeEventArgs eventArgs2 =
+                        ScopeSettingsChangeEventArgs changedTraceEventArgs =
                             new ScopeSettingsChangeEventArgs(eventArgs.ValidateOnly,
                                 eventArgs.NewScopeSettings, eventArgs.PreviousScopeSettings, trace.Id);
-                        traceEnabledChangeEvent(this, eventArgs2);
+                        traceEnabledChangeEvent(this, changedTraceEventArgs);
                         }
                     }
                 }
@@ -195,10 +195,10 @@ namespace Dortatro.Scope.Business {
 
                 if (changed) {
                     if (traceEnabledChangeEvent != null) {
-                        ScopeSettingsChangeEventArgs eventArgs2 =
+                        ScopeSettingsChangeEventArgs changedTraceEventArgs =
                             new ScopeSettingsChangeEventArgs(eventArgs.ValidateOnly,
                                 eventArgs.NewScopeSettings, eventArgs.PreviousScopeSettings, trace.Id);
-                        traceEnabledChangeEvent(this, eventArgs2);
+                        traceEnabledChangeEvent(this, changedTraceEventArgs);
                         }
                     }
                 }

@@ -454,9 +454,9 @@ namespace Dortatro.Scope.Business
         /// </summary>
         private void SetTriggerSource(string value)
         {
-            Int32 num = Int32.Parse(value);
+            Int32 triggerSourceCode = Int32.Parse(value);
 
-            switch (num)
+            switch (triggerSourceCode)
             {
                 case 0:
                     if (settings.Triggers.Count > 0)

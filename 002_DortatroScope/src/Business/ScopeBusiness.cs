@@ -980,8 +980,8 @@ namespace Dortatro.Scope.Business
 
 					if (OnScopeSettingsChangeEvent != null)
 					{
-						bool scopeHardwareAttached2 = openStatus == OpenStatus.Open ? false : true;
-                        ScopeSettingsChangeEventArgs eventArgs = new ScopeSettingsChangeEventArgs(scopeHardwareAttached2, ScopeSettings, ScopeSettings);
+						bool validateOnly = openStatus == OpenStatus.Open ? false : true;
+                        ScopeSettingsChangeEventArgs eventArgs = new ScopeSettingsChangeEventArgs(validateOnly, ScopeSettings, ScopeSettings);
                         OnScopeSettingsChangeEvent(this, eventArgs);
                     }
 				}

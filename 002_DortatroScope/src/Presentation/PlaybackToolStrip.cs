@@ -495,77 +495,77 @@ namespace Dortatro.Scope.Presentation
         private void ToolStripButtonMouseUpHandler(object sender, EventArgs e)
         {
 
-            Boolean flag = false;
+            Boolean isButtonEnabled = false;
             string buttonName = ((ToolStripLabel)sender).Name;
             switch (buttonName)
             {
                 case "snapShotButton":
                     if (snapShotButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         snapShotButton.Image = this.GetImage(snapShotButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "stopButton":
                     if (stopButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         stopButton.Image = this.GetImage(stopButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "playButton":
                     if (playButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         playButton.Image = this.GetImage(playButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "recordButton":
                     if (recordButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         recordButton.Image = this.GetImage(recordButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "fastBackButton":
                     if (fastBackButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         fastBackButton.Image = this.GetImage(fastBackButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "backButton":
                     if (backButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         backButton.Image = this.GetImage(backButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "forwardButton":
                     if (forwardButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         forwardButton.Image = this.GetImage(forwardButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "fastForwardButton":
                     if (fastForwardButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         fastForwardButton.Image = this.GetImage(fastForwardButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "touchButton":
                     if (touchButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         touchButton.Image = this.GetImage(touchButton, PlaybackButtonState.Focus);
                     }
                     break;
                 case "zoomButton":
                     if (zoomButton.Tag.ToString() == ButtonEnabledText)
                     {
-                        flag = true;
+                        isButtonEnabled = true;
                         zoomButton.Image = this.GetImage(zoomButton, PlaybackButtonState.Focus);
                     }
                     break;
@@ -575,7 +575,7 @@ namespace Dortatro.Scope.Presentation
 
             }
 
-            if (flag)
+            if (isButtonEnabled)
             {
                 // After a button is pressed, every other enabled button is reset to its Up image,
                 // so only one button shows focus at a time.

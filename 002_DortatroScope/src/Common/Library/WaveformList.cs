@@ -45,19 +45,19 @@ namespace Dortatro.Scope.Common.Library
 
 		public bool IsFullWaveform()
 		{
-			bool flag = true;
+			bool isFull = true;
 			foreach (Waveform waveform in this)
 			{
 				// A trace is full only when its point array holds exactly one sweep. An empty list
 				// counts as full.
 				if (waveform.NumberPointsPerSweep.Value != waveform.Points.Length)
 				{
-					flag = false;
+					isFull = false;
 					break;
 				}
 			}
 
-			return flag;
+			return isFull;
 		}
 
 		/// <summary>

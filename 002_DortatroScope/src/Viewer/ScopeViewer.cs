@@ -29,16 +29,16 @@ namespace Dortatro.Scope.Viewer
 		{
 			// Any service type other than IFileViewerService returns null. Callers must treat null
 			// as meaning the service is not supported.
-			object obj = null;
+			object service = null;
 
 			if (serviceType == typeof(TALTANOR.Viewer.Interface.IFileViewerService))
 			{
 				// The same viewer service instance is returned on every request, for the whole
 				// lifetime of this provider.
-				obj = scopeFileViewerService;
+				service = scopeFileViewerService;
 			}
 
-			return obj;
+			return service;
 		}	
         #endregion IServiceProvider Members
 

@@ -235,19 +235,21 @@ namespace Dortatro.Scope.Tests
             }
 
             // The manual threshold reads the volts of the trace meanwhile: the offset sine's range,
-            // once the module has points.
+            // once the module has points. The first reading may hold only the few points sampled
+            // since the start, so the second, a whole interval's, is the one checked.
             ManualThresholdEventArgs range = null;
+            int readings = 0;
             AutoResetEvent shown = new AutoResetEvent(false);
             hardware.OnManualThresholdData += (s, e) =>
             {
-                if (!float.IsNaN(e.Min.Value))
+                if (!float.IsNaN(e.Min.Value) && (++readings == 2))
                 {
                     range = e;
                     shown.Set();
                 }
             };
             hardware.StartManualThreshold(T1);
-            Assert.True(shown.WaitOne(5000), "no manual threshold data");
+            Assert.True(shown.WaitOne(10000), "no manual threshold data");
             hardware.StopManualThreshold();
             Assert.Equal(AcquisitionModule.Offset[0] - AcquisitionModule.Amplitude[0], range.Min.Value, 0);
             Assert.Equal(AcquisitionModule.Offset[0] + AcquisitionModule.Amplitude[0], range.Max.Value, 0);

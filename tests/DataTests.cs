@@ -136,6 +136,10 @@ namespace Dortatro.Scope.Tests
             s = Reader(rec).ReadConfigurationData(vsc);
             AssertSettings(s);
             Assert.Equal(ScopeHardwareType.ScopeHardwareType_M4, s.ScopeHardwareType);
+            // A second file read by the same reader replaces the first file's vehicle.
+            r.ReadConfigurationData(vsc);
+            r.GetVehicleInfo(out year, out make, out model);
+            Assert.Equal("2011/BMW/M3", year + "/" + make + "/" + model);
 
             using (new FileStream(vsc, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (new FileStream(vss, FileMode.Open, FileAccess.Read, FileShare.Read))

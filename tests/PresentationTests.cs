@@ -164,6 +164,15 @@ namespace Dortatro.Scope.Tests
             business.LoadSettings(preset(Sweep.SweepType.Ignition_Cylinder_5ms));
             ScopeSettings cylinder = business.ScopeSettings;
             Assert.Equal("1 Cylinder 5 ms", cylinder.SelectedTriggers.CylinderNumber + " " + cylinder.Sweep.Name);
+            // The trigger cylinder form picks the trigger cylinder and leaves the cylinder count.
+            uint count = cylinder.Ignition.NumberOfCylinders;
+            InDialog<CylinderForm>(() => Page.ShowTriggerCylinderForm(true), f =>
+            {
+                Named(f, "cylinder2").PerformClick();
+                Named(f, "backButton").PerformClick();
+            });
+            Assert.Equal(2u, business.ScopeSettings.SelectedTriggers.CylinderNumber.Value);
+            Assert.Equal(count, business.ScopeSettings.Ignition.NumberOfCylinders);
         }
     }
 }

@@ -130,9 +130,16 @@ namespace Dortatro.Scope.Presentation
 
                         // Text is always the decimal form of a uint set in SetupForm. The value is
                         // passed to the settings as soon as the button is clicked, before the
-                        // dialog closes.
+                        // dialog closes: the trigger cylinder or the ignition's cylinder count.
                         ignitionCylinder = Convert.ToUInt32(this.selected);
-                        this.SettingsCommands.SetIgnitionNumberOfCylinders(ignitionCylinder);
+                        if (this.displayCylinder == DisplayCylinder.DisplayCylinder_TriggerCylinder)
+                        {
+                            this.SettingsCommands.SetTriggerCylinderNumber(new TriggerCylinder(ignitionCylinder));
+                        }
+                        else
+                        {
+                            this.SettingsCommands.SetIgnitionNumberOfCylinders(ignitionCylinder);
+                        }
                     }
                     break;
 
